@@ -1,0 +1,10 @@
+namespace _jalroVo.Lista
+{
+    public interface IRiga
+    {
+        /// <summary>
+        /// Selection state of a list row, used for highlighting.
+        /// </summary>
+        bool IsSelected { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using Android.Content;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using _jalroVo.Custom;
+
+namespace _jalroVo.Droid.Custom
+{
+	public class ContentPageRenderer : Xamarin.Forms.Platform.Android.PageRenderer
+    {
+        public ContentPageRenderer(Context context) : base(context) { }
+
+        /// <summary>
+        /// Typed view of the element; this throws if the page is not a
+        /// _jalroVo.Custom.ContentPage.
+        /// </summary>
+        public new _jalroVo.Custom.ContentPage Element => (_jalroVo.Custom.ContentPage)base.Element;
+    }
+}
