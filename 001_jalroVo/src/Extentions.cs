@@ -400,11 +400,11 @@ namespace _jalroVo
         /// non c'è dunque bisogno di indicarlo anche deselezionando la lista. Toglie inoltre
         /// una serie di bug.
         /// </summary>
-        public static void UnselectItemIfSelected(this ListView list)
+        public static void UnselectItemIfSelected(this Xamarin.Forms.ListView list)
         {
             // Clearing SelectedItem raises ItemSelected again with a null item; handlers on this
             // list must ignore null.
-            list.ItemSelected += (o, e) => ((ListView)o).SelectedItem = null;
+            list.ItemSelected += (o, e) => ((Xamarin.Forms.ListView)o).SelectedItem = null;
         }
 
         #endregion lista
@@ -474,7 +474,7 @@ namespace _jalroVo
             return str;
         }
 
-        public static FormattedString AddSpan(this FormattedString str, string text, Color textColor, double fontSize, TextDecorations decorations = TextDecorations.None, FontAttributes attributes = FontAttributes.None)
+        public static FormattedString AddSpan(this FormattedString str, string text, Color textColor, double fontSize = -1, TextDecorations decorations = TextDecorations.None, FontAttributes attributes = FontAttributes.None)
         {
             str.Spans.Add(new Span { Text = text, TextDecorations = decorations, FontAttributes = attributes, TextColor = textColor, FontSize = fontSize });
             return str;

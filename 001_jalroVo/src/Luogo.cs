@@ -29,7 +29,7 @@ namespace _jalroVo
         /// Loads all rows before clearing, so a failed lookup throws and leaves the previous
         /// selection in place.
         /// </summary>
-        public void SelezionaVigneto(int idVigneto, int? idSubVigneto)
+        public void SelezionaVigneto(int idVigneto, int? idSubVigneto = null)
         {
             using (SQLite.SQLiteConnection db = App.DBConnect())
             {

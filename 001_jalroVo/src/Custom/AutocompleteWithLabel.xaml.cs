@@ -50,7 +50,7 @@ namespace _jalroVo.Custom
             // Pointing each child's BindingContext at this control makes Title and Text bind to
             // its own properties, not to the context inherited from the page.
             Label.BindingContext = this;
-            Label.SetBinding(Label.TextProperty, new Binding(nameof(Title)));
+            Label.SetBinding(Xamarin.Forms.Label.TextProperty, new Binding(nameof(Title)));
             Autocomplete.BindingContext = this;
             Autocomplete.SetBinding(AutoSuggestBox.TextProperty, new Binding(nameof(Text)));
         }

@@ -27,7 +27,7 @@ namespace _jalroVo.Custom
             InitializeComponent();
             // The label binds to this control's own Title, not to the page's binding context.
             Label.BindingContext = this;
-            Label.SetBinding(Label.TextProperty, nameof(Title));
+            Label.SetBinding(Xamarin.Forms.Label.TextProperty, nameof(Title));
             Autocomplete.BindingContext = this;
             // TwoWay so that typing in the box writes back to Text, which Validate and ToText
             // read.

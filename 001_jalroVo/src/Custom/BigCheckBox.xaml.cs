@@ -21,7 +21,7 @@ namespace _jalroVo.Custom
             InitializeComponent();
             // The label binds to this control's own Text, not to the page's binding context.
             Label.BindingContext = this;
-            Label.SetBinding(Label.TextProperty, nameof(Text));
+            Label.SetBinding(Xamarin.Forms.Label.TextProperty, nameof(Text));
             Label.OnTap(OnTap);
             Image.OnTap(OnTap);
         }

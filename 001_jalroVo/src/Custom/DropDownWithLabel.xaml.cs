@@ -59,7 +59,7 @@ namespace _jalroVo.Custom
             // The label binds to this control, so Title works whatever the outer BindingContext
             // is.
             this.Label.BindingContext = this;
-            Label.SetBinding(Label.TextProperty, "Title");
+            Label.SetBinding(Xamarin.Forms.Label.TextProperty, "Title");
             ViewTap.OnTap(ViewTap_OnTap);
 
 

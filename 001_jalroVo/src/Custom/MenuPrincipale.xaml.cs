@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 using _jalroVo.Pagina.Impostazioni;
 using _jalroVo.Pagina;
-using _jalroVo.Layout;
 using _jalroVo.Pagina.IMieiVigneti;
 using _jalroVo.Pagina.Intornoame;
 using _jalroVo.Pagina.Monitoraggio;

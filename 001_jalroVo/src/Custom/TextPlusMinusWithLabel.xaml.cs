@@ -17,7 +17,7 @@ namespace _jalroVo.Custom
 			InitializeComponent();
 
 			Label.BindingContext = this;
-			Label.SetBinding(Label.TextProperty, "Title");
+			Label.SetBinding(Xamarin.Forms.Label.TextProperty, "Title");
 
 			// Entry.Text binds two-way by default, so typing updates Text.
 			Entry.BindingContext = this;

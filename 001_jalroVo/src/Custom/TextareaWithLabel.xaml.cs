@@ -51,7 +51,7 @@ namespace _jalroVo.Custom
 
             //Sets the control binding context
             Label.BindingContext = this;
-            Label.SetBinding(Label.TextProperty, "Title");
+            Label.SetBinding(Xamarin.Forms.Label.TextProperty, "Title");
 
             Editor.BindingContext = this;
             Editor.SetBinding(Xamarin.Forms.Editor.TextProperty, "Text");

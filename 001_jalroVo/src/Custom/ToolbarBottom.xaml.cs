@@ -110,7 +110,7 @@ namespace _jalroVo.Custom
             {
                 // Each tap without a handler pushes a new Menu page, so repeated taps stack
                 // several menus.
-                await this.Navigation.PushAsync(new Menu());
+                await this.Navigation.PushAsync(new Pagina.Utente.Menu());
             }
         }
     }

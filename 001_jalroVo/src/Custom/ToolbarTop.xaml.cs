@@ -93,7 +93,7 @@ namespace _jalroVo.Custom
             RicaricaDati(App.Luogo.Ente, App.Luogo.Vigna, App.Luogo.Vigneto, App.Luogo.SubVigneto);
         }
 
-        public void RicaricaDati(Ente ente, Vigna vigna, Vigneto vigneto, SubVigneto subvitigno)
+        public void RicaricaDati(Ente ente, Vigna vigna, Vigneto vigneto = null, SubVigneto subvitigno = null)
         {
             LblRiga1.Text = ente?.RagioneSociale ?? "-";
             LblRiga2.Text = vigna?.Nome ?? "-";

@@ -61,7 +61,7 @@ namespace _jalroVo.Pagina
 
         async Task BtnVigneti_Tap()
         {
-            Menu Pagina = new Menu();
+            IMieiVigneti.Menu Pagina = new IMieiVigneti.Menu();
             await Navigation.PushAsync(Pagina);
         }
 
@@ -96,7 +96,7 @@ namespace _jalroVo.Pagina
 
         async Task BtnMonitoraggio_Tap()
         {
-            Mappa Pagina = new Mappa();
+            Monitoraggio.Mappa Pagina = new Monitoraggio.Mappa();
             await Navigation.PushAsync(Pagina);
 
             // The badge is reset after the map is pushed, so it is cleared even if the user

@@ -61,12 +61,12 @@ namespace _jalroVo.Pagina
         {
             using (var conn = App.DBConnect())
             {
-                List<Rilievo> rilievi = conn.Table<Rilievo>().ToList();
+                List<_jalroVo.Rilievo> rilievi = conn.Table<_jalroVo.Rilievo>().ToList();
                 List<TipoRilievo> tipiRilievo = conn.Table<TipoRilievo>().ToList();
                 List<CategoriaRilievo> categoriaRilievi = conn.Table<CategoriaRilievo>().ToList();
                 List<Ente> enti = conn.Table<Ente>().ToList();
 
-                foreach (Rilievo rilievo in rilievi)
+                foreach (_jalroVo.Rilievo rilievo in rilievi)
                 {
                     // Child collections are queried per survey, while lookup tables are loaded
                     // once above and matched in memory.

@@ -1,5 +1,4 @@
 using _jalroVo.Custom;
-using _jalroVo.Pages;
 using _jalroVo.Popup;
 using Rg.Plugins.Popup.Animations;
 using Rg.Plugins.Popup.Services;

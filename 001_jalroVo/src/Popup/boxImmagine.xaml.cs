@@ -1,9 +1,5 @@
-using _jalroVo.Api;
-using _jalroVo.Config;
 using _jalroVo.Dependency;
-using _jalroVo.Pagine;
 using _jalroVo.Properties;
-using _jalroVo.Services;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Extensions;
 using System;

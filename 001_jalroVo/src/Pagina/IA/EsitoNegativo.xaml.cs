@@ -1,5 +1,4 @@
 using System;
-using _jalroVo.Custom.Decoration;
 using Plugin.Geolocator;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -13,8 +12,8 @@ namespace _jalroVo.Pagina.IA {
         public enum Problema { CONNESSIONE_ASSENTE, NESSUN_RISULTATO}; 
 
         Boolean FirstSize = true;
-        Rilievo RilievoInCorso;
-        public EsitoNegativo (String imagePath, Problema problema, Rilievo rilievoInCorso)
+        _jalroVo.Rilievo RilievoInCorso;
+        public EsitoNegativo (String imagePath, Problema problema, _jalroVo.Rilievo rilievoInCorso)
 		{
 			InitializeComponent ();
             BtnNuovaFoto.Text = Properties.Testo.fai_altra_foto;

@@ -14,13 +14,13 @@ namespace _jalroVo.Pagina.IA
 		private string ImagePath;
 		private Organo OrganoFoglia;
 		private Organo OrganoGrappolo;
-		private Rilievo RilievoInCorso;
+		private _jalroVo.Rilievo RilievoInCorso;
 
 		/// <summary>
 		/// Keeps the photo path and the survey in progress so they can be passed on to whichever
 		/// result page follows recognition.
 		/// </summary>
-		public SelezionaOrgano(string imagePath, Rilievo rilievoInCorso)
+		public SelezionaOrgano(string imagePath, _jalroVo.Rilievo rilievoInCorso)
 		{
 			InitializeComponent();
 			ToolbarMid.Text = Testo.seleziona_organo;

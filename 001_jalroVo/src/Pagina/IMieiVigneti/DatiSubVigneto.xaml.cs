@@ -59,7 +59,7 @@ namespace _jalroVo.Pagina.IMieiVigneti
 
                 // Any failure while opening the map, including a missing coordinate, is silently
                 // ignored and the page stays as it is.
-                await Map.OpenAsync(vigneto, options);
+                await Xamarin.Essentials.Map.OpenAsync(vigneto, options);
             }
             catch (Exception)
             {

@@ -1,5 +1,4 @@
 using _jalroVo.Custom;
-using _jalroVo.OfflineMenu;
 using _jalroVo.Properties;
 using System;
 using System.Collections.Generic;

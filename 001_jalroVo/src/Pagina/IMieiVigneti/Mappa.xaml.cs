@@ -1,4 +1,3 @@
-using _jalroVo.Pagina.DatiLuogo;
 using _jalroVo.Properties;
 using System;
 using System.Collections.Generic;

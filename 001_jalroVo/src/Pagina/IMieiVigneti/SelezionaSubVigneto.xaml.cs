@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using _jalroVo.Lingua;
 using _jalroVo.Lista;
 using _jalroVo.Properties;
 using Xamarin.Forms;

@@ -3,22 +3,14 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using _jalroVo.Custom;
-using _jalroVo.Model;
 using _jalroVo.Lista;
-using _jalroVo.Pagina.Premi;
-using _jalroVo.Pagina.Missioni;
 using Plugin.Badge.Abstractions;
 using Plugin.Media;
-using _jalroVo.Pagina.Negozio;
 using Xamarin.Essentials;
 using Plugin.ExternalMaps;
 using Xamarin.Forms.GoogleMaps;
 using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Extensions;
-using _jalroVo.Pagina.Popup;
-using _jalroVo.Pagina.Popup.Categorie;
-using _jalroVo.Pagina.Popup.Common;
-using _jalroVo.Pagina.Profilo;
 
 namespace _jalroVo.Pagina.Impostazioni
 {

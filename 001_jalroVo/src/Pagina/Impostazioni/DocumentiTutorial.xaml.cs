@@ -5,7 +5,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using _jalroVo.Lista;
-using _jalroVo.Pagina.Operazioni;
 
 namespace _jalroVo.Pagina.Impostazioni
 {

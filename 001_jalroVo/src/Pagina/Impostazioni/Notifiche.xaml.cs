@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Threading.Tasks;
 using _jalroVo.Lista;
-using _jalroVo.DependencyServices;
 
 namespace _jalroVo.Pagina.Impostazioni
 {
@@ -66,7 +65,7 @@ namespace _jalroVo.Pagina.Impostazioni
                 if (show_loading)
                     CrossHud.Current.Show(Properties.Testo.loading_);
 
-                List<Src.Api.Notifica> ListaNotifiche = await WebApi.GetNotifiche();
+                List<Notifica> ListaNotifiche = await WebApi.GetNotifiche();
                 this.ListaNotifiche.Reload(ListaNotifiche);
 
                 //Nascondo l'HUD di caricamento

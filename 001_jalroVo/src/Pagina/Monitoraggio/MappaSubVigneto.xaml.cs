@@ -254,7 +254,7 @@ namespace _jalroVo.Pagina.Monitoraggio
                         var pin = new Pin()
                         {
                             Label = rilievo.IdRilievo.ToString("dd/MM/yyyy HH:mm:ss"),
-                            Position = new Position(rilievo.Latitudine, rilievo.Longitudine),
+                            Position = new Position((double)rilievo.Latitudine, (double)rilievo.Longitudine),
                             Icon = GetIconaPin(rilievo.Pin),
                             Tag = rilievo
                         };

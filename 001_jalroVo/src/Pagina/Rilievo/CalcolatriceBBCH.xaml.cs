@@ -7,7 +7,6 @@ using SkiaSharp.Views.Forms;
 using ZXing.Net.Mobile.Forms;
 using SkiaSharp;
 using Xamarin.Forms;
-using _jalroVo.Pagina.Edit;
 using Xamarin.Essentials;
 using static _jalroVo.Colore;
 using static _jalroVo.Extentions;

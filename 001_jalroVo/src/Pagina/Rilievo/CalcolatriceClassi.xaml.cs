@@ -1,5 +1,4 @@
 using _jalroVo.Custom;
-using _jalroVo.Pagina.FunghiPage;
 using Plugin.Badge.Abstractions;
 using SQLite;
 using System;

@@ -7,17 +7,13 @@ using _jalroVo.Custom;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 
-using _jalroVo.Pagina.Popup;
 using Xamarin.Forms.GoogleMaps;
 using zxing = ZXing;
 using System.Timers;
-using _jalroVo.Custom.INotificationEvents;
 
-using _jalroVo.Struct;
 
 using JsonNet = Newtonsoft.Json.JsonConvert;
 using Newtonsoft.Json;
-using _jalroVo.Struct.Core;
 using Xamarin.Essentials;
 
 namespace _jalroVo.Pagina.Rilievo

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using _jalroVo;
 using _jalroVo.Custom;
-using _jalroVo.Custom.Gradient;
 using _jalroVo.Properties;
 using Plugin.ExternalMaps.Abstractions;
 using Xamarin.Essentials;

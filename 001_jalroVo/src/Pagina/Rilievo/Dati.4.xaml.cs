@@ -1,12 +1,5 @@
 using _jalroVo.Custom;
-using _jalroVo.Elementi;
-using _jalroVo.Input.FiltroRadioInCascata;
-using _jalroVo.Input.Listino;
-using _jalroVo.Input.Pest;
 using _jalroVo.Lista;
-using _jalroVo.Pagina.Rilievo.Comune;
-using _jalroVo.Pagina.Rilievo.Traps;
-using _jalroVo.Pagina.Rilievo.Uve;
 using _jalroVo.Popup;
 using Plugin.ExternalMaps;
 using Plugin.ExternalMaps.Abstractions;

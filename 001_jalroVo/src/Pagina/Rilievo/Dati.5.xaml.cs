@@ -1,6 +1,5 @@
 using System;
 using _jalroVo.Lista;
-using _jalroVo.Models;
 using _jalroVo.Properties;
 using Newtonsoft.Json;
 using Xamarin.Essentials;

@@ -4,13 +4,7 @@ using Xamarin.Forms;
 using Plugin.ExternalMaps;
 using ZXing.Net.Mobile.Forms;
 
-using _jalroVo.Communication;
-using _jalroVo.Configuration;
-using _jalroVo.DataBase;
 using _jalroVo.Lista;
-using _jalroVo.Language;
-using _jalroVo.Pagina._Popup;
-using _jalroVo.Helper;
 using System.Net.Http;
 using Newtonsoft.Json;
 
@@ -32,129 +26,129 @@ namespace _jalroVo.Pagina.Rilievo
             // and the picker is left with no selection rather than keeping an earlier one. With ?.
             // a row whose Model is null gives a null id. When the saved id is also null, that row
             // compares equal and is the one selected.
-            Lista.Riga<_jalroVo.DataBase.AvversitaCarenza> numAvversitaCarenza = ListaAvversitaCarenze.FirstOrDefault(x => x.Model?.Id == Rilievo.IdAvversitaCarenza);
+            Lista.Riga<_jalroVo.AvversitaCarenza> numAvversitaCarenza = ListaAvversitaCarenze.FirstOrDefault(x => x.Model?.Id == Rilievo.IdAvversitaCarenza);
             // The row must be an instance taken from the same list the picker shows. An
             // equal-looking object from elsewhere would not be found in ItemsSource, and the
             // picker would show nothing.
             DDlAvversitaCarenza.SelectedItem = numAvversitaCarenza;
 
-            Lista.Riga<_jalroVo.DataBase.StatoVegetativo> numStatoVegetativo = ListaStatoVegetativo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdStatoVegetativo);
+            Lista.Riga<_jalroVo.StatoVegetativo> numStatoVegetativo = ListaStatoVegetativo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdStatoVegetativo);
             DDlStatoVegetativo.SelectedItem = numStatoVegetativo;
 
-            Lista.Riga<_jalroVo.DataBase.BBCH> numBBCH = ListaBBCH.FirstOrDefault(x => x.Model?.Id == Rilievo.IdBBCH);
+            Lista.Riga<_jalroVo.BBCH> numBBCH = ListaBBCH.FirstOrDefault(x => x.Model?.Id == Rilievo.IdBBCH);
             DDlBBCH.SelectedItem = numBBCH;
 
-            Lista.Riga<_jalroVo.DataBase.Organo> numOrganoRilevato = ListaOrgano.FirstOrDefault(x => x.Model?.Id == Rilievo.IdOrgano);
+            Lista.Riga<_jalroVo.Organo> numOrganoRilevato = ListaOrgano.FirstOrDefault(x => x.Model?.Id == Rilievo.IdOrgano);
             DDlOrganoRilevato.SelectedItem = numOrganoRilevato;
 
-            Lista.Riga<_jalroVo.DataBase.EtaEpocaGenerazione> numJobOrdEno = ListaEtaEpocaGenerazione.FirstOrDefault(x => x.Model?.Id == Rilievo.IdEtaEpocaGenerazione);
+            Lista.Riga<_jalroVo.EtaEpocaGenerazione> numJobOrdEno = ListaEtaEpocaGenerazione.FirstOrDefault(x => x.Model?.Id == Rilievo.IdEtaEpocaGenerazione);
             DDlEtaEpocaGenerazione.SelectedItem = numJobOrdEno;
 
-            Lista.Riga<_jalroVo.DataBase.Sporulazione> numSporulazione = ListaSporulazione.FirstOrDefault(x => x.Model?.Id == Rilievo.IdSporulazione);
+            Lista.Riga<_jalroVo.Sporulazione> numSporulazione = ListaSporulazione.FirstOrDefault(x => x.Model?.Id == Rilievo.IdSporulazione);
             DDlSporulazione.SelectedItem = numSporulazione;
 
-            Lista.Riga<_jalroVo.DataBase.DistribuzioneVigneto> numDistribuzioneVigneto = ListaDistribuzioneVigneto.FirstOrDefault(x => x.Model?.Id == Rilievo.IdDistribuzioneVigneto);
+            Lista.Riga<_jalroVo.DistribuzioneVigneto> numDistribuzioneVigneto = ListaDistribuzioneVigneto.FirstOrDefault(x => x.Model?.Id == Rilievo.IdDistribuzioneVigneto);
             DDlDistribuzioneVigneto.SelectedItem = numDistribuzioneVigneto;
 
-            Lista.Riga<_jalroVo.DataBase.DistribuzioneVite> numDistribuzioneVite = ListaDistribuzioneVite.FirstOrDefault(x => x.Model?.Id == Rilievo.IdDistribuuzioneVite);
+            Lista.Riga<_jalroVo.DistribuzioneVite> numDistribuzioneVite = ListaDistribuzioneVite.FirstOrDefault(x => x.Model?.Id == Rilievo.IdDistribuuzioneVite);
             DDlDistribuzioneVite.SelectedItem = numDistribuzioneVite;
 
-            Lista.Riga<_jalroVo.DataBase.TipoCampione> numTipoCampione = ListaTipoCampione.FirstOrDefault(x => x.Model?.Id == Rilievo.IdTipoCampione);
+            Lista.Riga<_jalroVo.TipoCampione> numTipoCampione = ListaTipoCampione.FirstOrDefault(x => x.Model?.Id == Rilievo.IdTipoCampione);
             DDlTipoCampione.SelectedItem = numTipoCampione;
 
-            Lista.Riga<_jalroVo.DataBase.MotivoCampione> numMotivazioneCampione = ListaMotivoCampione.FirstOrDefault(x => x.Model?.Id == Rilievo.IdMotivoCampione);
+            Lista.Riga<_jalroVo.MotivoCampione> numMotivazioneCampione = ListaMotivoCampione.FirstOrDefault(x => x.Model?.Id == Rilievo.IdMotivoCampione);
             DDlMotivoCampione.SelectedItem = numMotivazioneCampione;
 
-            Lista.Riga<_jalroVo.DataBase.FaseDiSviluppo> numFaseSviluppo = ListaFaseDiSviluppo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdFaseDiSviluppo);
+            Lista.Riga<_jalroVo.FaseDiSviluppo> numFaseSviluppo = ListaFaseDiSviluppo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdFaseDiSviluppo);
             DDlFaseDiSviluppo.SelectedItem = numFaseSviluppo;
 
             // Both soil-management pickers use the TipoGestioneSuolo type but are backed by
             // separate lists. Each lookup has to search the list of its own picker, for the reason
             // given above.
-            Lista.Riga<_jalroVo.DataBase.TipoGestioneSuolo> numTipoGestioneFileTraLeVigne = ListaTipoDiGestioneTraLeFile.FirstOrDefault(x => x.Model?.Id == Rilievo.IdTipoDiGestioneTraLeFile);
+            Lista.Riga<_jalroVo.TipoGestioneSuolo> numTipoGestioneFileTraLeVigne = ListaTipoDiGestioneTraLeFile.FirstOrDefault(x => x.Model?.Id == Rilievo.IdTipoDiGestioneTraLeFile);
             DDlTipoDiGestioneTraLeFile.SelectedItem = numTipoGestioneFileTraLeVigne;
 
             // This lookup is kept separate from the previous one for the same reason: the
             // between-rows value and the under-rows value are stored and selected independently.
-            Lista.Riga<_jalroVo.DataBase.TipoGestioneSuolo> numTipoGestioneFileSottovigne = ListaTipoDiGestioneSottoLeFile.FirstOrDefault(x => x.Model?.Id == Rilievo.IdTipoDiGestioneSottoLeFile);
+            Lista.Riga<_jalroVo.TipoGestioneSuolo> numTipoGestioneFileSottovigne = ListaTipoDiGestioneSottoLeFile.FirstOrDefault(x => x.Model?.Id == Rilievo.IdTipoDiGestioneSottoLeFile);
             DDlTipoDiGestioneSottoLeFile.SelectedItem = numTipoGestioneFileSottovigne;
 
-            Lista.Riga<_jalroVo.DataBase.OrigineInerbimento> numOriginInervimento = ListaOrigineInerbimento.FirstOrDefault(x => x.Model?.Id == Rilievo.IdOrigineInerbimento);
+            Lista.Riga<_jalroVo.OrigineInerbimento> numOriginInervimento = ListaOrigineInerbimento.FirstOrDefault(x => x.Model?.Id == Rilievo.IdOrigineInerbimento);
             DDlOrigineInerbimento.SelectedItem = numOriginInervimento;
 
-            Lista.Riga<_jalroVo.DataBase.MotivoLavorazione> numMotivoLavorazione = ListaMotivoLavorazione.FirstOrDefault(x => x.Model?.Id == Rilievo.IdMotivoLavorazione);
+            Lista.Riga<_jalroVo.MotivoLavorazione> numMotivoLavorazione = ListaMotivoLavorazione.FirstOrDefault(x => x.Model?.Id == Rilievo.IdMotivoLavorazione);
             DDlMotivoLavorazioni.SelectedItem = numMotivoLavorazione;
 
-            Lista.Riga<_jalroVo.DataBase.CoperturaVegetaleSuolo> numCopertureVegetaleSuolo = ListaCoperturaVegetaleSuolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdCoperturaVegetaleSuolo);
+            Lista.Riga<_jalroVo.CoperturaVegetaleSuolo> numCopertureVegetaleSuolo = ListaCoperturaVegetaleSuolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdCoperturaVegetaleSuolo);
             DDlCoperturaVegetaleSuolo.SelectedItem = numCopertureVegetaleSuolo;
 
-            Lista.Riga<_jalroVo.DataBase.UltimaOperazioneEseguita> numUltimaOperazioneEseguita = ListaUltimaOperazioneEseguita.FirstOrDefault(x => x.Model?.Id == Rilievo.IdUltimaOperazioneEseguita);
+            Lista.Riga<_jalroVo.UltimaOperazioneEseguita> numUltimaOperazioneEseguita = ListaUltimaOperazioneEseguita.FirstOrDefault(x => x.Model?.Id == Rilievo.IdUltimaOperazioneEseguita);
             DDlUltimaOperazioneEseguita.SelectedItem = numUltimaOperazioneEseguita;
 
-            Lista.Riga<_jalroVo.DataBase.SpeciePresenti> numSpeciePresenti = ListaSpeciePresenti.FirstOrDefault(x => x.Model?.Id == Rilievo.IdSpeciePresenti);
+            Lista.Riga<_jalroVo.SpeciePresenti> numSpeciePresenti = ListaSpeciePresenti.FirstOrDefault(x => x.Model?.Id == Rilievo.IdSpeciePresenti);
             DDlSpeciePresenti.SelectedItem = numSpeciePresenti;
 
-            Lista.Riga<_jalroVo.DataBase.DiversitaDiSpecie> numDiversitaSpecie = ListaDiversitaDiSpecie.FirstOrDefault(x => x.Model?.Id == Rilievo.IdDiversitaDiSpecie);
+            Lista.Riga<_jalroVo.DiversitaDiSpecie> numDiversitaSpecie = ListaDiversitaDiSpecie.FirstOrDefault(x => x.Model?.Id == Rilievo.IdDiversitaDiSpecie);
             DDlDiversitaDiSpecie.SelectedItem = numDiversitaSpecie;
 
-            Lista.Riga<_jalroVo.DataBase.ZollositaPercentuale> numZollositaSuperficiale = ListaZollositaSuperficiale.FirstOrDefault(x => x.Model?.Id == Rilievo.IdZollositaPercentuale);
+            Lista.Riga<_jalroVo.ZollositaPercentuale> numZollositaSuperficiale = ListaZollositaSuperficiale.FirstOrDefault(x => x.Model?.Id == Rilievo.IdZollositaPercentuale);
             DDlZollositaSuperficiale.SelectedItem = numZollositaSuperficiale;
 
-            Lista.Riga<_jalroVo.DataBase.EfficaciaDellaLavorazione> numEfficaciaLavorazione = ListaEfficaciaDellaLavorazione.FirstOrDefault(x => x.Model?.Id == Rilievo.IdEfficaciaDellaLavorazione);
+            Lista.Riga<_jalroVo.EfficaciaDellaLavorazione> numEfficaciaLavorazione = ListaEfficaciaDellaLavorazione.FirstOrDefault(x => x.Model?.Id == Rilievo.IdEfficaciaDellaLavorazione);
             DDlEfficaciaDellaLavorazione.SelectedItem = numEfficaciaLavorazione;
 
-            Lista.Riga<_jalroVo.DataBase.StrutturaSuolo> numStrutturaSuolo = ListaStrutturaSuolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdStrutturaSuolo);
+            Lista.Riga<_jalroVo.StrutturaSuolo> numStrutturaSuolo = ListaStrutturaSuolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdStrutturaSuolo);
             DDlStrutturaSuolo.SelectedItem = numStrutturaSuolo;
 
-            Lista.Riga<_jalroVo.DataBase.ColoreSuolo> numColoreSuolo = ListaColoreSuolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdColoreSuolo);
+            Lista.Riga<_jalroVo.ColoreSuolo> numColoreSuolo = ListaColoreSuolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdColoreSuolo);
             DDlColoreSuolo.SelectedItem = numColoreSuolo;
 
-            Lista.Riga<_jalroVo.DataBase.PietrositaSuolo> numPietrositaSuolo = ListaPietrositaSuolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdPietrositaSuolo);
+            Lista.Riga<_jalroVo.PietrositaSuolo> numPietrositaSuolo = ListaPietrositaSuolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdPietrositaSuolo);
             DDlPietrositaSuolo.SelectedItem = numPietrositaSuolo;
 
-            Lista.Riga<_jalroVo.DataBase.RistagnoIdricoSuolo> numRistagnoIdricoSuolo = ListaRistagnoIdricoSuolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdRistagnoIdricoSuolo);
+            Lista.Riga<_jalroVo.RistagnoIdricoSuolo> numRistagnoIdricoSuolo = ListaRistagnoIdricoSuolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdRistagnoIdricoSuolo);
             DDlRistagnoIdricoSuolo.SelectedItem = numRistagnoIdricoSuolo;
 
-            Lista.Riga<_jalroVo.DataBase.TessituraSuolo> numTessituraSuolo = ListaTessituraSuolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdTessituraSuolo);
+            Lista.Riga<_jalroVo.TessituraSuolo> numTessituraSuolo = ListaTessituraSuolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdTessituraSuolo);
             DDlTessituraSuolo.SelectedItem = numTessituraSuolo;
 
-            Lista.Riga<_jalroVo.DataBase.ProfonditaSuolo> numProfonditaSuolo = ListaProfonditaSuolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdProfonditaSuolo);
+            Lista.Riga<_jalroVo.ProfonditaSuolo> numProfonditaSuolo = ListaProfonditaSuolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdProfonditaSuolo);
             DDlProfonditaSuolo.SelectedItem = numProfonditaSuolo;
 
-            Lista.Riga<_jalroVo.DataBase.FertilitaComplessivaSuolo> numFertilitaComplessivaSuolo = ListaFertilitaComplessivaSuolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdFertilitaComplessivaSuolo);
+            Lista.Riga<_jalroVo.FertilitaComplessivaSuolo> numFertilitaComplessivaSuolo = ListaFertilitaComplessivaSuolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdFertilitaComplessivaSuolo);
             DDlFertilitaComplessivaSuolo.SelectedItem = numFertilitaComplessivaSuolo;
 
-            Lista.Riga<_jalroVo.DataBase.BiodiversitaMicrobiomaSuolo> numBiodiversitaMicrobiomaSuolo = ListaBiodiversitaMicrobiomaSuolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdBiodiversitaMicrobiomaSuolo);
+            Lista.Riga<_jalroVo.BiodiversitaMicrobiomaSuolo> numBiodiversitaMicrobiomaSuolo = ListaBiodiversitaMicrobiomaSuolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdBiodiversitaMicrobiomaSuolo);
             DDlBiodiversitaMicrobiomaSuolo.SelectedItem = numBiodiversitaMicrobiomaSuolo;
 
-            Lista.Riga<_jalroVo.DataBase.MaturitaTecnologicaDellaBacca> numMaturitaTecnologicaDellaBacca = ListaMaturitaTecnologicaDellaBacca.FirstOrDefault(x => x.Model?.Id == Rilievo.IdMaturitaTecnologicaDellaBacca);
+            Lista.Riga<_jalroVo.MaturitaTecnologicaDellaBacca> numMaturitaTecnologicaDellaBacca = ListaMaturitaTecnologicaDellaBacca.FirstOrDefault(x => x.Model?.Id == Rilievo.IdMaturitaTecnologicaDellaBacca);
             DDlMaturitaTecnologicaDellaBacca.SelectedItem = numMaturitaTecnologicaDellaBacca;
 
-            Lista.Riga<_jalroVo.DataBase.MaturitaAromaticaDellaPolpa> numMaturitaAromaticaDellaPolpa = ListaMaturitaAromaticaDellaPolpa.FirstOrDefault(x => x.Model?.Id == Rilievo.IdMaturitaAromaticaDellaPolpa);
+            Lista.Riga<_jalroVo.MaturitaAromaticaDellaPolpa> numMaturitaAromaticaDellaPolpa = ListaMaturitaAromaticaDellaPolpa.FirstOrDefault(x => x.Model?.Id == Rilievo.IdMaturitaAromaticaDellaPolpa);
             DDlMaturitaAromaticaDellaPolpa.SelectedItem = numMaturitaAromaticaDellaPolpa;
 
-            Lista.Riga<_jalroVo.DataBase.MaturitaDellaBuccia> numMaturitaDellaBuccia = ListaMaturitaDellaBuccia.FirstOrDefault(x => x.Model?.Id == Rilievo.IdMaturitaDellaBuccia);
+            Lista.Riga<_jalroVo.MaturitaDellaBuccia> numMaturitaDellaBuccia = ListaMaturitaDellaBuccia.FirstOrDefault(x => x.Model?.Id == Rilievo.IdMaturitaDellaBuccia);
             DDlMaturitaDellaBuccia.SelectedItem = numMaturitaDellaBuccia;
 
-            Lista.Riga<_jalroVo.DataBase.MaturitaDeiVinaccioli> numMaturitaDeiVinaccioli = ListaMaturitaDeiVinaccioli.FirstOrDefault(x => x.Model?.Id == Rilievo.IdMaturitaDeiVinaccioli);
+            Lista.Riga<_jalroVo.MaturitaDeiVinaccioli> numMaturitaDeiVinaccioli = ListaMaturitaDeiVinaccioli.FirstOrDefault(x => x.Model?.Id == Rilievo.IdMaturitaDeiVinaccioli);
             DDlMaturitaDeiVinaccioli.SelectedItem = numMaturitaDeiVinaccioli;
 
-            Lista.Riga<_jalroVo.DataBase.ValutazioneStatoIdrico> numValutazioneStatoIdrico = ListaValutazioneStatoIdrico.FirstOrDefault(x => x.Model?.Id == Rilievo.IdValutazioneStatoIdrico);
+            Lista.Riga<_jalroVo.ValutazioneStatoIdrico> numValutazioneStatoIdrico = ListaValutazioneStatoIdrico.FirstOrDefault(x => x.Model?.Id == Rilievo.IdValutazioneStatoIdrico);
             DDlValutazioneStatoIdrico.SelectedItem = numValutazioneStatoIdrico;
 
-            Lista.Riga<_jalroVo.DataBase.Sensore> numSensore = ListaSensore.FirstOrDefault(x => x.Model?.Id == Rilievo.IdSensore);
+            Lista.Riga<_jalroVo.Sensore> numSensore = ListaSensore.FirstOrDefault(x => x.Model?.Id == Rilievo.IdSensore);
             DDlSensore.SelectedItem = numSensore;
 
-            Lista.Riga<_jalroVo.DataBase.TipoOrganismoUtile> numTipoOrganismoUtile = ListaTipoOrganismoUtile.FirstOrDefault(x => x.Model?.Id == Rilievo.IdTipoOrganismoUtile);
+            Lista.Riga<_jalroVo.TipoOrganismoUtile> numTipoOrganismoUtile = ListaTipoOrganismoUtile.FirstOrDefault(x => x.Model?.Id == Rilievo.IdTipoOrganismoUtile);
             DDlTipoOrganismoUtile.SelectedItem = numTipoOrganismoUtile;
 
-            Lista.Riga<_jalroVo.DataBase.OperazioneEseguita> numOperazioneEseguita = ListaOperazioneEseguita.FirstOrDefault(x => x.Model?.Id == Rilievo.IdOperazioneEseguita);
+            Lista.Riga<_jalroVo.OperazioneEseguita> numOperazioneEseguita = ListaOperazioneEseguita.FirstOrDefault(x => x.Model?.Id == Rilievo.IdOperazioneEseguita);
             DDlOperazioneEseguita.SelectedItem = numOperazioneEseguita;
 
-             Lista.Riga<_jalroVo.DataBase.TipoFeromone> numTipoFeromone = ListaTipoFeromone.FirstOrDefault(x => x.Model?.Id == Rilievo.IdTipoFeromone);
+             Lista.Riga<_jalroVo.TipoFeromone> numTipoFeromone = ListaTipoFeromone.FirstOrDefault(x => x.Model?.Id == Rilievo.IdTipoFeromone);
             DDlTipoFeromone.SelectedItem = numTipoFeromone;
 
-            Lista.Riga<_jalroVo.DataBase.MorfologiaGrappolo> numMorfologiaGrappolo = ListaMorfologiaGrappolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdMorfologiaGrappolo);
+            Lista.Riga<_jalroVo.MorfologiaGrappolo> numMorfologiaGrappolo = ListaMorfologiaGrappolo.FirstOrDefault(x => x.Model?.Id == Rilievo.IdMorfologiaGrappolo);
             DDlMorfologiaGrappolo.SelectedItem = numMorfologiaGrappolo;
 
             // This flag is assigned directly, while the later check boxes compare with == true.

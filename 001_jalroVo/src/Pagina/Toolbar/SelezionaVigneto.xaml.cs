@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace _jalroVo.Pagina.Toolbar
 {
-    [XamlFilePath("Pagina\\Toolbar\\SelezionaVigneto.xaml")]
     public partial class SelezionaVigneto : ContentPage
     {
         private Vigna Vigna;

@@ -1,5 +1,4 @@
 using _jalroVo.Custom;
-using _jalroVo.Interface;
 using _jalroVo.Lista;
 using _jalroVo.Properties;
 using Rg.Plugins.Popup.Extensions;

@@ -1,6 +1,4 @@
 using _jalroVo.Custom;
-using _jalroVo.Pagina.Gestore;
-using _jalroVo.Pagina.Login;
 using Plugin.FirebasePushNotification;
 using System;
 using System.Threading.Tasks;

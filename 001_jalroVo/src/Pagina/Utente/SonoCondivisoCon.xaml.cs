@@ -1,4 +1,3 @@
-using _jalroVo.Models;
 using _jalroVo.Lista;
 using SQLite;
 using System;
