@@ -412,6 +412,30 @@ namespace _jalroVo
 					conn.CreateTable<TipoRilievo>();
 					conn.CreateTable<CategoriaRilievo>();
 					conn.CreateTable<MalDellEsca>();
+					conn.CreateTable<Organo>();
+					conn.CreateTable<Conduzione>();
+					conn.CreateTable<Denominazione>();
+					conn.CreateTable<FormaAllevamento>();
+					conn.CreateTable<Giacitura>();
+					conn.CreateTable<Irrigazione>();
+					conn.CreateTable<MorfologiaGrappolo>();
+					conn.CreateTable<DistribuzioneVigneto>();
+					conn.CreateTable<DistribuzioneVite>();
+					conn.CreateTable<BiodiversitaMicrobiomaSuolo>();
+					conn.CreateTable<ColoreSuolo>();
+					conn.CreateTable<CoperturaVegetaleSuolo>();
+					conn.CreateTable<FertilitaComplessivaSuolo>();
+					conn.CreateTable<PietrositaSuolo>();
+					conn.CreateTable<ProfonditaSuolo>();
+					conn.CreateTable<MotivoLavorazione>();
+					conn.CreateTable<OrigineInerbimento>();
+					conn.CreateTable<DiversitaDiSpecie>();
+					conn.CreateTable<EfficaciaDellaLavorazione>();
+					conn.CreateTable<MaturitaTecnologicaDellaBacca>();
+					conn.CreateTable<MaturitaAromaticaDellaPolpa>();
+					conn.CreateTable<MaturitaDellaBuccia>();
+					conn.CreateTable<MaturitaDeiVinaccioli>();
+					conn.CreateTable<MotivoCampione>();
 				}
 			}
 			catch (Exception)

@@ -13,7 +13,11 @@ namespace _jalroVo.Custom
         public enum ColorTypeEnum
         {
             GialloVerde,
-            Grigio
+            Grigio,
+            Rosso,
+            Arancio,
+            verde,
+            grigio
         }
 
         public static readonly BindableProperty ColorTypeProperty =
@@ -72,11 +76,17 @@ namespace _jalroVo.Custom
                             1f,
                         },
                         SKShaderTileMode.Clamp);
-                }else if(this.ColorType == ColorTypeEnum.Grigio)
+                }else if(this.ColorType == ColorTypeEnum.Grigio || this.ColorType == ColorTypeEnum.grigio)
                 {
                     // Flat colour, with no shader.
                     paint.Color = Colore.GrigioScuro.ToSKColor();
                 }
+                else if (this.ColorType == ColorTypeEnum.verde)
+                    paint.Color = Colore.Verde.ToSKColor();
+                else if (this.ColorType == ColorTypeEnum.Rosso)
+                    paint.Color = Color.Red.ToSKColor();
+                else if (this.ColorType == ColorTypeEnum.Arancio)
+                    paint.Color = Color.Orange.ToSKColor();
 
                 canvas.DrawRect(rect, paint);
             }

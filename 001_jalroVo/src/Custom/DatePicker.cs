@@ -1,0 +1,6 @@
+namespace _jalroVo.Custom
+{
+    public class DatePicker : Xamarin.Forms.DatePicker
+    {
+    }
+}

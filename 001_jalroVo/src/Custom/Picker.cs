@@ -1,0 +1,6 @@
+namespace _jalroVo.Custom
+{
+    public class Picker : Xamarin.Forms.Picker
+    {
+    }
+}
