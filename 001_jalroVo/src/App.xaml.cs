@@ -43,7 +43,6 @@ namespace _jalroVo
         public static SQLiteConnection DBConnect()
         {
             var path = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-            Directory.CreateDirectory(path);
             return new SQLiteConnection(Path.Combine(path, "_4grape.db"));
         }
 

@@ -3,7 +3,6 @@ using _jalroVo.EntityExtra;
 using _jalroVo.Popup;
 using Newtonsoft.Json;
 using Plugin.ExternalMaps;
-using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

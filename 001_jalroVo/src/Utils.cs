@@ -10,7 +10,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
-using ZXing.Net.Mobile.Forms;
 
 namespace _jalroVo
 {

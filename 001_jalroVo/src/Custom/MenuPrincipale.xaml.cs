@@ -12,7 +12,6 @@ using _jalroVo.Pagina.Rilievo;
 using _jalroVo.Popup;
 
 using Rg.Plugins.Popup.Extensions;
-using Plugin.ExternalMaps;
 
 namespace _jalroVo.Custom
 {

@@ -1,4 +1,3 @@
-using GeoJSON.Net.Geometry;
 using System.Threading.Tasks;
 
 

@@ -1,6 +1,5 @@
 using _jalroVo.Custom;
 using _jalroVo.Properties;
-using Rg.Plugins.Popup.Contracts;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

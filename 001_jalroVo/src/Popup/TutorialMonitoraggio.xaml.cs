@@ -1,7 +1,5 @@
 using _jalroVo.Custom;
 using _jalroVo.Popup;
-using Rg.Plugins.Popup.Animations;
-using Rg.Plugins.Popup.Services;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

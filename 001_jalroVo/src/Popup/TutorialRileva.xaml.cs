@@ -1,6 +1,5 @@
 using _jalroVo.Custom;
 using _jalroVo.Properties;
-using Plugin.Geolocator;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

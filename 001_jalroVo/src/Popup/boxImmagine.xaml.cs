@@ -1,7 +1,6 @@
 using _jalroVo.Dependency;
 using _jalroVo.Properties;
 using Newtonsoft.Json;
-using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;

@@ -12,7 +12,7 @@ using Xamarin.Forms.Xaml;
 namespace _jalroVo.Pagina.IA
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class CatturaFoto : ContentPage
+    public partial class CatturaFoto : Xamarin.Forms.ContentPage
     {
         private String SelectedImagePath;
         private bool FirstAppearing = true;

@@ -1,5 +1,4 @@
 using System;
-using Plugin.Geolocator;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -9,7 +9,7 @@ using Xamarin.Forms.Xaml;
 namespace _jalroVo.Pagina.IA
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class SelezionaOrgano : ContentPage
+    public partial class SelezionaOrgano : Xamarin.Forms.ContentPage
 	{
 		private string ImagePath;
 		private Organo OrganoFoglia;

@@ -2,7 +2,6 @@ using _jalroVo;
 using _jalroVo.Custom;
 using _jalroVo.Pagina.Rilievo;
 using _jalroVo.Properties;
-using Plugin.ExternalMaps;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -13,7 +12,7 @@ using Xamarin.Forms.Xaml;
 namespace _jalroVo.Pagina.IMieiVigneti
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class DatiSubVigneto : ContentPage
+    public partial class DatiSubVigneto : Xamarin.Forms.ContentPage
     {
         /// <summary>
         /// Only the id is kept from the constructor. The full entity is fetched again from this id

@@ -177,7 +177,7 @@ namespace _jalroVo.Pagina.IMieiVigneti
             // for the GPS fix.
             if (Map.Pins.Count > 0)
             {
-                Bounds visible_region = Bounds.FromPositions(Map.Pins.Select(x => x.Position));
+                Bounds visible_region = Xamarin.Forms.GoogleMaps.Bounds.FromPositions(Map.Pins.Select(x => x.Position));
                 // The bounds cover every pin with 120 of padding, so pins at the edges stay
                 // visible.
                 Map.InitialCameraUpdate = CameraUpdateFactory.NewBounds(visible_region, 120);

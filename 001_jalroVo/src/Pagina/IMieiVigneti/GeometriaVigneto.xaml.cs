@@ -9,12 +9,11 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.GoogleMaps;
 using Position = Xamarin.Forms.GoogleMaps.Position;
-using Rg.Plugins.Popup.Extensions;
 
 namespace _jalroVo.Pagina.IMieiVigneti
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class GeometriaVigneto : ContentPage
+    public partial class GeometriaVigneto : Xamarin.Forms.ContentPage
     {
         private Vigneto Vigneto;
 

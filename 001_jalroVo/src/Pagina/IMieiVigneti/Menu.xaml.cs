@@ -11,7 +11,7 @@ using _jalroVo.Properties;
 namespace _jalroVo.Pagina.IMieiVigneti
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class Menu : ContentPage
+    public partial class Menu : Xamarin.Forms.ContentPage
     {
 
         private bool FirstSize = true;

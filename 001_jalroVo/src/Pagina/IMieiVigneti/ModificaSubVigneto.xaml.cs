@@ -5,14 +5,13 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace _jalroVo.Pagina.IMieiVigneti
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class ModificaSubVigneto : ContentPage
+    public partial class ModificaSubVigneto : Xamarin.Forms.ContentPage
     {
         private SubVigneto SubVigneto = null;
         private int IdVigneto;

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using _jalroVo.Lista;
 using SQLite;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -4,17 +4,11 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using _jalroVo.Custom;
 using _jalroVo.Lista;
-using Plugin.Badge.Abstractions;
-using Plugin.Media;
 using Xamarin.Essentials;
-using Plugin.ExternalMaps;
-using Xamarin.Forms.GoogleMaps;
-using Rg.Plugins.Popup.Services;
-using Rg.Plugins.Popup.Extensions;
 
 namespace _jalroVo.Pagina.Impostazioni
 {
-    public partial class ComeFunziona : ContentPage
+    public partial class ComeFunziona : Xamarin.Forms.ContentPage
     {
         /// <summary>
         /// The ListView's ItemsSource stays bound to this one instance for the page's lifetime, so

@@ -9,7 +9,7 @@ using Xamarin.Forms.Xaml;
 namespace _jalroVo.Pagina.Impostazioni
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class Sync : ContentPage
+    public partial class Sync : Xamarin.Forms.ContentPage
     {
         private bool FirstAppearing = true;
         private bool FirstSizing = true;

@@ -16,7 +16,7 @@ using Xamarin.Forms.Xaml;
 namespace _jalroVo.Pagina.Monitoraggio
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-	public partial class Mappa : ContentPage
+	public partial class Mappa : Xamarin.Forms.ContentPage
 	{
 		// filtri
 		Righe<FiltroDataItem> FiltroData;
@@ -499,7 +499,7 @@ namespace _jalroVo.Pagina.Monitoraggio
 				if (Map.Pins.Count > 0)
 				{
 					// zoom sui risultati di ricerca
-					Bounds zoom = Bounds.FromPositions(Map.Pins.Select(x => x.Position));
+					Bounds zoom = Xamarin.Forms.GoogleMaps.Bounds.FromPositions(Map.Pins.Select(x => x.Position));
 					// 120 is the padding around the pins' bounds when the camera is fitted to
 					// them.
 					await Map.AnimateCamera(CameraUpdateFactory.NewBounds(zoom, 120));

@@ -272,7 +272,7 @@ namespace _jalroVo.Pagina.Monitoraggio
 
                 if (Map.Pins.Count > 0)
                 {
-                    var bounds = Bounds.FromPositions(Map.Pins.Select(x => x.Position));
+                    var bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPositions(Map.Pins.Select(x => x.Position));
                     // The bounds are stored as the initial camera too, so a map that is not yet
                     // laid out still opens framed on the pins, with 120 units of padding around
                     // them.

@@ -1,7 +1,6 @@
 using _jalroVo.Lista;
 using _jalroVo.Popup;
 using Rg.Plugins.Popup.Extensions;
-using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -265,7 +264,7 @@ namespace _jalroVo.Pagina.Monitoraggio
                 // The 120 is the padding around the bounds.
                 if (Map.Pins.Count > 0)
                 {
-                    Bounds bounds = Bounds.FromPositions(Map.Pins.Select(x => x.Position));
+                    Bounds bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPositions(Map.Pins.Select(x => x.Position));
                     // InitialCameraUpdate is set too so that a map rendered later still opens on
                     // the pins rather than the vineyard centre.
                     Map.InitialCameraUpdate = CameraUpdateFactory.NewBounds(bounds, 120);

@@ -1,10 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Plugin.Media;
 using System.Threading.Tasks;
-using SkiaSharp.Views.Forms;
-using ZXing.Net.Mobile.Forms;
 using SkiaSharp;
 using Xamarin.Forms;
 using Xamarin.Essentials;
@@ -16,7 +13,7 @@ using Location = Xamarin.Essentials.Location;
 
 namespace _jalroVo.Pagina.Rilievo
 {
-    public partial class CalcolatriceBBCH : ContentPage
+    public partial class CalcolatriceBBCH : Xamarin.Forms.ContentPage
     {
         private _jalroVo.Rilievo Rilievo;
         List<BBCH> ListaBBCH;

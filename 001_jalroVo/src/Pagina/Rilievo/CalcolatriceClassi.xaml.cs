@@ -1,5 +1,4 @@
 using _jalroVo.Custom;
-using Plugin.Badge.Abstractions;
 using SQLite;
 using System;
 using System.Linq;
@@ -13,7 +12,7 @@ using System.Threading.Tasks;
 namespace _jalroVo.Pagina.Rilievo
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class CalcolatriceClassi : ContentPage
+    public partial class CalcolatriceClassi : Xamarin.Forms.ContentPage
     {
         _jalroVo.Rilievo Rilievo;
 

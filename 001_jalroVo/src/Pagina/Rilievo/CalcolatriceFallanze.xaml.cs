@@ -4,10 +4,7 @@ using System.Threading.Tasks;
 using System.Linq;
 using Xamarin.Forms;
 using _jalroVo.Custom;
-using Rg.Plugins.Popup.Extensions;
-using Rg.Plugins.Popup.Services;
 
-using Xamarin.Forms.GoogleMaps;
 using zxing = ZXing;
 using System.Timers;
 
@@ -18,7 +15,7 @@ using Xamarin.Essentials;
 
 namespace _jalroVo.Pagina.Rilievo
 {
-    public partial class CalcolatriceFallanze : ContentPage
+    public partial class CalcolatriceFallanze : Xamarin.Forms.ContentPage
     {
         private _jalroVo.Rilievo Rilievo;
         private List<ColoredButton> PulsantiNumeri;

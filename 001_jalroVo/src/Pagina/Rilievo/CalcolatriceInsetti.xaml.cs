@@ -4,7 +4,6 @@ using System.Linq;
 using _jalroVo;
 using _jalroVo.Custom;
 using _jalroVo.Properties;
-using Plugin.ExternalMaps.Abstractions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -12,7 +11,7 @@ using Xamarin.Forms.Xaml;
 namespace _jalroVo.Pagina.Rilievo
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class CalcolatriceInsetti : ContentPage
+    public partial class CalcolatriceInsetti : Xamarin.Forms.ContentPage
     {
         private _jalroVo.Rilievo Rilievo;
         private List<ColoredButton> PulsantiNumeri;

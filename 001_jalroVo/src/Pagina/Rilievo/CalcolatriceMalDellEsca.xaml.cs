@@ -11,7 +11,7 @@ using Xamarin.Forms.Xaml;
 namespace _jalroVo.Pagina.Rilievo
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class CalcolatriceMalDellEsca : ContentPage
+    public partial class CalcolatriceMalDellEsca : Xamarin.Forms.ContentPage
     {
         private _jalroVo.Rilievo Rilievo;
         private List<MalDellEsca> ListaMalDellEsca;

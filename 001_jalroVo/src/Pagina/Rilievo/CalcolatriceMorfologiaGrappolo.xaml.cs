@@ -10,7 +10,7 @@ using Xamarin.Forms.Xaml;
 namespace _jalroVo.Pagina.Rilievo
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class CalcolatriceMorfologiaGrappolo : ContentPage
+    public partial class CalcolatriceMorfologiaGrappolo : Xamarin.Forms.ContentPage
     {
 
 

@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using _jalroVo.Custom;
-using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace _jalroVo.Pagina.Rilievo
 {
-    public partial class CalcolatriceNumerica : ContentPage
+    public partial class CalcolatriceNumerica : Xamarin.Forms.ContentPage
     {
         _jalroVo.Rilievo Rilievo;
         private List<ColoredButton> PulsantiNumeri;

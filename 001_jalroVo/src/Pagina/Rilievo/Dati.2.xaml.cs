@@ -7,9 +7,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZXing;
 using ZXing.Mobile;
-using Plugin.Media;
-using Plugin.Media.Abstractions;
-using dotMorten.Xamarin.Forms;
 
 
 namespace _jalroVo.Pagina.Rilievo
@@ -17,6 +14,17 @@ namespace _jalroVo.Pagina.Rilievo
     public partial class Dati : ContentPage
     {
         #region FIELDS
+
+        private TipoRilievo TipoRilievo;
+        private Luogo Luogo;
+        private _jalroVo.Rilievo Rilievo;
+
+        /// <summary>
+        /// The grassed-soil fields and the tilled-soil fields, shown or hidden as a group by the
+        /// soil-management selection (VisibilitaCampiInerbito, VisibilitaCampiLavorato).
+        /// </summary>
+        private List<View> CampiInerbito;
+        private List<View> CampiLavorato;
 
         //***************************************************************************** indici
         Lista.Righe<AvversitaCarenza>               ListaAvversitaCarenze               = new Lista.Righe<AvversitaCarenza>();
@@ -111,6 +119,7 @@ namespace _jalroVo.Pagina.Rilievo
             ImpostaCampi();
             
             BtnAvanti.Click += BtnAvanti_Click;
+            BtnFoto.Click += BtnFoto_Click;
             ChkCampione.CheckedChanged += ChkCampione_CheckedChanged;
             DDlAvversitaCarenza.SelelectedItemChanged += DDlAvversitaCarenza_SelelectedItemChanged;
             DDlOrganoRilevato.SelelectedItemChanged += DDlOrganoRilevato_SelelectedItemChanged;

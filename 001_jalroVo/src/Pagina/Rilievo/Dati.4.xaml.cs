@@ -1,14 +1,10 @@
-using _jalroVo.Custom;
 using _jalroVo.Lista;
 using _jalroVo.Popup;
-using Plugin.ExternalMaps;
-using Plugin.ExternalMaps.Abstractions;
 using SQLite;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

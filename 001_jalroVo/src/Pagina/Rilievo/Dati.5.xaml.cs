@@ -1,8 +1,6 @@
 using System;
 using _jalroVo.Lista;
 using _jalroVo.Properties;
-using Newtonsoft.Json;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,12 +1,9 @@
 using System.Linq;
 
 using Xamarin.Forms;
-using Plugin.ExternalMaps;
-using ZXing.Net.Mobile.Forms;
 
 using _jalroVo.Lista;
 using System.Net.Http;
-using Newtonsoft.Json;
 
 namespace _jalroVo.Pagina.Rilievo
 {

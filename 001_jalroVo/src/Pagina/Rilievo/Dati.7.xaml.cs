@@ -1,8 +1,6 @@
-using _jalroVo.Custom;
 using _jalroVo.Lista;
 using _jalroVo.Popup;
 using _jalroVo.Properties;
-using Plugin.Badge;
 using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Linq;

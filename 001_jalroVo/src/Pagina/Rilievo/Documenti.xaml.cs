@@ -7,12 +7,11 @@ using _jalroVo.Lista;
 using _jalroVo.Pagina.IA;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace _jalroVo.Pagina.Rilievo {
-    public partial class Documenti : ContentPage {
+    public partial class Documenti : Xamarin.Forms.ContentPage {
 
         private readonly ListaDocumenti ListaDocumenti = new ListaDocumenti();
         private _jalroVo.Rilievo Rilievo;

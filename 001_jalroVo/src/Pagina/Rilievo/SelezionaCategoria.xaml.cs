@@ -14,7 +14,7 @@ using _jalroVo.Pagina.IA;
 namespace _jalroVo.Pagina.Rilievo
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class SelezionaCategoria : ContentPage
+    public partial class SelezionaCategoria : Xamarin.Forms.ContentPage
     {
         private bool FirstAppearing = true;
 

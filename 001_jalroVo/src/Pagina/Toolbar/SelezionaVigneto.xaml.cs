@@ -10,7 +10,7 @@ using Xamarin.Forms.Xaml;
 
 namespace _jalroVo.Pagina.Toolbar
 {
-    public partial class SelezionaVigneto : ContentPage
+    public partial class SelezionaVigneto : Xamarin.Forms.ContentPage
     {
         private Vigna Vigna;
         private Ente Ente;

@@ -1,20 +1,18 @@
 using _jalroVo.Custom;
 using _jalroVo.Lista;
 using _jalroVo.Properties;
-using Rg.Plugins.Popup.Extensions;
 using SQLite;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace _jalroVo.Pagina.Utente
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class CondividiRilieviCon : ContentPage
+    public partial class CondividiRilieviCon : Xamarin.Forms.ContentPage
     {
         private Lista.Righe<Ente> ListaEnti = new Righe<Ente>();
         bool FirstSize = true;

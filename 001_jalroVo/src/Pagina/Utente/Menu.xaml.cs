@@ -1,5 +1,4 @@
 using _jalroVo.Custom;
-using Plugin.FirebasePushNotification;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -11,7 +10,7 @@ using Xamarin.Forms.Xaml;
 namespace _jalroVo.Pagina.Utente
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class Menu : ContentPage
+    public partial class Menu : Xamarin.Forms.ContentPage
     {
         bool FirstSize = true;
 

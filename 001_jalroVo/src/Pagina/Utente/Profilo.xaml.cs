@@ -9,12 +9,11 @@ using Xamarin.Forms.Xaml;
 using _jalroVo.Custom;
 using _jalroVo.Lista;
 using _jalroVo.Properties;
-using ZXing.Net.Mobile.Forms;
 
 namespace _jalroVo.Pagina.Utente
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class Profilo : ContentPage
+    public partial class Profilo : Xamarin.Forms.ContentPage
     {
         bool FirstAppearence = true;
 

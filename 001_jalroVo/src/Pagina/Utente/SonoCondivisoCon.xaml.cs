@@ -11,7 +11,7 @@ using _jalroVo.Custom;
 namespace _jalroVo.Pagina.Utente
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class SonoCondivisoCon : ContentPage
+    public partial class SonoCondivisoCon : Xamarin.Forms.ContentPage
     {
         #region ListaCondivisione
         ListaCondivisione ListaCondivisione = new ListaCondivisione();
