@@ -1,0 +1,64 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace jalroVo.Tests
+{
+    /// <summary>
+    /// What every app test stands on: the server stand-in on a free loopback port, the app pointed
+    /// at it, and a fresh HOME so the SQLite file and the documents start empty.
+    /// </summary>
+    public sealed class AppHost : IDisposable
+    {
+        readonly Process Server;
+        public string Address { get; }
+
+        public AppHost()
+        {
+            var home = Path.Combine(Path.GetTempPath(), "jalroVo-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", home);
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Address = $"http://127.0.0.1:{port}/";
+
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "jalroVo.sln")))
+                root = Path.GetDirectoryName(root.TrimEnd('/'));
+            var configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd('/')).Parent.Name;
+            var dll = Path.Combine(root, "stubs", "Server", "bin", configuration, "net10.0", "Server.dll");
+            Server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {Address}")
+            {
+                WorkingDirectory = Path.GetDirectoryName(dll),
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            });
+            string line;
+            while ((line = Server.StandardOutput.ReadLine()) != null && !line.Contains("Now listening"))
+            {
+            }
+            System.Threading.Tasks.Task.Run(() => Server.StandardOutput.ReadToEnd());
+            System.Threading.Tasks.Task.Run(() => Server.StandardError.ReadToEnd());
+
+            Environment.SetEnvironmentVariable("JALROVO_API", Address);
+            _jalroVo.WebApi.API_ADDRESS = Address;
+        }
+
+        public void Dispose()
+        {
+            Server.Kill(true);
+            Server.Dispose();
+        }
+    }
+
+    [CollectionDefinition("app")]
+    public class AppCollection : ICollectionFixture<AppHost>
+    {
+    }
+}
