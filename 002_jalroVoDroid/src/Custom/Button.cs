@@ -4,19 +4,17 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using AndroidX.AppCompat.Widget;
 using Android.Widget;
-using Android.Graphics;
 using Android.Util;
-using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
-using Android.Text;
 using Android.Content.Res;
 using Xamarin.Forms.Platform.Android.AppCompat;
 using Xamarin.Forms.Platform.Android;
-using Color = Android.Graphics.Color;
 using Button = Xamarin.Forms.Button;
 using TextAlignment = Xamarin.Forms.TextAlignment;
+
+[assembly: ExportRenderer(typeof(_jalroVo.Custom.Button), typeof(_jalroVo.Droid.Custom.ButtonRenderer))]
 
 namespace _jalroVo.Droid.Custom
 {
@@ -59,7 +57,7 @@ namespace _jalroVo.Droid.Custom
 
             // Only the two alignment properties are reapplied here; every other property is left
             // to the base renderer.
-            if (e.PropertyName == Xamarin.Forms.Button.HorizontalTextAlignmentProperty.PropertyName)
+            if (e.PropertyName == _jalroVo.Custom.Button.HorizontalTextAlignmentProperty.PropertyName)
                 SetHorizontalTextAlignment();
             else if (e.PropertyName == _jalroVo.Custom.Button.ImageAlignmentProperty.PropertyName)
                 SetImageAlignment();

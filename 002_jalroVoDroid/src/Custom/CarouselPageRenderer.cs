@@ -1,6 +1,8 @@
 using Android.Content;
 using Xamarin.Forms.Platform.Android.AppCompat;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(_jalroVo.Custom.CarouselPage), typeof(_jalroVo.Droid.Custom.CarouselPageRenderer))]
+
 namespace _jalroVo.Droid.Custom
 {
 	public class CarouselPageRenderer : Xamarin.Forms.Platform.Android.AppCompat.CarouselPageRenderer

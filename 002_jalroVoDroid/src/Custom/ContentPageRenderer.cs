@@ -3,6 +3,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using _jalroVo.Custom;
 
+[assembly: ExportRenderer(typeof(_jalroVo.Custom.ContentPage), typeof(_jalroVo.Droid.Custom.ContentPageRenderer))]
+
 namespace _jalroVo.Droid.Custom
 {
 	public class ContentPageRenderer : Xamarin.Forms.Platform.Android.PageRenderer

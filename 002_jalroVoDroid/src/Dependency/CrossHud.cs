@@ -3,6 +3,8 @@ using AndroidHUD;
 using System;
 using _jalroVo.Dependency;
 
+[assembly: Xamarin.Forms.Dependency(typeof(_jalroVo.Droid.Dependency.CrossHud))]
+
 namespace _jalroVo.Droid.Dependency
 {
 	public class CrossHud : ICrossHud

@@ -1,6 +1,8 @@
 using Android.Locations;
 using _jalroVo.Dependency;
 
+[assembly: Xamarin.Forms.Dependency(typeof(_jalroVo.Droid.Dependency.Geolocation))]
+
 namespace _jalroVo.Droid.Dependency
 {
     public class Geolocation : IGeolocation

@@ -7,11 +7,10 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Net;
 using Android.OS;
-using Android.Text;
-using Java.Net;
-using Java.Util;
 using Plugin.CurrentActivity;
 using Xamarin.Essentials;
+
+[assembly: Xamarin.Forms.Dependency(typeof(_jalroVo.Droid.Dependency.Platform))]
 
 namespace _jalroVo.Droid.Dependency
 {

@@ -1,0 +1,122 @@
+// Stands in for Android's main Looper (Android.OS.Looper with its Handler): the one UI thread of the app.
+// Callbacks run in order on that thread; it is also the SynchronizationContext there, so `await`
+// continuations come back to it, and it counts the async void methods in flight so a driver can wait
+// until the app is idle.
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+
+namespace Android.OS
+{
+    public sealed class Looper : SynchronizationContext
+    {
+        public static Looper MainLooper { get; } = new Looper();
+
+        readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        readonly object gate = new object();
+        int pending;      // callbacks queued or running
+        int operations;   // async void methods started on this thread and not finished
+
+        public Thread Thread { get; }
+
+        /// <summary>Exceptions that escaped a callback (on a phone: the app crashed).</summary>
+        public ConcurrentQueue<Exception> Crashes { get; } = new ConcurrentQueue<Exception>();
+
+        /// <summary>Set by the host: true while the app waits for the user (an alert is open), which counts as idle.</summary>
+        public Func<bool> WaitingForUser { get; set; } = () => false;
+
+        Looper()
+        {
+            Thread = new Thread(Loop) { IsBackground = true, Name = "main" };
+            Thread.Start();
+        }
+
+        public static Looper MyLooper() => Thread.CurrentThread == MainLooper.Thread ? MainLooper : null;
+
+        public bool IsCurrentThread => Thread.CurrentThread == Thread;
+
+        void Loop()
+        {
+            SetSynchronizationContext(this);
+            foreach (var action in queue.GetConsumingEnumerable())
+            {
+                try { action(); }
+                catch (Exception e)
+                {
+                    Crashes.Enqueue(e);
+                    Console.Error.WriteLine("main looper: " + e);
+                }
+                lock (gate) { pending--; Monitor.PulseAll(gate); }
+            }
+        }
+
+        public void Post(Action action)
+        {
+            lock (gate) pending++;
+            queue.Add(action);
+        }
+
+        public void PostDelayed(Action action, TimeSpan delay)
+        {
+            Timer timer = null;
+            timer = new Timer(_ => { timer.Dispose(); Post(action); }, null, delay, Timeout.InfiniteTimeSpan);
+        }
+
+        public override void Post(SendOrPostCallback d, object state) => Post(() => d(state));
+
+        public override void Send(SendOrPostCallback d, object state) => Run(() => d(state));
+
+        public override SynchronizationContext CreateCopy() => this;
+
+        public override void OperationStarted() { lock (gate) operations++; }
+
+        public override void OperationCompleted() { lock (gate) { operations--; Monitor.PulseAll(gate); } }
+
+        /// <summary>Runs the action on this thread and waits for it; its exception is rethrown to the caller.</summary>
+        public void Run(Action action)
+        {
+            if (IsCurrentThread) { action(); return; }
+            Exception error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                Post(() => { try { action(); } catch (Exception e) { error = e; } finally { done.Set(); } });
+                done.Wait();
+            }
+            if (error != null)
+                throw new AggregateException(error);
+        }
+
+        /// <summary>No callback queued or running, and no async void method in flight unless the app waits for the user.</summary>
+        public bool IsIdle
+        {
+            get { lock (gate) return pending == 0 && (operations == 0 || WaitingForUser()); }
+        }
+
+        /// <summary>Waits until IsIdle; false when the timeout passed first.</summary>
+        public bool WaitIdle(TimeSpan timeout)
+        {
+            if (IsCurrentThread)
+                throw new InvalidOperationException("WaitIdle on the main thread would never return.");
+            var end = DateTime.UtcNow + timeout;
+            lock (gate)
+            {
+                while (!(pending == 0 && (operations == 0 || WaitingForUser())))
+                {
+                    var left = end - DateTime.UtcNow;
+                    if (left <= TimeSpan.Zero)
+                        return false;
+                    // WaitingForUser changes without a pulse, so look again now and then.
+                    Monitor.Wait(gate, left < TimeSpan.FromMilliseconds(20) ? left : TimeSpan.FromMilliseconds(20));
+                }
+                return true;
+            }
+        }
+
+        /// <summary>Runs the action on this thread, then waits until the app is idle.</summary>
+        public bool RunAndWaitIdle(Action action, TimeSpan timeout)
+        {
+            Run(action);
+            return WaitIdle(timeout);
+        }
+    }
+}
