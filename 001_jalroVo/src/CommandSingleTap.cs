@@ -8,35 +8,11 @@ namespace _jalroVo
     /// <summary>
     /// Command behind OnTap: while the action of a tap runs, further taps on the view are ignored.
     /// </summary>
-    public class CommandSingleTap : ICommand
+    public class CommandSingleTap : CommandSingleTapWithParam
     {
-        readonly View View;
-        readonly Func<Task> Action;
-        bool InEsecuzione;
-
         public CommandSingleTap(View view, Func<Task> action)
+            : base(view, _ => action(), null)
         {
-            View = view;
-            Action = action;
-        }
-
-        public event EventHandler CanExecuteChanged;
-
-        public bool CanExecute(object parameter) => !InEsecuzione;
-
-        public async void Execute(object parameter)
-        {
-            if (!CanExecute(parameter))
-                return;
-            InEsecuzione = true;
-            try
-            {
-                await Action();
-            }
-            finally
-            {
-                InEsecuzione = false;
-            }
         }
     }
 
