@@ -50,6 +50,28 @@ namespace jalroVo.Tests
             _jalroVo.WebApi.API_ADDRESS = Address;
         }
 
+        /// <summary>
+        /// Starts the app on the phone with nobody signed in: it opens on Login.
+        /// </summary>
+        public static void StartSignedOut()
+        {
+            _jalroVo.Common.CheckDatabase();
+            using (var conn = _jalroVo.App.DBConnect())
+                conn.DeleteAll<_jalroVo.User>();
+            JalroVoDevice.Phone.Launch();
+        }
+
+        /// <summary>
+        /// Signs in on the Login page as a user would and waits for Home.
+        /// </summary>
+        public static void StartSignedIn(string email = "demo@vineyard.local", string password = "demo123")
+        {
+            StartSignedOut();
+            JalroVoDevice.Phone.Type("TxtEmail", email);
+            JalroVoDevice.Phone.Type("TxtPassword", password);
+            JalroVoDevice.Phone.Tap("BtnLogin");
+        }
+
         public void Dispose()
         {
             Server.Kill(true);
