@@ -199,6 +199,9 @@ namespace Xamarin.Forms.Platform.Android
             {
                 if (app != Application || e.PropertyName != nameof(Xamarin.Forms.Application.MainPage))
                     return;
+                // Android's platform starts a new navigation model for a new main page: the modal pages go with the old one.
+                while (app.MainPage != null && app.MainPage.Navigation.ModalStack.Count > 0)
+                    app.MainPage.Navigation.PopModalAsync(false);
                 if (app.MainPage != null)
                     Attach(app.MainPage);
                 QueueRefresh();
@@ -404,18 +407,26 @@ namespace Xamarin.Forms.Platform.Android
             Task.FromResult<Stream>(store.OpenFile(path, mode, access, share));
     }
 
-    /// <summary>Animation frames: a 16 ms tick posted to the main looper while animations run.</summary>
+    /// <summary>Animation frames: a 16 ms tick posted to the main looper while animations run (the app is busy meanwhile).</summary>
     sealed class HeadlessTicker : Ticker
     {
         Timer timer;
 
-        protected override void EnableTimer() =>
+        protected override void EnableTimer()
+        {
+            if (timer != null)
+                return;
+            Looper.MainLooper.OperationStarted();
             timer = new Timer(_ => Looper.MainLooper.Post(() => SendSignals()), null, 16, 16);
+        }
 
         protected override void DisableTimer()
         {
-            timer?.Dispose();
+            if (timer == null)
+                return;
+            timer.Dispose();
             timer = null;
+            Looper.MainLooper.OperationCompleted();
         }
     }
 

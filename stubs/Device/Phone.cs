@@ -36,6 +36,30 @@ namespace JalroVoDevice
         static readonly HashSet<PendingDialog> announced = new HashSet<PendingDialog>();
         static string hudShown;
         static int crashesSeen;
+        static int requests;
+
+        /// <summary>Counts the app's HTTP requests in flight: a request the app started and did not await still keeps it busy.</summary>
+        static Phone()
+        {
+            System.Diagnostics.DiagnosticListener.AllListeners.Subscribe(new Observer<System.Diagnostics.DiagnosticListener>(listener =>
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener")
+                    listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
+                    {
+                        if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref requests);
+                        else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref requests);
+                    }), (name, request, context) => true);
+            }));
+        }
+
+        sealed class Observer<T> : IObserver<T>
+        {
+            readonly Action<T> next;
+            public Observer(Action<T> next) { this.next = next; }
+            public void OnNext(T value) => next(value);
+            public void OnError(Exception error) { }
+            public void OnCompleted() { }
+        }
 
         /// <summary>How long a command may keep the app busy.</summary>
         public static TimeSpan IdleTimeout { get; set; } = TimeSpan.FromSeconds(30);
@@ -52,7 +76,7 @@ namespace JalroVoDevice
         }
 
         /// <summary>
-        /// Waits until the app is idle (main looper empty, no async handler or awaited request in flight) and stays so
+        /// Waits until the app is idle (main looper empty, no async handler or HTTP request in flight) and stays so
         /// for a moment, so work the app hands to a pool thread and posts back is waited for too; meanwhile notes the
         /// dialogs, HUD messages and crashes that come up.
         /// </summary>
@@ -63,7 +87,7 @@ namespace JalroVoDevice
             while (true)
             {
                 Poll();
-                if (Looper.MainLooper.IsIdle && ThreadPool.PendingWorkItemCount == 0)
+                if (Looper.MainLooper.IsIdle && ThreadPool.PendingWorkItemCount == 0 && Volatile.Read(ref requests) == 0)
                 {
                     quiet ??= DateTime.UtcNow;
                     if (DateTime.UtcNow - quiet >= TimeSpan.FromMilliseconds(50))
@@ -711,6 +735,7 @@ namespace JalroVoDevice
                 case "photo": Photo(rest.Length == 0 ? null : rest); break;
                 case "scan": Scan(rest.Length == 0 ? null : rest); break;
                 case "grant": Grant(OnOff(Args(1)[0])); break;
+                case "launch": Launch(); break;
                 default: throw new PhoneException("unknown command " + command);
             }
             return "";
