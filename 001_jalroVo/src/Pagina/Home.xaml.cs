@@ -134,6 +134,7 @@ namespace _jalroVo.Pagina
                 }
                 else
                 {
+                    App.RilievoInCorso = null;
                     Common.CancellaRilievoInCorso();
                 }
             }

@@ -24,6 +24,7 @@ namespace _jalroVo.Popup
             // EVENTI DEI BOTTONI
             BtnOk.Clicked += BtnOk_Clicked;
             BtnAnnulla.Clicked += BtnAnnulla_Clicked;
+            ViewTop.OnTap(ViewTop_Tap);
         }
 
         async void BtnAnnulla_Clicked(object sender, EventArgs e)
