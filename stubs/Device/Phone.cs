@@ -36,6 +36,7 @@ namespace JalroVoDevice
         static readonly HashSet<PendingDialog> announced = new HashSet<PendingDialog>();
         static string hudShown;
         static int crashesSeen;
+        static int askedSeen;
 
         /// <summary>How long a command may keep the app busy.</summary>
         public static TimeSpan IdleTimeout { get; set; } = TimeSpan.FromSeconds(30);
@@ -97,6 +98,10 @@ namespace JalroVoDevice
             if (now != hudShown && now != null)
                 Notices.Enqueue(now);
             hudShown = now;
+
+            lock (Xamarin.Essentials.DeviceState.Asked)
+                for (; askedSeen < Xamarin.Essentials.DeviceState.Asked.Count; askedSeen++)
+                    Notices.Enqueue("asked: " + Xamarin.Essentials.DeviceState.Asked[askedSeen]);
 
             var crashes = Looper.MainLooper.Crashes.ToArray();
             for (; crashesSeen < crashes.Length; crashesSeen++)
@@ -307,6 +312,18 @@ namespace JalroVoDevice
             list.NotifyRowTapped(InRange(name, n, count), null);
         }
 
+        /// <summary>Taps the button drawn in row n of a list (a row's delete icon, say), as the touch lands on it.</summary>
+        public static void RowTap(string name, int n) => Touch(() =>
+        {
+            var list = Reach<ListView>(name);
+            var cell = list.TemplatedItems[InRange(name, n, list.ItemsSource?.Cast<object>().Count() ?? 0)] as ViewCell;
+            var button = (cell?.View == null ? null : Tree(cell.View).OfType<View>().LastOrDefault(v => (v is Button || v is ImageButton) && Blocked(v) == null))
+                as IButtonController ?? throw new PhoneException($"row {n} of {name} has no button");
+            button.SendPressed();
+            button.SendReleased();
+            button.SendClicked();
+        });
+
         static int InRange(string name, int n, int count)
         {
             if (n < 0 || n >= count)
@@ -397,6 +414,19 @@ namespace JalroVoDevice
             Android.App.DeviceState.Online = on;
             Settle();
         }
+
+        /// <summary>The network the app's HTTP goes through: while the phone is offline no request gets out.</summary>
+        sealed class Network : System.Net.IWebProxy
+        {
+            public System.Net.ICredentials Credentials { get; set; }
+            public Uri GetProxy(Uri destination) => new Uri("http://127.0.0.1:9/");
+            public bool IsBypassed(Uri host) => Xamarin.Essentials.DeviceState.Online;
+        }
+
+        static Phone() => System.Net.Http.HttpClient.DefaultProxy = new Network();
+
+        /// <summary>Whether the phone has a mail app for the app's mails to open in.</summary>
+        public static void Mail(bool on) => Xamarin.Essentials.DeviceState.MailApp = on;
 
         public static void Gps(double latitude, double longitude, double accuracy)
         {
@@ -570,7 +600,7 @@ namespace JalroVoDevice
             else
             {
                 var value = Get("Text") as string;
-                if (value == null)
+                if (value == null && element.GetType().GetProperty("Text") == null)
                     value = string.Join(" ", Tree(element).OfType<Label>().Where(l => Blocked(l) == null).Select(LabelText).Where(t => !string.IsNullOrEmpty(t)));
                 parts.Add(Quote(value));
             }
@@ -699,6 +729,7 @@ namespace JalroVoDevice
                     break;
                 case "pick": a = Args(2); Pick(a[0], Int(a[1])); break;
                 case "row": a = Args(2); Row(a[0], Int(a[1])); break;
+                case "rowtap": a = Args(2); RowTap(a[0], Int(a[1])); break;
                 case "check": Check(Args(1)[0]); break;
                 case "answer": Answer(rest); break;
                 case "back": Back(); break;
@@ -711,6 +742,7 @@ namespace JalroVoDevice
                 case "photo": Photo(rest.Length == 0 ? null : rest); break;
                 case "scan": Scan(rest.Length == 0 ? null : rest); break;
                 case "grant": Grant(OnOff(Args(1)[0])); break;
+                case "mail": Mail(OnOff(Args(1)[0])); break;
                 default: throw new PhoneException("unknown command " + command);
             }
             return "";

@@ -15,6 +15,9 @@ namespace Xamarin.Essentials
         // Whether the user grants the permissions the app asks for.
         public static bool PermissionsGranted { get; set; } = true;
 
+        // Whether a mail app is installed; without one, composing a mail fails.
+        public static bool MailApp { get; set; } = true;
+
         // The manifest's versionName, set by the Android stand-in.
         public static string AppVersion { get; set; } = "1.0";
 

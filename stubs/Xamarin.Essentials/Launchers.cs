@@ -52,6 +52,8 @@ namespace Xamarin.Essentials
     {
         public static Task ComposeAsync(EmailMessage message)
         {
+            if (!DeviceState.MailApp)
+                throw new FeatureNotSupportedException();
             DeviceState.Ask("email to " + string.Join(",", message?.To ?? new List<string>()) + " subject " + message?.Subject + ": " + message?.Body);
             return Task.CompletedTask;
         }
