@@ -289,6 +289,16 @@ app.MapPost("/api/utente/confermacambiopassword", async (HttpRequest req) =>
     }
 });
 app.MapGet("/dev/outbox", () => { lock (S) return H.J(new JsonArray(S.Outbox.Select(m => (JsonNode)m.DeepClone()).ToArray())); });
+// A session that runs out: the user's tokens are dropped, so the app's next call gets a 401.
+app.MapPost("/dev/expire", (string email) =>
+{
+    lock (S)
+    {
+        var id = H.I(S.UserByEmail(email), "Id");
+        foreach (var t in S.Tokens.Where(kv => kv.Value == id).Select(kv => kv.Key).ToList()) S.Tokens.Remove(t);
+        return H.J(new JsonObject());
+    }
+});
 
 // ---- 31. photo recognition: a plain stand-in, computed from the bytes of the uploaded file ----
 app.MapPost("/api/IA/Foto", async (HttpRequest req, int? idOrgano) =>
