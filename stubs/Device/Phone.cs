@@ -41,6 +41,7 @@ namespace JalroVoDevice
         /// <summary>Counts the app's HTTP requests in flight: a request the app started and did not await still keeps it busy.</summary>
         static Phone()
         {
+            System.Net.Http.HttpClient.DefaultProxy = new Network();
             System.Diagnostics.DiagnosticListener.AllListeners.Subscribe(new Observer<System.Diagnostics.DiagnosticListener>(listener =>
             {
                 if (listener.Name == "HttpHandlerDiagnosticListener")
@@ -446,8 +447,6 @@ namespace JalroVoDevice
             public Uri GetProxy(Uri destination) => new Uri("http://127.0.0.1:9/");
             public bool IsBypassed(Uri host) => Xamarin.Essentials.DeviceState.Online;
         }
-
-        static Phone() => System.Net.Http.HttpClient.DefaultProxy = new Network();
 
         /// <summary>Whether the phone has a mail app for the app's mails to open in.</summary>
         public static void Mail(bool on) => Xamarin.Essentials.DeviceState.MailApp = on;
