@@ -304,6 +304,7 @@ namespace _jalroVo.Pagina.IMieiVigneti
             // pins are not draggable, and every edit button is disabled.
             if (IsMultipoligono)
             {
+                Map.Pins.Clear();
                 var poligoni = this.SubVigneto.Poligono.ToPoligoniMaps(this.SubVigneto);
                 foreach (var poligono in poligoni)
                 {

@@ -349,6 +349,7 @@ namespace _jalroVo.Pagina.IMieiVigneti
             // disabled.
             if (IsMultipoligono)
             {
+                Map.Pins.Clear();
                 foreach (var pol in this.Vigneto.Poligono.ToPoligoniMaps(this.Vigneto))
                 {
                     foreach (var vertice in pol.Positions)
