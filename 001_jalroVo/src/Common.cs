@@ -436,6 +436,7 @@ namespace _jalroVo
 					conn.CreateTable<MaturitaDellaBuccia>();
 					conn.CreateTable<MaturitaDeiVinaccioli>();
 					conn.CreateTable<MotivoCampione>();
+					conn.CreateTable<AvversitaCarenzaArea>();
 				}
 			}
 			catch (Exception)
