@@ -153,6 +153,7 @@ namespace JalroVoDevice
                 var scope = found;
                 found = (scope is Page ? scope.FindByName(part) as Element : null)
                     ?? Tree(scope).Skip(1).FirstOrDefault(e => e.StyleId == part)
+                    ?? Tree(scope).Skip(1).FirstOrDefault(e => string.IsNullOrEmpty(e.StyleId) && IsValueControl(e) && ShownText(e) == part)
                     ?? throw new PhoneException("no element named " + name);
             }
             return found;
@@ -469,7 +470,7 @@ namespace JalroVoDevice
                     ShowMap(text, map, depth);
                 else if (IsValueControl(child))
                 {
-                    if (named)
+                    if (named || !string.IsNullOrEmpty(ShownText(child)))
                         Line(text, child, ControlValue(child), depth);
                 }
                 else
@@ -483,7 +484,7 @@ namespace JalroVoDevice
 
         static void Line(StringBuilder text, Element element, string value, int depth)
         {
-            text.Append(' ', 2 * depth).Append(element.StyleId).Append(" (").Append(element.GetType().Name).Append(')');
+            text.Append(' ', 2 * depth).Append(Name(element)).Append(" (").Append(element.GetType().Name).Append(')');
             if (!string.IsNullOrEmpty(value))
                 text.Append(": ").Append(value);
             if (element is VisualElement v)
@@ -495,6 +496,9 @@ namespace JalroVoDevice
             }
             text.Append('\n');
         }
+
+        // An unnamed control made in code (a calculator's keys) is shown as "-" and reached by its text.
+        static string ShownText(Element element) => element.GetType().GetProperty("Text")?.GetValue(element) as string;
 
         static string Name(Element element) => string.IsNullOrEmpty(element.StyleId) ? "-" : element.StyleId;
 
@@ -570,7 +574,7 @@ namespace JalroVoDevice
             else
             {
                 var value = Get("Text") as string;
-                if (value == null)
+                if (value == null && !(Get("Title") is string shown && shown.Length > 0))
                     value = string.Join(" ", Tree(element).OfType<Label>().Where(l => Blocked(l) == null).Select(LabelText).Where(t => !string.IsNullOrEmpty(t)));
                 parts.Add(Quote(value));
             }
