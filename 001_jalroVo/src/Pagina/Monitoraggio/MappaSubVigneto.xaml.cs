@@ -380,9 +380,9 @@ namespace _jalroVo.Pagina.Monitoraggio
 
         private async void Pagina_CategoriaRilievoSelezionata(object sender, CategoriaRilievo e)
         {
-            // The stack is unwound until a Mappa page is on top, removing the selection pages
+            // The stack is unwound until this page is on top, removing the selection pages
             // before the reload.
-            await Utils.PopUntil(Navigation, typeof(Mappa));
+            await Utils.PopUntil(Navigation, typeof(MappaSubVigneto));
 
             // The category and type filters are mutually exclusive: choosing a category clears the
             // type, and choosing a type clears the category.
@@ -393,7 +393,7 @@ namespace _jalroVo.Pagina.Monitoraggio
 
         private async void Pagina_TipoRilievoSelezionato(object sender, TipoRilievo e)
         {
-            await Utils.PopUntil(Navigation, typeof(Mappa));
+            await Utils.PopUntil(Navigation, typeof(MappaSubVigneto));
 
             FiltriMonitoraggio.IdCategoriaRilievo = null;
             FiltriMonitoraggio.IdTipoRilievo = e.Id;
@@ -409,7 +409,7 @@ namespace _jalroVo.Pagina.Monitoraggio
 
         private async void Pagina_EnteGruppoSelezionato(object sender, ItemEnteGruppo e)
         {
-            await Utils.PopUntil(Navigation, typeof(Mappa));
+            await Utils.PopUntil(Navigation, typeof(MappaSubVigneto));
 
             // Group and organisation are both overwritten from the chosen item, so whichever side
             // the item lacks becomes an empty filter.

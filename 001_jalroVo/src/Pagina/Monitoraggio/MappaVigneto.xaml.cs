@@ -367,7 +367,7 @@ namespace _jalroVo.Pagina.Monitoraggio
         }
         private async void Pagina_CategoriaRilievoSelezionata(object sender, CategoriaRilievo e)
         {
-            await Utils.PopUntil(Navigation, typeof(Mappa));
+            await Utils.PopUntil(Navigation, typeof(MappaVigneto));
             // A category and a type are exclusive: choosing a category clears the type, and
             // choosing a type clears the category below.
             FiltriMonitoraggio.IdCategoriaRilievo = e?.Id;
@@ -376,7 +376,7 @@ namespace _jalroVo.Pagina.Monitoraggio
         }
         private async void Pagina_TipoRilievoSelezionato(object sender, TipoRilievo e)
         {
-            await Utils.PopUntil(Navigation, typeof(Mappa));
+            await Utils.PopUntil(Navigation, typeof(MappaVigneto));
             FiltriMonitoraggio.IdCategoriaRilievo = null;
             FiltriMonitoraggio.IdTipoRilievo = e.Id;
             await RicaricaDati();
@@ -393,7 +393,7 @@ namespace _jalroVo.Pagina.Monitoraggio
         {
             // Group and entity are copied together, so a choice that sets only one of them clears
             // the other.
-            await Utils.PopUntil(Navigation, typeof(Mappa));
+            await Utils.PopUntil(Navigation, typeof(MappaVigneto));
             FiltriMonitoraggio.IdGruppo = e.Gruppo?.Id;
             FiltriMonitoraggio.IdEnte = e.Ente?.Id;
             await RicaricaDati();
