@@ -528,7 +528,8 @@ namespace JalroVoDevice
                 }
                 else
                 {
-                    if (named)
+                    // An unnamed label made in code (a statistics grid's cells) is shown by its text.
+                    if (named || child is Label label && !string.IsNullOrEmpty(LabelText(label)))
                         Line(text, child, Value(child), depth);
                     ShowChildren(text, child, named ? depth + 1 : depth);
                 }
