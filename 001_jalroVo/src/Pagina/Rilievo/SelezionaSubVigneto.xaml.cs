@@ -17,7 +17,7 @@ namespace _jalroVo.Pagina.Rilievo
         ListaSubVigneti ListaSubVigneti = new ListaSubVigneti();
 
         /// <summary>
-        /// The survey may be null; it is stored but not used by this page's shown code.
+        /// The survey may be null; when given, the pick leads to its data instead of the category.
         /// </summary>
         public SelezionaSubVigneto(Vigneto vigneto , _jalroVo.Rilievo rilievo = null)
         {
@@ -68,7 +68,7 @@ namespace _jalroVo.Pagina.Rilievo
             // location.
             App.Luogo.Vitigno = null;
 
-            SelezionaCategoria Pagina_SelezionaCategoria = new SelezionaCategoria();
+            Page Pagina_SelezionaCategoria = Rilievo == null ? (Page)new SelezionaCategoria() : new Dati(Rilievo, App.Luogo);
             await Navigation.PushAsync(Pagina_SelezionaCategoria);
         }
 

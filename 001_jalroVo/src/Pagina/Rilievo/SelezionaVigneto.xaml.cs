@@ -54,7 +54,8 @@ namespace _jalroVo.Pagina.Rilievo
             App.Luogo.SubVigneto = null;
             App.Luogo.Vitigno = null;
 
-            // Vineyards without sub-plots go straight to choosing a survey category.
+            // Vineyards without sub-plots go straight to choosing a survey category, or to the data
+            // of the survey this page was handed.
             if(model.NumeroSubVigneti() > 0)
             {
                 var subPage = new SelezionaSubVigneto(model, Rilievo);
@@ -62,7 +63,7 @@ namespace _jalroVo.Pagina.Rilievo
             }
             else
             {
-                var page = new SelezionaCategoria();
+                var page = Rilievo == null ? (Page)new SelezionaCategoria() : new Dati(Rilievo, App.Luogo);
                 await Navigation.PushAsync(page);
             }
         }
