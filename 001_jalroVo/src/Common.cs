@@ -188,9 +188,12 @@ namespace _jalroVo
 				}
 
 				conn.InsertAll(rilievo.Collezione, true);
-				conn.InsertAll(rilievo.Documenti, true);
+				// The documents were stored as they were added (Rilievo.AddDocumento), so their rows
+				// are replaced rather than inserted a second time.
+				conn.InsertAll(rilievo.Documenti, "OR REPLACE", true);
 
-				if (!string.IsNullOrWhiteSpace(rilievo.CodTrappolaStrumento))
+				// A spot survey has no vineyard to keep its trap on.
+				if (!string.IsNullOrWhiteSpace(rilievo.CodTrappolaStrumento) && rilievo.IdVigneto != null)
 				{
 					// A trap is added only when no trap with this code exists on this vineyard.
 					// The lookup uses the untrimmed code but the code is stored trimmed.
