@@ -115,9 +115,10 @@ namespace _jalroVo.Pagina
                         {
                             errors = true;
                         }
-                        // Reload after each upload so the row shows the survey's updated state
-                        // while the loop is still running.
-                        ListaRilievi.Reload();
+                        // Reload from the database after each upload so the row shows the survey's
+                        // updated state while the loop is still running, and a survey sent whole
+                        // (no photos) and deleted leaves the list.
+                        LoadRilieviDaCaricare();
                     }
                 }
 
