@@ -68,6 +68,11 @@ namespace _jalroVo.Pagina.Rilievo
             // location.
             App.Luogo.Vitigno = null;
 
+            if (Rilievo != null)
+            {
+                await Navigation.PushAsync(new Dati(Rilievo, App.Luogo));
+                return;
+            }
             SelezionaCategoria Pagina_SelezionaCategoria = new SelezionaCategoria();
             await Navigation.PushAsync(Pagina_SelezionaCategoria);
         }

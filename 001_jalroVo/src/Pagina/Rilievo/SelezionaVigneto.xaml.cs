@@ -60,6 +60,8 @@ namespace _jalroVo.Pagina.Rilievo
                 var subPage = new SelezionaSubVigneto(model, Rilievo);
                 await Navigation.PushAsync(subPage);
             }
+            else if (Rilievo != null)
+                await Navigation.PushAsync(new Dati(Rilievo, App.Luogo));
             else
             {
                 var page = new SelezionaCategoria();
