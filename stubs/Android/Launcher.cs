@@ -30,8 +30,13 @@ namespace Android.App
 
         public static int HeightPixels { get; set; } = 1920;
 
-        /// <summary>The folder that stands for the phone's shared storage (sdcard).</summary>
-        public static string StorageRoot { get; set; } = Path.Combine(Path.GetTempPath(), "android-sdcard");
+        /// <summary>The folder that stands for the phone's shared storage (sdcard): by default beside the app's data in $HOME, so a fresh HOME is a fresh phone.</summary>
+        public static string StorageRoot
+        {
+            get => storageRoot ?? Path.Combine(System.Environment.GetEnvironmentVariable("HOME") ?? Path.GetTempPath(), "sdcard");
+            set => storageRoot = value;
+        }
+        static string storageRoot;
 
         public static ConcurrentQueue<Intent> Broadcasts { get; } = new ConcurrentQueue<Intent>();
 
@@ -128,6 +133,7 @@ namespace Android.App
         public static Activity Start(Assembly app, Bundle extras = null, TimeSpan? timeout = null)
         {
             var looper = Looper.MainLooper;
+            looper.NewProcess();
             looper.Run(() =>
             {
                 lock (stack) stack.Clear();

@@ -1,7 +1,8 @@
 // Stands in for Android's main Looper (Android.OS.Looper with its Handler): the one UI thread of the app.
-// Callbacks run in order on that thread; it is also the SynchronizationContext there, so `await`
+// Callbacks run in order on that thread; the app's process is the SynchronizationContext there, so `await`
 // continuations come back to it, and it counts the async void methods in flight so a driver can wait
-// until the app is idle.
+// until the app is idle. A fresh start of the app is a new process: what the old one still had running
+// or waiting is gone.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -15,7 +16,8 @@ namespace Android.OS
         readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
         readonly object gate = new object();
         int pending;      // callbacks queued or running
-        int operations;   // async void methods started on this thread and not finished
+        int operations;   // work counted by the platform itself (animation frames)
+        Process process;
 
         public Thread Thread { get; }
 
@@ -27,6 +29,7 @@ namespace Android.OS
 
         Looper()
         {
+            process = new Process(this);
             Thread = new Thread(Loop) { IsBackground = true, Name = "main" };
             Thread.Start();
         }
@@ -37,9 +40,9 @@ namespace Android.OS
 
         void Loop()
         {
-            SetSynchronizationContext(this);
             foreach (var action in queue.GetConsumingEnumerable())
             {
+                SetSynchronizationContext(process);
                 try { action(); }
                 catch (Exception e)
                 {
@@ -72,6 +75,40 @@ namespace Android.OS
 
         public override void OperationCompleted() { lock (gate) { operations--; Monitor.PulseAll(gate); } }
 
+        /// <summary>
+        /// The app's process on this thread: its SynchronizationContext, counting the async void methods in flight.
+        /// Once a new process replaced it, what it still posts is dropped, as a killed process does no more.
+        /// </summary>
+        sealed class Process : SynchronizationContext
+        {
+            readonly Looper looper;
+            internal int operations;
+
+            public Process(Looper looper) { this.looper = looper; }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                if (looper.process == this)
+                    looper.Post(() => d(state));
+            }
+
+            public override void Send(SendOrPostCallback d, object state) => looper.Run(() => d(state));
+
+            public override SynchronizationContext CreateCopy() => this;
+
+            public override void OperationStarted() { lock (looper.gate) operations++; }
+
+            public override void OperationCompleted() { lock (looper.gate) { operations--; Monitor.PulseAll(looper.gate); } }
+        }
+
+        /// <summary>A fresh start of the app: a new process, without the async methods the old one left waiting.</summary>
+        public void NewProcess()
+        {
+            lock (gate) process = new Process(this);
+        }
+
+        bool Idle() => pending == 0 && (operations + process.operations == 0 || WaitingForUser());
+
         /// <summary>Runs the action on this thread and waits for it; its exception is rethrown to the caller.</summary>
         public void Run(Action action)
         {
@@ -89,7 +126,7 @@ namespace Android.OS
         /// <summary>No callback queued or running, and no async void method in flight unless the app waits for the user.</summary>
         public bool IsIdle
         {
-            get { lock (gate) return pending == 0 && (operations == 0 || WaitingForUser()); }
+            get { lock (gate) return Idle(); }
         }
 
         /// <summary>Waits until IsIdle; false when the timeout passed first.</summary>
@@ -100,7 +137,7 @@ namespace Android.OS
             var end = DateTime.UtcNow + timeout;
             lock (gate)
             {
-                while (!(pending == 0 && (operations == 0 || WaitingForUser())))
+                while (!Idle())
                 {
                     var left = end - DateTime.UtcNow;
                     if (left <= TimeSpan.Zero)

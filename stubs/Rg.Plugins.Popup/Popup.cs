@@ -1,5 +1,6 @@
 // Stands in for Rg.Plugins.Popup's Popup class: Init from the Android head, and the back key
 // forwarded by the activity (the top popup is closed unless it handles the key itself).
+// Popups live in the window of the activity that showed them: a new activity starts with none.
 using System;
 using System.Linq;
 using Rg.Plugins.Popup.Services;
@@ -13,6 +14,7 @@ namespace Rg.Plugins.Popup
         public static void Init(object context)
         {
             IsInitialized = true;
+            PopupNavigation.Instance.Clear();
         }
 
         public static bool SendBackPressed(Action backPressedHandler = null)

@@ -48,6 +48,9 @@ namespace Rg.Plugins.Popup.Services
             return Task.CompletedTask;
         }
 
+        // The window they were shown in is gone (a new activity): no events, as nothing closes them.
+        internal void Clear() => stack.Clear();
+
         // The phone's tap on the dimmed background around the top popup.
         public Task BackgroundClicked()
         {

@@ -101,7 +101,7 @@ namespace jalroVo.Tests
             try { Assert.Contains("hud error: \"Unable to write on external storage.", Run("tap BtnDownload")); }
             finally { Phone.Grant(true); }
             var file = Path.Combine(Android.App.DeviceState.StorageRoot, "Download", new Uri(((MonitoraggioRilievo)pin.Tag).Immagini[0].UrlOriginal).Segments.Last());
-            File.Delete(file);
+            Assert.False(File.Exists(file));
             Assert.Contains("hud success", Run("tap BtnDownload"));
             Assert.True(new FileInfo(file).Length > 0);
 
