@@ -1,10 +1,12 @@
 // Stands in for Android's main Looper (Android.OS.Looper with its Handler): the one UI thread of the app.
 // Callbacks run in order on that thread; the app's process is the SynchronizationContext there, so `await`
-// continuations come back to it, and it counts the async void methods in flight so a driver can wait
-// until the app is idle. A fresh start of the app is a new process: what the old one still had running
+// continuations come back to it, and it counts the async void methods in flight and the delays the app
+// waits on (Task.Delay started on this thread) so a driver can wait until the app is idle. A fresh start of the app is a new process: what the old one still had running
 // or waiting is gone.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics.Tracing;
 using System.Threading;
 
 namespace Android.OS
@@ -18,6 +20,8 @@ namespace Android.OS
         int pending;      // callbacks queued or running
         int operations;   // work counted by the platform itself (animation frames)
         Process process;
+        readonly HashSet<int> delays = new HashSet<int>();   // ids of the Task.Delay tasks started on this thread and not ended
+        readonly DelayListener delayListener;
 
         public Thread Thread { get; }
 
@@ -30,6 +34,8 @@ namespace Android.OS
         Looper()
         {
             process = new Process(this);
+            DelayListener.Looper = this;
+            delayListener = new DelayListener();
             Thread = new Thread(Loop) { IsBackground = true, Name = "main" };
             Thread.Start();
         }
@@ -104,10 +110,44 @@ namespace Android.OS
         /// <summary>A fresh start of the app: a new process, without the async methods the old one left waiting.</summary>
         public void NewProcess()
         {
-            lock (gate) process = new Process(this);
+            lock (gate)
+            {
+                process = new Process(this);
+                delays.Clear();
+            }
         }
 
-        bool Idle() => pending == 0 && (operations + process.operations == 0 || WaitingForUser());
+        /// <summary>
+        /// Hears the runtime's task causality events: a Task.Delay that begins on the main thread is pending work until it
+        /// ends (its continuation is posted here before the end is traced, so no idle moment falls between).
+        /// </summary>
+        sealed class DelayListener : EventListener
+        {
+            const int OperationBegin = 14, OperationEnd = 15;
+            const EventKeywords AsyncCausalityOperation = (EventKeywords)8;
+            internal static Looper Looper;
+
+            protected override void OnEventSourceCreated(EventSource source)
+            {
+                if (source.Name == "System.Threading.Tasks.TplEventSource")
+                    EnableEvents(source, EventLevel.Informational, AsyncCausalityOperation);
+            }
+
+            protected override void OnEventWritten(EventWrittenEventArgs e)
+            {
+                var looper = Looper;
+                if (looper == null || e.Payload == null || e.Payload.Count < 2)
+                    return;
+                if (e.EventId == OperationBegin && looper.IsCurrentThread && e.Payload[1] as string == "Task.Delay")
+                    lock (looper.gate) looper.delays.Add((int)e.Payload[0]);
+                else if (e.EventId == OperationEnd)
+                    lock (looper.gate)
+                        if (looper.delays.Remove((int)e.Payload[0]))
+                            Monitor.PulseAll(looper.gate);
+            }
+        }
+
+        bool Idle() => delays.Count == 0 && pending == 0 && (operations + process.operations == 0 || WaitingForUser());
 
         /// <summary>Runs the action on this thread and waits for it; its exception is rethrown to the caller.</summary>
         public void Run(Action action)
@@ -123,7 +163,7 @@ namespace Android.OS
                 throw new AggregateException(error);
         }
 
-        /// <summary>No callback queued or running, and no async void method in flight unless the app waits for the user.</summary>
+        /// <summary>No callback queued or running, no delay of the app's running, and no async void method in flight unless the app waits for the user.</summary>
         public bool IsIdle
         {
             get { lock (gate) return Idle(); }

@@ -236,9 +236,10 @@ namespace JalroVoDevice
         /// A tap: a Button or ImageButton clicks, any other view fires its tap recognizers (command, then Tapped).
         /// A view without any gets the tap on its topmost child that takes one, as the touch lands there.
         /// </summary>
-        public static void Tap(string name) => Touch(() =>
+        public static void Tap(string name) => Touch(() => TapOn(name, Reach<View>(name)));
+
+        static void TapOn(string name, View view)
         {
-            var view = Reach<View>(name);
             var target = Tappable(view) ? view
                 : Tree(view).Skip(1).OfType<View>().LastOrDefault(v => Tappable(v) && Blocked(v) == null)
                 ?? throw new PhoneException(name + " does not respond to taps");
@@ -251,14 +252,31 @@ namespace JalroVoDevice
             }
             foreach (var tap in target.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.NumberOfTapsRequired <= 1).ToList())
                 tap.SendTapped(target);
-        });
+        }
 
-        /// <summary>Types text into an Entry, Editor, SearchBar or suggest box (a control with one inside types there), or sets a DatePicker (yyyy-MM-dd).</summary>
+        /// <summary>
+        /// Types text into an Entry, Editor, SearchBar or suggest box (a control with one inside types there), or sets a DatePicker
+        /// (yyyy-MM-dd); a control whose date picker is hidden is tapped, and the date is set in the date dialog it opens.
+        /// </summary>
         public static void Type(string name, string text) => Touch(() =>
         {
             var view = Reach<View>(name);
-            var input = IsInput(view) ? view : Tree(view).Skip(1).OfType<View>().FirstOrDefault(v => IsInput(v) && Blocked(v) == null)
-                ?? throw new PhoneException(name + " takes no text");
+            var input = IsInput(view) ? view : Tree(view).Skip(1).OfType<View>().FirstOrDefault(v => IsInput(v) && Blocked(v) == null);
+            if (input == null && Tree(view).OfType<DatePicker>().FirstOrDefault() is DatePicker hidden)
+            {
+                var date = ParseDate(text);
+                bool opened = false;
+                EventHandler<VisualElement.FocusRequestArgs> dialog = (s, e) => opened |= e.Focus;
+                hidden.FocusChangeRequested += dialog;
+                try { TapOn(name, view); }
+                finally { hidden.FocusChangeRequested -= dialog; }
+                if (!opened)
+                    throw new PhoneException(name + " opened no date dialog");
+                hidden.Date = date;   // the dialog's OK
+                return;
+            }
+            if (input == null)
+                throw new PhoneException(name + " takes no text");
             switch (input)
             {
                 case InputView entry when entry.IsReadOnly:
@@ -267,19 +285,18 @@ namespace JalroVoDevice
                 case Editor editor: editor.Text = text; break;
                 case SearchBar search: search.Text = text; break;
                 case AutoSuggestBox box: box.SendTextTyped(text); break;
-                case DatePicker picker:
-                    if (!DateTime.TryParseExact(text, "yyyy-MM-dd", Inv, DateTimeStyles.None, out var date))
-                        throw new PhoneException("a date is typed as yyyy-MM-dd");
-                    picker.Date = date;
-                    break;
+                case DatePicker picker: picker.Date = ParseDate(text); break;
             }
         });
+
+        static DateTime ParseDate(string text) => DateTime.TryParseExact(text, "yyyy-MM-dd", Inv, DateTimeStyles.None, out var date)
+            ? date : throw new PhoneException("a date is typed as yyyy-MM-dd");
 
         static bool IsInput(View view) => view is Entry || view is Editor || view is SearchBar || view is AutoSuggestBox || view is DatePicker;
 
         /// <summary>
         /// Chooses option n: of a Picker, of a suggest box's suggestions, or else, for the app's drop-downs, taps the
-        /// control and picks row n in the list it opens.
+        /// control (its ViewTap) and picks row n in the list it opens.
         /// </summary>
         public static void Pick(string name, int n)
         {
@@ -310,8 +327,10 @@ namespace JalroVoDevice
                 });
                 return;
             }
-            var before = OnLooper(() => PopupNavigation.Instance.PopupStack.LastOrDefault());
-            Tap(name);
+            // a drop-down opens its list from its ViewTap (beside it may sit another icon, e.g. a calculator's)
+            var (before, opener) = OnLooper(() => (PopupNavigation.Instance.PopupStack.LastOrDefault(),
+                Tree(Reach<View>(name)).Skip(1).Any(e => e.StyleId == "ViewTap") ? name + ".ViewTap" : name));
+            Tap(opener);
             Touch(() =>
             {
                 var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
@@ -628,6 +647,8 @@ namespace JalroVoDevice
             else
             {
                 var value = Get("Text") as string;
+                if (string.IsNullOrEmpty(value) && Get("FormattedText") is FormattedString formatted)
+                    value = formatted.ToString();
                 if (value == null && element.GetType().GetProperty("Text") == null)
                     value = string.Join(" ", Tree(element).OfType<Label>().Where(l => Blocked(l) == null).Select(LabelText).Where(t => !string.IsNullOrEmpty(t)));
                 parts.Add(Quote(value));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using _jalroVo;
 using _jalroVo.Pagina.Rilievo;
 using _jalroVo.Properties;
@@ -77,7 +76,7 @@ namespace jalroVo.Tests
         static void Fill() => Do("pick DDlOrganoRilevato 0", "pick DDlAvversitaCarenza 0", "type TxtNrOrganiControllati 100",
             "type TxtDiffusionePerc 20", "type TxtIntensitaPerc 5", "tap BtnAvanti");
 
-        // Home → place → Peronospora → Documenti (a photo) → Note: waits for the fix (a second at least), a note, FINE.
+        // Home → place → Peronospora → Documenti (a photo) → Note: a note, FINE (the device waits for the fix's second).
         static void Survey(string note, bool photo = false)
         {
             Phone.Tap("BtnRilievo");
@@ -90,7 +89,6 @@ namespace jalroVo.Tests
                 Do("photo " + Picture(), "tap BtnPhoto");
             Phone.Tap("BtnAvanti");
             ClosePopup();
-            Thread.Sleep(1100);
             Do("type TxtNote " + note, "tap BtnFine");
         }
 
@@ -185,9 +183,9 @@ namespace jalroVo.Tests
             Assert.True(Shown("PikDataDiVendemmia") && Shown("TxtProduzioneTotaleDelVigneto"));
             Do("pick DDlBBCH 0");
             Assert.False(Shown("PikDataDiVendemmia") || Shown("TxtProduzioneTotaleDelVigneto"));
-            Do("tap BtnAvanti");
+            Do("pick DDlBBCH 1", "type PikDataDiVendemmia 2026-09-20", "tap BtnAvanti");
             Assert.IsType<Documenti>(HeadlessPlatform.TopPage);
-            Assert.Equal("12 2", $"{App.RilievoInCorso.IdBBCH} {App.RilievoInCorso.IdOrgano}");
+            Assert.Equal("89 2 2026-09-20", $"{App.RilievoInCorso.IdBBCH} {App.RilievoInCorso.IdOrgano} {App.RilievoInCorso.DataDiVendemmia:yyyy-MM-dd}");
         }
 
         [Fact]

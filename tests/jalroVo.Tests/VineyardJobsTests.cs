@@ -115,11 +115,14 @@ namespace jalroVo.Tests
             Assert.Contains("Vigna Nord|", grid);
             Assert.DoesNotContain("BtnApriIndicazioniVigneto", Phone.Show()); // no GPS, no directions
 
-            Run("tap BtnModificaVigneto", "type TxtFilari 12", "tap BtnSalva");
+            Run("tap BtnModificaVigneto", "type TxtFilari 12", "type TxtDataInizioCarico 2020-03-15", "tap BtnSalva");
             Assert.Contains(Txt.filari_n + ": 12|", Grid());
             AppHost.StartSignedIn();
             using (var db = App.DBConnect())
-                Assert.Equal(12, db.Table<Vigneto>().Single(x => x.Nome == "Vigneto Zeta J18").Filari);
+            {
+                var saved = db.Table<Vigneto>().Single(x => x.Nome == "Vigneto Zeta J18");
+                Assert.Equal((12, new DateTime(2020, 3, 15)), (saved.Filari, saved.DataInizioCarico));
+            }
         }
 
         [Fact]
