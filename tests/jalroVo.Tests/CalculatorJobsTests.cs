@@ -97,6 +97,12 @@ namespace jalroVo.Tests
                 Lbl(Stats));
             Keys("BtnFine");
             Assert.Equal("4 75 21.25", Values("TxtNrOrganiControllati", "TxtDiffusionePerc", "TxtIntensitaPerc"));
+
+            Discard();
+            OpenSurvey(8, 0); // Valutazione globale: VALUTAZIONE SINTETICA, the type's own bands
+            Opens<CalcolatriceStima>("BtnValutazioneSintetica");
+            Keys("BtnLieve", "BtnMedio", "BtnElevato");
+            Assert.Equal("Intensità %: 28.33", Lbl("LblIntensita")); // (2.5 + 17.5 + 65) / 3
         }
 
         [Fact]

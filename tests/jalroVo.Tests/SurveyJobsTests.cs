@@ -327,15 +327,21 @@ namespace jalroVo.Tests
         [Fact]
         public void SfeAndYieldFormulas()
         {
-            OpenSurvey(8, 0); // Valutazione globale: canopy height, width, spacing, gaps, training form
+            OpenSurvey(1, 5); // Superficie fogliare esposta: canopy height, width, spacing, gaps, training form
             Do("type TxtAltezzaChioma 120", "type TxtLarghezzaChioma 50", "type TxtDistanzaPianteSullaFila 80", "type TxtSpaziVuoti 0.9", "type TxtFormaAllevamento 1");
+            Assert.True(Shown("TxtSFEPerVite"));
             Assert.Equal("2.09", Value("TxtSFEPerVite")); // (120·80·2 + 50·80) / 10000 · 0.9 · 1
 
-            var r = new R { NrGemmePerVite = 12, FertilitaCaratteristica = 1.5m, PesoMedioGrappolo = 150,
-                Vigneto = new Vigneto { SuperficieCalcolataDaGis = 5000, SullaFila = 100, TraFila = 250 } }; // 2000 vines, 4000 per ha
-            Assert.Equal("18.0 2.7 10800 5400", $"{r.GrappoliStimati()} {r.ProduzioneStimataPerCeppoCalcolata()} {r.ProduzioneStimataPerHaCalcolata()} {r.ProduzioneStimataPerVignetoCalcolata()}");
-            r.NrGrappoliPerVite = 10; // counted bunches win over the estimate
-            Assert.Equal("1.5 6000", $"{r.ProduzioneStimataPerCeppoCalcolata()} {r.ProduzioneStimataPerHaCalcolata()}");
+            Discard();
+            OpenSurvey(1, 3); // Gemme per vite: the keypad opens by itself; buds of two vines, then fertility and bunch weight
+            Do("tap Btn1", "tap Btn2", "tap BtnNext", "tap Btn1", "tap Btn4", "tap BtnFine", "type TxtFertilitaCaratteristica 1.5", "type TxtPesoMedioGrappoli 150");
+            // 13 · 1.5 bunches · 150 g; Chiaretto: 4444 vines per ha, 14088 vines
+            Assert.Equal("13 19.5 2.92 12978 41137", string.Join(" ", new[] { "TxtNrGemmeVite", "TxtGrappoliStimati",
+                "TxtProduzioneStimataPerCeppo", "TxtProduzioneStimataPerHa", "TxtProduzioneStimataPerVigneto" }.Select(Value)));
+
+            var r = new R { NrGemmePerVite = 12, FertilitaCaratteristica = 1.5m, PesoMedioGrappolo = 150, NrGrappoliPerVite = 10,
+                Vigneto = new Vigneto { SuperficieCalcolataDaGis = 5000, SullaFila = 100, TraFila = 250 } }; // 4000 vines per ha
+            Assert.Equal("1.5 6000", $"{r.ProduzioneStimataPerCeppoCalcolata()} {r.ProduzioneStimataPerHaCalcolata()}"); // counted bunches win over the estimate
         }
     }
 }
