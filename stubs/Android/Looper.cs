@@ -11,7 +11,7 @@ using System.Threading;
 
 namespace Android.OS
 {
-    public sealed class Looper : SynchronizationContext
+    public sealed class Looper
     {
         public static Looper MainLooper { get; } = new Looper();
 
@@ -48,7 +48,7 @@ namespace Android.OS
         {
             foreach (var action in queue.GetConsumingEnumerable())
             {
-                SetSynchronizationContext(process);
+                SynchronizationContext.SetSynchronizationContext(process);
                 try { action(); }
                 catch (Exception e)
                 {
@@ -71,15 +71,10 @@ namespace Android.OS
             timer = new Timer(_ => { timer.Dispose(); Post(action); }, null, delay, Timeout.InfiniteTimeSpan);
         }
 
-        public override void Post(SendOrPostCallback d, object state) => Post(() => d(state));
+        /// <summary>Work the platform itself keeps running (animation frames) begins: the app is busy until it completes.</summary>
+        public void OperationStarted() { lock (gate) operations++; }
 
-        public override void Send(SendOrPostCallback d, object state) => Run(() => d(state));
-
-        public override SynchronizationContext CreateCopy() => this;
-
-        public override void OperationStarted() { lock (gate) operations++; }
-
-        public override void OperationCompleted() { lock (gate) { operations--; Monitor.PulseAll(gate); } }
+        public void OperationCompleted() { lock (gate) { operations--; Monitor.PulseAll(gate); } }
 
         /// <summary>
         /// The app's process on this thread: its SynchronizationContext, counting the async void methods in flight.
