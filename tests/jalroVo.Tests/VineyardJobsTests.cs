@@ -123,6 +123,29 @@ namespace jalroVo.Tests
                 var saved = db.Table<Vigneto>().Single(x => x.Nome == "Vigneto Zeta J18");
                 Assert.Equal((12, new DateTime(2020, 3, 15)), (saved.Filari, saved.DataInizioCarico));
             }
+
+            // imperial units: the fields and the grid show in, ft²; saving unchanged keeps the stored values
+            OpenVignaNord();
+            Run("@Vigneto Zeta J18");
+            App.User.SistemaMetrico = 2;
+            try
+            {
+                Run("tap BtnModificaVigneto");
+                Assert.Contains("\"Tra le file (in)\" = \"98.43\"", Phone.Show());
+                Run("tap BtnSalva");
+                Assert.Contains(Txt.superficie_dichiarata + " (ft²): 53820|", Grid());
+            }
+            finally { App.User.SistemaMetrico = 1; }
+            using (var db = App.DBConnect())
+            {
+                var saved = db.Table<Vigneto>().Single(x => x.Nome == "Vigneto Zeta J18");
+                Assert.Equal((250m, 100m, 5000m), (Math.Round(saved.TraFila.Value), Math.Round(saved.SullaFila.Value), saved.SuperficieDichiarata));
+            }
+
+            // uprooted: gone from the list it returns to
+            Run("tap BtnModificaVigneto", "check ChkEstirpo", "answer Sì", "tap BtnSalva");
+            Assert.IsType<SelezionaVigneto>(HeadlessPlatform.TopPage);
+            Assert.DoesNotContain("Vigneto Zeta J18", Rows());
         }
 
         [Fact]
@@ -138,9 +161,17 @@ namespace jalroVo.Tests
             Run("tap BtnApriIndicazioniSubVigneto", "tap BtnModificaSubVigneto", "type TxtPendenza 7", "tap BtnSalva");
             Assert.Contains("map 45.5505,10.7205 Driving Filari Zeta J19", Xamarin.Essentials.DeviceState.Asked); // the parent's place
             Assert.Contains(Txt.pendenza_perc + ": 7|", Grid());
+            // the clones follow the variety; the rootstock clone is kept and shown again
+            Run("tap BtnModificaSubVigneto", "pick DdlVitigno 2", "tap DdlClone");
+            Assert.Equal(new[] { "Nebbiolo CVT 71" }, Rows());
+            Run("row Lista 0", "pick DdlPortainnestoClone 1", "tap BtnSalva", "tap BtnModificaSubVigneto");
+            Assert.Contains("\"Clone portainnesto\" = \"Garganega VCR 9\"", Phone.Show());
             AppHost.StartSignedIn();
             using (var db = App.DBConnect())
-                Assert.Equal(7, db.Table<SubVigneto>().Single(x => x.Nome == "Filari Zeta J19").Pendenza);
+            {
+                var saved = db.Table<SubVigneto>().Single(x => x.Nome == "Filari Zeta J19");
+                Assert.Equal((7, "CVT71", "VCR9"), (saved.Pendenza, saved.IdClone, saved.IdPortainnestoClone));
+            }
         }
 
         [Fact]

@@ -285,30 +285,30 @@ namespace _jalroVo.Pagina.IMieiVigneti
                     new DataCell(SubVigneto.Longitudine?.ToString()),
                 });
 
-            // The "0" format rounds to whole square metres, for example 1234.6 shows as 1235. A
-            // null area gives an empty cell.
+            // Areas are shown in the user's unit; the "0" format rounds to whole units, for
+            // example 1234.6 shows as 1235. A null area gives an empty cell.
             grid.Rows.Add(new List<DataCell>
                 {
                     new DataCell(Utils.AddUM(Testo.superficie_calcolata_gis, UnitaDiMisuraBase.M2) + ":"),
-                    new DataCell(SubVigneto.SuperficieCalcolataDaGis?.ToString("0")),
+                    new DataCell(Utils.ConvertBack(SubVigneto.SuperficieCalcolataDaGis, UnitaDiMisuraBase.M2)?.ToString("0")),
                 });
 
             grid.Rows.Add(new List<DataCell>
                 {
                     new DataCell(Utils.AddUM(Testo.superficie_calcolata_db, UnitaDiMisuraBase.M2) + ":"),
-                    new DataCell(SubVigneto.SuperficieCalcolataDaDB?.ToString("0")),
+                    new DataCell(Utils.ConvertBack(SubVigneto.SuperficieCalcolataDaDB, UnitaDiMisuraBase.M2)?.ToString("0")),
                 });
 
             grid.Rows.Add(new List<DataCell>
                 {
                     new DataCell(Utils.AddUM(Testo.superficie_dichiarata, UnitaDiMisuraBase.M2) + ":"),
-                    new DataCell(SubVigneto.SuperficieDichiarata?.ToString("0")),
+                    new DataCell(Utils.ConvertBack(SubVigneto.SuperficieDichiarata, UnitaDiMisuraBase.M2)?.ToString("0")),
                 });
 
             grid.Rows.Add(new List<DataCell>
                 {
                     new DataCell(Utils.AddUM(Testo.superficie_misurata, UnitaDiMisuraBase.M2) + ":"),
-                    new DataCell(SubVigneto.SuperficieMisurata?.ToString("0")),
+                    new DataCell(Utils.ConvertBack(SubVigneto.SuperficieMisurata, UnitaDiMisuraBase.M2)?.ToString("0")),
                 });
 
 

@@ -238,12 +238,12 @@ namespace _jalroVo.Pagina.IMieiVigneti
 					new DataCell(_jalroVo.Properties.Testo.data_fine_carico + ":"), new DataCell(Vigneto.DataFineCarico?.ToString("dd/MM/yyyy"))
 				});
 			};
-			// The "0" format rounds to whole square metres, so 1234.6 is shown as "1235". A null
-			// area leaves the cell empty.
-			grid.Rows.Add(new List<DataCell>{ new DataCell(_jalroVo.Properties.Testo.superficie_calcolata_gis.AddUM(UnitaDiMisuraBase.M2) + ":"), new DataCell(Vigneto.SuperficieCalcolataDaGis?.ToString("0")) } );
-			grid.Rows.Add(new List<DataCell>{ new DataCell(_jalroVo.Properties.Testo.superficie_calcolata_db.AddUM(UnitaDiMisuraBase.M2) + ":"), new DataCell(Vigneto.SuperficieCalcolataDaDB?.ToString("0")) });
-			grid.Rows.Add(new List<DataCell>{ new DataCell(_jalroVo.Properties.Testo.superficie_dichiarata.AddUM(UnitaDiMisuraBase.M2) + ":"), new DataCell( Vigneto.SuperficieDichiarata?.ToString("0"))  });
-			grid.Rows.Add(new List<DataCell>{ new DataCell(_jalroVo.Properties.Testo.superficie_misurata.AddUM(UnitaDiMisuraBase.M2) + ":"), new DataCell( Vigneto.SuperficieMisurata?.ToString("0"))  });
+			// Areas are shown in the user's unit; the "0" format rounds to whole units, so 1234.6
+			// is shown as "1235". A null area leaves the cell empty.
+			grid.Rows.Add(new List<DataCell>{ new DataCell(_jalroVo.Properties.Testo.superficie_calcolata_gis.AddUM(UnitaDiMisuraBase.M2) + ":"), new DataCell(Vigneto.SuperficieCalcolataDaGis.ConvertBack(UnitaDiMisuraBase.M2)?.ToString("0")) } );
+			grid.Rows.Add(new List<DataCell>{ new DataCell(_jalroVo.Properties.Testo.superficie_calcolata_db.AddUM(UnitaDiMisuraBase.M2) + ":"), new DataCell(Vigneto.SuperficieCalcolataDaDB.ConvertBack(UnitaDiMisuraBase.M2)?.ToString("0")) });
+			grid.Rows.Add(new List<DataCell>{ new DataCell(_jalroVo.Properties.Testo.superficie_dichiarata.AddUM(UnitaDiMisuraBase.M2) + ":"), new DataCell( Vigneto.SuperficieDichiarata.ConvertBack(UnitaDiMisuraBase.M2)?.ToString("0"))  });
+			grid.Rows.Add(new List<DataCell>{ new DataCell(_jalroVo.Properties.Testo.superficie_misurata.AddUM(UnitaDiMisuraBase.M2) + ":"), new DataCell( Vigneto.SuperficieMisurata.ConvertBack(UnitaDiMisuraBase.M2)?.ToString("0"))  });
 			grid.Rows.Add(new List<DataCell>{ new DataCell(_jalroVo.Properties.Testo.numero_piante_calcolate + ":"), new DataCell( Vigneto.NumeroPianteCalcolate()?.ToString()) });
 			grid.Rows.Add(new List<DataCell>{ new DataCell(_jalroVo.Properties.Testo.numero_piante_contate + ":"), new DataCell( Vigneto.NumeroPianteContate?.ToString()) });
 			// Colours are applied after every row has been added, so the conditional rows get the

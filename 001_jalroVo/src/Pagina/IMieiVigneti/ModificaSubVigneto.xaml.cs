@@ -95,6 +95,7 @@ namespace _jalroVo.Pagina.IMieiVigneti
 
         private async Task DdlVitigno_SelelectedItemChanged(object arg1, RigaSelezionataEventArgs arg2)
         {
+            FiltraListaCloni();
         }
 
         /// <summary>
@@ -161,6 +162,7 @@ namespace _jalroVo.Pagina.IMieiVigneti
             this.DdlFormaAllevamento.SelectedItem = this.SubVigneto.IdFormaAllevamento.HasValue ? this.ListaFormeAllevamento.FirstOrDefault(x => x.Model.Id == this.SubVigneto.IdFormaAllevamento) : null;
             this.DdlPortainnesto.SelectedItem = this.SubVigneto.IdPortainnesto != null ? this.ListaPortainnesti.FirstOrDefault(x => x.Model.Id == this.SubVigneto.IdPortainnesto) : null;
             this.DdlClone.SelectedItem = this.SubVigneto.IdClone != null ? this.ListaCloni.FirstOrDefault(x => x.Model.Id == this.SubVigneto.IdClone) : null;
+            this.DdlPortainnestoClone.SelectedItem = this.SubVigneto.IdPortainnestoClone != null ? this.ListaPortainnestiClone.FirstOrDefault(x => x.Model.Id == this.SubVigneto.IdPortainnestoClone) : null;
             this.DdlVitigno.SelectedItem = this.SubVigneto.IdVitigno.HasValue ? this.ListaVitigni.FirstOrDefault(x => x.Model.Id == this.SubVigneto.IdVitigno) : null;
             this.DdlConduzione.SelectedItem = this.SubVigneto.IdConduzione.HasValue ? this.ListaConduzioni.FirstOrDefault(x => x.Model.Id == this.SubVigneto.IdConduzione) : null;
             this.DdlStatoVegetativo.SelectedItem = this.SubVigneto.IdStatoVegetativo.HasValue ? this.ListaStatiVegetativi.FirstOrDefault(x => x.Model.Id == this.SubVigneto.IdStatoVegetativo) : null;
@@ -171,12 +173,12 @@ namespace _jalroVo.Pagina.IMieiVigneti
 
             this.TxtFilari.Text = this.SubVigneto.Filari?.ToString();
             this.TxtEsposizione.Text = this.SubVigneto.Esposizione;
-            this.TxtQuotaSLM.Text = this.SubVigneto.QuotaSLM?.ToString();
+            this.TxtQuotaSLM.Text = Utils.ConvertBack(this.SubVigneto.QuotaSLM, UnitaDiMisuraBase.METRI)?.ToString();
             this.TxtPendenza.Text = this.SubVigneto.Pendenza?.ToString();
             this.TxtNote.Text = this.SubVigneto.Note;
-            this.TxtSuperficieCalcolataDaGis.Text = this.SubVigneto.SuperficieCalcolataDaGis?.ToString();
-            this.TxtSuperficieDichiarata.Text = this.SubVigneto.SuperficieDichiarata?.ToString();
-            this.TxtSuperficieMisurata.Text = this.SubVigneto.SuperficieMisurata?.ToString();
+            this.TxtSuperficieCalcolataDaGis.Text = Utils.ConvertBack(this.SubVigneto.SuperficieCalcolataDaGis, UnitaDiMisuraBase.M2)?.ToString();
+            this.TxtSuperficieDichiarata.Text = Utils.ConvertBack(this.SubVigneto.SuperficieDichiarata, UnitaDiMisuraBase.M2)?.ToString();
+            this.TxtSuperficieMisurata.Text = Utils.ConvertBack(this.SubVigneto.SuperficieMisurata, UnitaDiMisuraBase.M2)?.ToString();
             this.TxtNumeroPianteContate.Text = this.SubVigneto.NumeroPianteContate?.ToString();
             this.TxtSelezioniQualita.Text = this.SubVigneto.SelezioniQualita;
             this.TxtOrientamento.Text = this.SubVigneto.Orientamento?.ToString();
@@ -219,6 +221,7 @@ namespace _jalroVo.Pagina.IMieiVigneti
                 this.SubVigneto.IdFormaAllevamento = (this.DdlFormaAllevamento.SelectedItem as Riga<FormaAllevamento>)?.Model?.Id;
                 this.SubVigneto.IdPortainnesto = (this.DdlPortainnesto.SelectedItem as Riga<Portainnesto>)?.Model?.Id;
                 this.SubVigneto.IdClone = (this.DdlClone.SelectedItem as Riga<Clone>)?.Model?.Id;
+                this.SubVigneto.IdPortainnestoClone = (this.DdlPortainnestoClone.SelectedItem as Riga<Clone>)?.Model?.Id;
                 // Vitigno is validated above and read without a null check, so a missing selection
                 // must already have thrown during validation; otherwise this line throws a
                 // NullReferenceException and the message shown is that exception's text.

@@ -134,7 +134,7 @@ namespace _jalroVo.Pagina.IMieiVigneti
             {
                 if (vitigno != null)
                 {
-                    TxtPesoMedioGrappolo.Text = vitigno.PesoMedioGrappoloBiblio?.ToString();
+                    TxtPesoMedioGrappolo.Text = vitigno.PesoMedioGrappoloBiblio.ConvertBack(UnitaDiMisuraBase.GRAMMI)?.ToString();
                     TxtFertilitaCaratteristica.Text = vitigno.FertilitaCaratteristicaBiblio?.ToString();
                 }
             }
@@ -249,20 +249,20 @@ namespace _jalroVo.Pagina.IMieiVigneti
                 TxtSottozona.Text = Vigneto.Sottozona;
                 TxtCru.Text = Vigneto.Cru;
                 TxtAnnoImpianto.Text = Vigneto.AnnoImpianto?.ToString();
-                TxtTraFila.Text = Vigneto.TraFila?.ToString();
-                TxtSullaFila.Text = Vigneto.SullaFila?.ToString();
+                TxtTraFila.Text = Vigneto.TraFila.ConvertBack(UnitaDiMisuraBase.CENTIMETRI)?.ToString();
+                TxtSullaFila.Text = Vigneto.SullaFila.ConvertBack(UnitaDiMisuraBase.CENTIMETRI)?.ToString();
                 TxtFilari.Text = Vigneto.Filari?.ToString();
                 TxtEsposizione.Text = Vigneto.Esposizione;
-                TxtQuotaSLM.Text = Vigneto.QuotaSLM?.ToString();
+                TxtQuotaSLM.Text = Vigneto.QuotaSLM.ConvertBack(UnitaDiMisuraBase.METRI)?.ToString();
                 TxtPendenza.Text = Vigneto.Pendenza?.ToString();
                 TxtNote.Text = Vigneto.Note;
-                TxtPesoMedioGrappolo.Text = Vigneto.PesoMedioGrappolo?.ToString();
+                TxtPesoMedioGrappolo.Text = Vigneto.PesoMedioGrappolo.ConvertBack(UnitaDiMisuraBase.GRAMMI)?.ToString();
                 TxtFertilitaCaratteristica.Text = Vigneto.FertilitaCaratteristica?.ToString();
                 ChkEstirpo.IsChecked = Vigneto.Estirpo;
                 ChkCarico.IsChecked = Vigneto.Carico;
-                TxtSuperficieCalcolataDaGis.Text = Vigneto.SuperficieCalcolataDaGis?.ToString();
-                TxtSuperficieDichiarata.Text = Vigneto.SuperficieDichiarata?.ToString();
-                TxtSuperficieMisurata.Text = Vigneto.SuperficieMisurata?.ToString();
+                TxtSuperficieCalcolataDaGis.Text = Vigneto.SuperficieCalcolataDaGis.ConvertBack(UnitaDiMisuraBase.M2)?.ToString();
+                TxtSuperficieDichiarata.Text = Vigneto.SuperficieDichiarata.ConvertBack(UnitaDiMisuraBase.M2)?.ToString();
+                TxtSuperficieMisurata.Text = Vigneto.SuperficieMisurata.ConvertBack(UnitaDiMisuraBase.M2)?.ToString();
                 // Start and end dates are assigned only when present, so the pickers keep their
                 // own value otherwise. The removal date is assigned even when null.
                 if (Vigneto.DataInizioCarico.HasValue)
@@ -436,8 +436,12 @@ namespace _jalroVo.Pagina.IMieiVigneti
 
                 CrossHud.Current.ShowSuccess();
                 // The page closes only after a successful server save. On error the HUD shows the
-                // message and the form stays filled in.
-                await Navigation.PopAsync();
+                // message and the form stays filled in. An uprooted plot is gone, so its details
+                // page closes too and the list (or the map) shows again.
+                if (paginaVigneto.Estirpo)
+                    await Navigation.PopUntil(typeof(SelezionaVigneto), typeof(Mappa));
+                else
+                    await Navigation.PopAsync();
             }
             catch (Exception ex)
             {
