@@ -141,10 +141,16 @@ namespace jalroVo.Tests
             Assert.Equal("Vigneto Corvina Alta", Text("ToolbarTop.LblRiga3"));
             Assert.Equal("Vigneto Corvina Alta", App.RilievoInCorso.Vigneto.Nome); // Dati copies the place on appearing
 
-            Do("tap ToolbarTop", "answer " + Testo.cambia_ente, "row Lista 0", "row Lista 0", "row Lista 0", "row Lista 0"); // … Chiaretto, Filari Est
+            Do("tap ToolbarTop", "answer " + Testo.cambia_ente, "row Lista 0", "row Lista 0", "row Lista 0", "row Lista 1"); // … Chiaretto, Filari Est
             Assert.IsType<Dati>(HeadlessPlatform.TopPage);
             Assert.Equal("Vigneto Chiaretto (Filari Est)", Text("ToolbarTop.LblRiga3"));
             Assert.Equal("Filari Est", App.Luogo.SubVigneto.Nome);
+
+            Do("tap ToolbarTop", "answer " + Testo.cambia_vigneto, "row Lista 0");
+            Assert.Equal(new[] { Testo.tutto_il_vigneto, "Filari Est" }, Rows());
+            Do("row Lista 0");
+            Assert.Equal("Vigneto Chiaretto", Text("ToolbarTop.LblRiga3"));
+            Assert.Null(App.Luogo.SubVigneto);
         }
 
         [Fact]
@@ -231,6 +237,14 @@ namespace jalroVo.Tests
             var kept = Kept().Single();
             Assert.Equal("True  offline", $"{kept.Offline} {kept.Latitudine} {kept.NoteRilievo}");
             Assert.Single(Sent(vigneto));
+
+            // the server refuses the upload (session ended): the user is told, the survey stays queued
+            new System.Net.Http.HttpClient().PostAsync(WebApi.API_ADDRESS + "dev/expire?email=" + App.User.Email, null).Result.EnsureSuccessStatusCode();
+            Survey("rifiutato");
+            Assert.Equal(Testo.rilievo_senza_GPS, Accept());
+            Assert.Equal(Testo.dialog_errore_caricamento_rilievo, Accept());
+            Assert.IsType<_jalroVo.Pagina.Home>(HeadlessPlatform.TopPage);
+            Assert.Equal("offline|rifiutato", string.Join("|", Kept().Select(r => r.NoteRilievo)));
         }
 
         [Fact]

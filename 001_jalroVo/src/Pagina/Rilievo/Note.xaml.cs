@@ -250,7 +250,10 @@ namespace _jalroVo.Pagina.Rilievo
                 // cannot stay on screen.
                 CrossHud.Current.Show(Properties.Testo.upload);
 
-                await Common.UploadRilievoParziale(this.Rilievo, 5);
+                // A refused or failed upload returns false; it takes the error path below and the
+                // survey stays on the device.
+                if (!await Common.UploadRilievoParziale(this.Rilievo, 5))
+                    throw new Exception(Properties.Testo.errore_invio_dati);
 
                 CrossHud.Current.Dismiss();
 
