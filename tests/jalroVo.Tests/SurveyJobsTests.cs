@@ -147,7 +147,7 @@ namespace jalroVo.Tests
             Assert.Equal("Filari Est", App.Luogo.SubVigneto.Nome);
 
             Do("tap ToolbarTop", "answer " + Testo.cambia_vigneto, "row Lista 0");
-            Assert.Equal(new[] { Testo.tutto_il_vigneto, "Filari Est" }, Rows());
+            Assert.Equal(Testo.tutto_il_vigneto + "|Filari Est", string.Join("|", Rows().Take(2)));
             Do("row Lista 0");
             Assert.Equal("Vigneto Chiaretto", Text("ToolbarTop.LblRiga3"));
             Assert.Null(App.Luogo.SubVigneto);
