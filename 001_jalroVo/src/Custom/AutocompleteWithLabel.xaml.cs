@@ -52,7 +52,7 @@ namespace _jalroVo.Custom
             Label.BindingContext = this;
             Label.SetBinding(Xamarin.Forms.Label.TextProperty, new Binding(nameof(Title)));
             Autocomplete.BindingContext = this;
-            Autocomplete.SetBinding(AutoSuggestBox.TextProperty, new Binding(nameof(Text)));
+            Autocomplete.SetBinding(AutoSuggestBox.TextProperty, new Binding(nameof(Text), BindingMode.TwoWay));
         }
 
         public string ToText()
