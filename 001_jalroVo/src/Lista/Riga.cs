@@ -31,6 +31,7 @@ namespace _jalroVo.Lista
                 try
                 {
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(BackgroundColor)));
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(TextColor)));
                 }
                 catch (Exception) { }
             }
