@@ -130,6 +130,11 @@ namespace jalroVo.Tests
             Run("%Bardolino");
             Assert.StartsWith("Bardolino > Anno ", Title());
             Assert.Contains("(Label): \"Peronospora\"", Phone.Show());
+            // ⚠ offline, the town's statistics give the network error and stop loading
+            Phone.Online(false);
+            try { Assert.Contains("hud error: \"" + Txt.errore_di_rete + "\"", Run("%Bardolino", "%Bardolino")); }
+            finally { Phone.Online(true); }
+            Assert.False(((Xamarin.Forms.VisualElement)Phone.Get("LoadingStatisticheComune")).IsVisible);
             Run("tap BtnStatistiche", "tap BtnStatistiche");
             Assert.Contains("StackStatistiche", Phone.Show());
 
@@ -142,6 +147,11 @@ namespace jalroVo.Tests
             Run("tap BtnMondo");
             Assert.Equal(new[] { "Italia" }, Pins());
             Assert.False(((Xamarin.Forms.VisualElement)Phone.Get("BtnNazione")).IsEnabled);
+            // ⚠ offline, a level that fails to load shows no statistics of the level before
+            Phone.Online(false);
+            try { Assert.Contains("hud error: \"" + Txt.errore_di_rete + "\"", Run("%Italia", "tap BtnStatistiche")); }
+            finally { Phone.Online(true); }
+            Assert.DoesNotContain("\"Peronospora\"", Phone.Show());
 
             // ⚠ a user without the flag gets the message, then the link
             Start("partner@vineyard.local", "partner123");

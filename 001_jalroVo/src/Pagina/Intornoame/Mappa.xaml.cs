@@ -419,7 +419,21 @@ namespace _jalroVo.Pagina.Intornoame
 
                     await this.ViewStatisticheComune.FadeTo(1, 250);
 
-                    IntornoameLivelli IntornoameLivello = await Async;
+                    IntornoameLivelli IntornoameLivello;
+                    try
+                    {
+                        IntornoameLivello = await Async;
+                    }
+                    catch (Exception ex)
+                    {
+                        if (dataInizio == DataGetIntornoameVigneti)
+                        {
+                            this.LoadingStatisticheComune.IsVisible = false;
+                            this.LoadingStatisticheComune.IsRunning = false;
+                            CrossHud.Current.ShowError(ex.Message, 2);
+                        }
+                        return;
+                    }
                     // A later tap replaced the token while this request was pending, so this older
                     // response is dropped. Its grid is never added and the loading indicator stays
                     // under the newer request's control.
@@ -555,6 +569,7 @@ namespace _jalroVo.Pagina.Intornoame
             {
                 CrossHud.Current.Show(Properties.Testo.loading_);
                 RicaricaTitoloToolbarFiltri();
+                RicaricaGridStatistiche = false;
 
                 // Each level clears all pins and polygons before loading, so pins from the
                 // previous level never remain.
@@ -723,6 +738,10 @@ namespace _jalroVo.Pagina.Intornoame
             }
             catch (Exception ex)
             {
+                if (!RicaricaGridStatistiche && GridStatistiche != null && StackStatistiche.Children.Contains(GridStatistiche))
+                {
+                    StackStatistiche.Children.Remove(GridStatistiche);
+                }
                 CrossHud.Current.ShowError(ex.Message, 2);
             }
         }

@@ -36,6 +36,7 @@ namespace _jalroVo.Pagina.Monitoraggio
 		// statistiche subvigneto
 		Grid GridStatisticheSubVignetoSelezionato;
 		DataGrid StatisticheSubVignetoSelezionato;
+		Task<DataGrid> TaskStatisticheSubVigneto;
 
 		// gestione interfaccia
 		VignetoMap VignetoSelezionato;
@@ -359,11 +360,14 @@ namespace _jalroVo.Pagina.Monitoraggio
 				LoadingStatisticheSubVigneto.IsVisible = true;
 				LoadingStatisticheSubVigneto.IsRunning = true;
 				Task<DataGrid> task = WebApi.GetStatisticheSubVigneto(subvigneto.Id, FiltriMonitoraggio);
+				TaskStatisticheSubVigneto = task;
 				ViewStatisticheSubVigneto.IsVisible = true;
 				await ViewStatisticheSubVigneto.FadeTo(1);
 
 				// aggiungo le statistiche ricevute dal server
-				StatisticheSubVignetoSelezionato = await task;
+				DataGrid statistiche = await task;
+				if (task != TaskStatisticheSubVigneto) return;
+				StatisticheSubVignetoSelezionato = statistiche;
 				LoadingStatisticheSubVigneto.IsVisible = false;
 				LoadingStatisticheSubVigneto.IsRunning = false;
 				if (StatisticheSubVignetoSelezionato == null) return;
