@@ -32,6 +32,7 @@ namespace _jalroVo.Pagina.Monitoraggio
 		FiltriMonitoraggio FiltriMonitoraggio;
 		Grid GridStatisticheVignetoSelezionato;
 		DataGrid StatisticheVignetoSelezionato;
+		Task<DataGrid> TaskStatisticheVigneto;
 
 		// statistiche subvigneto
 		Grid GridStatisticheSubVignetoSelezionato;
@@ -323,11 +324,14 @@ namespace _jalroVo.Pagina.Monitoraggio
 				// The request starts before the fade-in so the server call and the animation run
 				// at the same time; the result is awaited only after the panel is visible.
 				Task<DataGrid> task = WebApi.GetStatisticheVigneto(vigneto.Id, FiltriMonitoraggio);
+				TaskStatisticheVigneto = task;
 				ViewStatisticheVigneto.IsVisible = true;
 				await ViewStatisticheVigneto.FadeTo(1);
 
 				// aggiungo le statistiche ricevute dal server
-				StatisticheVignetoSelezionato = await task;
+				DataGrid statistiche = await task;
+				if (task != TaskStatisticheVigneto) return;
+				StatisticheVignetoSelezionato = statistiche;
 				LoadingStatisticheVigneto.IsVisible = false;
 				LoadingStatisticheVigneto.IsRunning = false;
 				if (StatisticheVignetoSelezionato == null) return;
