@@ -78,6 +78,9 @@ namespace jalroVo.Tests
         {
             OpenSurvey(2, 3);
             Opens<CalcolatriceMalDellEsca>("TxtNrOrganiControllati");
+            var griglia = (Grid)Phone.Get("GridNumeri"); // ⚠ the full-width Sana button has its row to itself
+            var sana = griglia.Children.Single(v => (v as _jalroVo.Custom.ColoredButton)?.Text == "Sana");
+            Assert.Single(griglia.Children, v => Grid.GetRow(v) == Grid.GetRow(sana));
             Keys("BtnCancella"); // ⚠ nothing to take back: nothing happens
             Assert.Equal("Conteggio: 0", Lbl("LblConteggio"));
             Keys("Sana", "25%", "Morta", "25%");

@@ -52,20 +52,22 @@ namespace _jalroVo.Pagina.Rilievo
 
 
             PulsantiNumeri = new List<ColoredButton>();
+            int posizione = 0;
             foreach (MalDellEsca mde in this.ListaMalDellEsca)
             {
                 ColoredButton btn = GetPulsante(mde);
                 btn.Click += PulsanteNumero_Click;
 
                 // Buttons fill three per row, each spanning two of the six grid columns, starting
-                // at grid row 2. Rows are counted from the number of buttons already placed, so
-                // this must run before the Add at the end of the loop.
-                int righe = this.PulsantiNumeri.Count / 3;
-                int colonne = this.PulsantiNumeri.Count % 3;
+                // at grid row 2. Rows are counted from the slots already taken.
+                if (mde.Valore == 0 && posizione % 3 != 0)
+                    posizione += 3 - posizione % 3;
+                int righe = posizione / 3;
+                int colonne = posizione % 3;
                 this.GridNumeri.Children.Add(btn, colonne * 2, righe + 2);
-                // The button with value 0 spans all six columns. The position of the next button
-                // is still counted as if it took one of the three slots in its row.
+                // The button with value 0 spans all six columns and takes a whole row.
                 Grid.SetColumnSpan(btn, mde.Valore==0? 6: 2);
+                posizione += mde.Valore == 0 ? 3 : 1;
                 this.PulsantiNumeri.Add(btn);
             }
 
