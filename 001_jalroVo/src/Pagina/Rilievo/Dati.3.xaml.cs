@@ -40,7 +40,7 @@ namespace _jalroVo.Pagina.Rilievo
         private async Task DDlAvversitaCarenza_SelelectedItemChanged(object sender, _jalroVo.Lista.RigaSelezionataEventArgs e)
         {
             var avv = (e.SelectedItem as _jalroVo.Lista.Riga<AvversitaCarenza>)?.Model;
-            Rilievo.IdAvversitaCarenza = avv.Id;
+            Rilievo.IdAvversitaCarenza = avv?.Id;
             Rilievo.AvversitaCarenza = avv;
         }
 
