@@ -132,12 +132,13 @@ namespace _jalroVo.Pagina.Rilievo
         /// <summary>
         /// Copies the stored survey into the controls. A missing number becomes -1, a missing code
         /// becomes "", a missing flag becomes false and a missing date becomes today. The save
-        /// check in BtnAvanti_Clicked treats each of these values as empty, except today's date.
+        /// check in BtnAvanti_Clicked treats each of these values as empty, and leaves the dates
+        /// out when it asks whether a section is empty.
         /// </summary>
         public async Task CaricaPagina()
         {
-            // A date later than 1971-01-01 counts as filled in the save check. A survey with no
-            // stored date therefore already has one filled field in CampiInerbito.
+            // A date later than 1971-01-01 counts as filled in the save check, but it alone does
+            // not make the section count as started.
             PikDataOperazione.Data = Rilievo.DataUltimaOperazione.HasValue ? Rilievo.DataUltimaOperazione.Value : DateTime.Now;
 
             DDlSpeciePresenti.ValoreCodice = !String.IsNullOrWhiteSpace(Rilievo.CodiceSpeciePresenti) ? Rilievo.CodiceSpeciePresenti : "";
@@ -228,6 +229,15 @@ namespace _jalroVo.Pagina.Rilievo
             }
         }
 
+        private int ContaDateCompilate(List<View> campi)
+        {
+            int conta = 0;
+            foreach (View view in campi)
+                if (view is DatePickerWithLabel && GetValoreOControllo<object>(view) is DateTime data && data.Date > new DateTime(1971, 1, 1))
+                    conta++;
+            return conta;
+        }
+
         /// <summary>
         /// Back button. The survey is marked as deleted and persisted before the page closes, so
         /// leaving this way discards the survey.
@@ -299,11 +309,12 @@ namespace _jalroVo.Pagina.Rilievo
             // empty.
             Rilievo.DataUltimaOperazione = PikDataOperazione.Data;
 
-            // A section passes when all of its fields are empty, or when at least 8 are filled. A
-            // field counts as empty when it is null, a date on or before 1971-01-01, an int or
-            // double equal to -1, an unchecked box, or a blank string. An unchecked deficiency box
-            // therefore counts the same as an unanswered field. Example: 30 fields with 5 filled
-            // gives 25 empty, which is not 30, and 5 < 8, so the save is rejected.
+            // A section passes when all of its fields other than the dates are empty, or when at
+            // least 8 are filled. A field counts as empty when it is null, a date on or before
+            // 1971-01-01, an int or double equal to -1, an unchecked box, or a blank string. An
+            // unchecked deficiency box therefore counts the same as an unanswered field. Example:
+            // 5 filled fields besides the date make the section started, and 6 < 8, so the save
+            // is rejected.
             int contaCampiRilevatiNull = 0;
             int contaCampiRilevatiCompilati = 0;
             foreach (View view in CampiInerbito)
@@ -321,10 +332,11 @@ namespace _jalroVo.Pagina.Rilievo
             // Set before the checks below, so it keeps this value even when the save is then
             // rejected.
             Rilievo.CompilatoInerbimento = contaCampiRilevatiNull != CampiInerbito.Count;
+            int contaCampiRilevatiSenzaDate = contaCampiRilevatiCompilati - ContaDateCompilate(CampiInerbito);
 
             // A section that is only partly filled is rejected. The focus moves to
             // DDlUltimaOperazioneEseguita as the marker for this section.
-            if (contaCampiRilevatiNull != CampiInerbito.Count && contaCampiRilevatiCompilati < 8)
+            if (contaCampiRilevatiSenzaDate != 0 && contaCampiRilevatiCompilati < 8)
             {
                 if (IsPage)
                     await DisplayAlert("Attenzione", "Compila tutti i campi", "Ok");
@@ -332,8 +344,8 @@ namespace _jalroVo.Pagina.Rilievo
                 return;
             }
             // When the survey type does not allow grass-cover data, even one filled field blocks
-            // the save. A default operation date counts as filled, as noted in CaricaPagina.
-            if (TipoRilievo.PermettiDatiInerbimento == 0 && contaCampiRilevatiCompilati != 0)
+            // the save. The operation date is not counted here.
+            if (TipoRilievo.PermettiDatiInerbimento == 0 && contaCampiRilevatiSenzaDate != 0)
             {
                 if (IsPage)
                     await DisplayAlert("Attenzione", "Non puoi modificare un'ora a cui è associata una entry d'inerbimento", "Ok");
@@ -359,8 +371,9 @@ namespace _jalroVo.Pagina.Rilievo
 
             // Set before the checks below, like CompilatoInerbimento.
             Rilievo.CompilatoLavorato = contaCampiRilevatiNull != CampiLavorato.Count;
+            contaCampiRilevatiSenzaDate = contaCampiRilevatiCompilati - ContaDateCompilate(CampiLavorato);
 
-            if (contaCampiRilevatiNull != CampiLavorato.Count && contaCampiRilevatiCompilati < 8)
+            if (contaCampiRilevatiSenzaDate != 0 && contaCampiRilevatiCompilati < 8)
             {
                 if (IsPage)
                     await DisplayAlert("Attenzione", "Compila tutti i campi", "Ok");
@@ -368,8 +381,8 @@ namespace _jalroVo.Pagina.Rilievo
                 return;
             }
             // When the survey type does not allow ripeness data, any filled field in that section
-            // blocks the save.
-            if (TipoRilievo.PermettiDatiLavorato == 0 && contaCampiRilevatiCompilati != 0)
+            // other than the harvest date blocks the save.
+            if (TipoRilievo.PermettiDatiLavorato == 0 && contaCampiRilevatiSenzaDate != 0)
             {
                 if (IsPage)
                     await DisplayAlert("Attenzione", "Non puoi modificare un'ora a cui è associata una entry di pregressa", "Ok");
@@ -441,12 +454,12 @@ namespace _jalroVo.Pagina.Rilievo
             // Reason codes 5 and 7 leave all tillage and soil fields optional.
             if (valore != 5 && valore != 7)
             {
-                if (DDlCoperturaVegetaleSuolo.ValoreCodice == null)
+                if (String.IsNullOrWhiteSpace(DDlCoperturaVegetaleSuolo.ValoreCodice))
                     DDlCoperturaVegetaleSuolo.TypeValidation = TypeValidation.Required();
                 else if (DDlCoperturaVegetaleSuolo.ValoreCodice == "3")
                     TxtNoteAvversitaCarenza.TypeValidation = TypeValidation.Required();
 
-                if (DDlUltimaOperazioneEseguita.ValoreCodice == null)
+                if (String.IsNullOrWhiteSpace(DDlUltimaOperazioneEseguita.ValoreCodice))
                     DDlUltimaOperazioneEseguita.TypeValidation = TypeValidation.Required();
                 else if (DDlUltimaOperazioneEseguita.ValoreCodice == "12")
                     TxtNoteAvversitaCarenza.TypeValidation = TypeValidation.Required();
@@ -454,7 +467,7 @@ namespace _jalroVo.Pagina.Rilievo
                 if (TxtProfonditaDellaLavorazione.Valore == -1)
                     TxtProfonditaDellaLavorazione.TypeValidation = TypeValidation.Required();
 
-                if (DDlZollositaSuperficiale.ValoreCodice == null)
+                if (String.IsNullOrWhiteSpace(DDlZollositaSuperficiale.ValoreCodice))
                     DDlZollositaSuperficiale.TypeValidation = TypeValidation.Required();
 
                 // An unchecked box is what counts as empty here, so the box becomes required
@@ -462,10 +475,10 @@ namespace _jalroVo.Pagina.Rilievo
                 if (!ChkRivoltamentoZolla.Valore)
                     ChkRivoltamentoZolla.TypeValidation = TypeValidation.Required();
 
-                if (DDlEfficaciaDellaLavorazione.ValoreCodice == null)
+                if (String.IsNullOrWhiteSpace(DDlEfficaciaDellaLavorazione.ValoreCodice))
                     DDlEfficaciaDellaLavorazione.TypeValidation = TypeValidation.Required();
                 
-                if (DDlStrutturaSuolo.ValoreCodice == null)
+                if (String.IsNullOrWhiteSpace(DDlStrutturaSuolo.ValoreCodice))
                     DDlStrutturaSuolo.TypeValidation = TypeValidation.Required();
                 else
                 {
@@ -480,7 +493,7 @@ namespace _jalroVo.Pagina.Rilievo
                         {
                             DDlPietrositaSuolo.TypeValidation = TypeValidation.Required();
 
-                            if (DDlPietrositaSuolo.ValoreCodice == null)
+                            if (String.IsNullOrWhiteSpace(DDlPietrositaSuolo.ValoreCodice))
                                 DDlPietrositaSuolo.TypeValidation = TypeValidation.Required();
                             else if (int.Parse(DDlPietrositaSuolo.ValoreCodice) > 1)
                                 DDlRistagnoIdricoSuolo.TypeValidation = TypeValidation.Required();
@@ -488,22 +501,22 @@ namespace _jalroVo.Pagina.Rilievo
                     }
                 }
 
-                if (DDlRistagnoIdricoSuolo.ValoreCodice == null)
+                if (String.IsNullOrWhiteSpace(DDlRistagnoIdricoSuolo.ValoreCodice))
                     DDlRistagnoIdricoSuolo.TypeValidation = TypeValidation.Required();
 
-                if (DDlTessituraSuolo.ValoreCodice == null)
+                if (String.IsNullOrWhiteSpace(DDlTessituraSuolo.ValoreCodice))
                     DDlTessituraSuolo.TypeValidation = TypeValidation.Required();
 
-                if (DDlProfonditaSuolo.ValoreCodice == null)
+                if (String.IsNullOrWhiteSpace(DDlProfonditaSuolo.ValoreCodice))
                     DDlProfonditaSuolo.TypeValidation = TypeValidation.Required();
 
                 // Required with no check on its current value, unlike the fields around it.
                 ChkPresenzaDiCarreggiate.TypeValidation = TypeValidation.Required();
 
-                if (DDlFertilitaComplessivaSuolo.ValoreCodice == null)
+                if (String.IsNullOrWhiteSpace(DDlFertilitaComplessivaSuolo.ValoreCodice))
                     DDlFertilitaComplessivaSuolo.TypeValidation = TypeValidation.Required();
 
-                if (DDlBiodiversitaMicrobiomaSuolo.ValoreCodice == null)
+                if (String.IsNullOrWhiteSpace(DDlBiodiversitaMicrobiomaSuolo.ValoreCodice))
                     DDlBiodiversitaMicrobiomaSuolo.TypeValidation = TypeValidation.Required();
             }
         }
@@ -553,7 +566,7 @@ namespace _jalroVo.Pagina.Rilievo
                 if (TxtPercSpecieInFioritura.Valore == -1)
                     TxtPercSpecieInFioritura.TypeValidation = TypeValidation.Required();
 
-                if (DDlSpeciePresenti.Valore != null && (int.Parse(DDlSpeciePresenti.Valore) > 1))
+                if (!String.IsNullOrWhiteSpace(DDlSpeciePresenti.Valore) && (int.Parse(DDlSpeciePresenti.Valore) > 1))
                 {
                     // When the origin dropdown is disabled, the stored code is written back into
                     // it instead of marking it required.
@@ -572,7 +585,7 @@ namespace _jalroVo.Pagina.Rilievo
                         }
                     }
                 }
-                else if (DDlSpeciePresenti.Valore != null && ((int.Parse(DDlSpeciePresenti.Valore) <= 1)))
+                else if (!String.IsNullOrWhiteSpace(DDlSpeciePresenti.Valore) && ((int.Parse(DDlSpeciePresenti.Valore) <= 1)))
                 {
                     ChkAzoto.Valore = false;
                     ChkBoro.Valore = false;
