@@ -171,8 +171,9 @@ namespace _jalroVo.Pagina.Rilievo
                             if (!string.IsNullOrEmpty(SMSAddress))
                             {
                                 // Related records are reloaded by their ids so the message text
-                                // uses current descriptions. A vineyard or plot that is not found
-                                // prints as empty; the other lookups are dereferenced directly.
+                                // uses current descriptions. A vineyard, plot, hazard or organ that
+                                // is not found prints as empty; the survey type is dereferenced
+                                // directly.
                                 this.Rilievo.Vigna = db.Find<Vigna>(this.Rilievo.IdVigna);
                                 this.Rilievo.Vigneto = db.Find<Vigneto>(this.Rilievo.IdVigneto);
                                 this.Rilievo.TipoRilievo = db.Find<TipoRilievo>(this.Rilievo.IdTipoRilievo);
@@ -189,8 +190,8 @@ namespace _jalroVo.Pagina.Rilievo
                                     this.Rilievo.Vigna?.Nome,
                                     DdR,
                                     this.Rilievo.TipoRilievo.Descrizione,
-                                    this.Rilievo.AvversitaCarenza.Descrizione,
-                                    this.Rilievo.Organo.Descrizione,
+                                    this.Rilievo.AvversitaCarenza?.Descrizione,
+                                    this.Rilievo.Organo?.Descrizione,
                                     this.Rilievo.PercDiffusione);
 
 
