@@ -79,11 +79,11 @@ namespace _jalroVo
             {
                 // Spherical law of cosines.
                 double theta = lon1 - lon2;
-                // Rounding can push the cosine slightly above 1 for very close points, which makes
-                // Acos return NaN. Identical points are caught above, but near-identical ones are
-                // not.
+                // Rounding can push the cosine slightly above 1 for very close points, so it is
+                // clamped to the valid Acos range. Identical points are caught above, but
+                // near-identical ones are not.
                 double dist = Math.Sin(Math.PI * lat1 / 180.0) * Math.Sin(Math.PI * lat2 / 180.0) + Math.Cos(Math.PI * lat1 / 180.0) * Math.Cos(Math.PI * lat2 / 180.0) * Math.Cos(Math.PI * theta / 180.0);
-                dist = Math.Acos(dist);
+                dist = Math.Acos(Math.Min(1.0, Math.Max(-1.0, dist)));
                 // Converts the central angle to degrees. 60 nautical miles per degree times 1.1515
                 // gives statute miles, and 1609.344 turns miles into metres.
                 dist = dist * 180.0 / Math.PI;
