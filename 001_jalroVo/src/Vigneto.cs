@@ -241,8 +241,8 @@ namespace _jalroVo
             this.Latitudine = (double)vigneto.Latitudine;
             this.Longitudine = (double)vigneto.Longitudine;
             this.Poligono = vigneto.Poligono;
-            // GetPin reads DataUltimoRilievo, which this constructor does not copy from the
-            // vineyard.
+            // GetPin reads DataUltimoRilievo, which this constructor copies from the vineyard.
+            this.DataUltimoRilievo = vigneto.DataUltimoRilievo;
             this.Pin = GetPin();
         }
 
