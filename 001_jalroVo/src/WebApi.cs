@@ -67,7 +67,7 @@ namespace _jalroVo
                 // The body is form-encoded by hand, so each value must be escaped; otherwise an
                 // "&" or "=" in a password would split it into extra fields. A null email or
                 // password is sent as an empty value.
-                var content = new StringContent($"username={Uri.EscapeDataString(email ?? "")}&password={Uri.EscapeDataString(password ?? "")}&grant_type=password");
+                var content = new StringContent($"username={Uri.EscapeDataString(email ?? "")}&password={Uri.EscapeDataString(password ?? "")}&grant_type=password", Encoding.UTF8, "application/x-www-form-urlencoded");
                 // This call has its own 10 second limit rather than TIMEOUT.
                 using (var httpClient = new HttpClient { BaseAddress = new Uri( API_ADDRESS ), Timeout = TimeSpan.FromSeconds(10) })
                 {

@@ -6,7 +6,6 @@
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
-using Microsoft.AspNetCore.WebUtilities;
 using JalroVoServerStandIn;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -42,10 +41,10 @@ IResult NoAuth() => H.E(401, "Authorization has been denied for this request.");
 // Runs f for the caller of a valid token, under the store lock; 401 otherwise.
 IResult With(HttpRequest r, Func<int, IResult> f) { lock (S) { var u = S.Auth(r); return u == null ? NoAuth() : f(u.Value); } }
 
-// ---- 1. token: the raw body is urlencoded but sent as text/plain ----
+// ---- 1. token: the grant's fields come as a urlencoded form ----
 app.MapPost("/token", async (HttpRequest req) =>
 {
-    var q = QueryHelpers.ParseQuery(await new StreamReader(req.Body).ReadToEndAsync());
+    var q = req.HasFormContentType ? await req.ReadFormAsync() : FormCollection.Empty;
     string email = q["username"].ToString(), pwd = q["password"].ToString();
     IResult LoginErr(string code, string text) =>
         H.J(new JsonObject { ["error"] = code, ["error_description"] = text, ["ExceptionMessage"] = text }, 400);
