@@ -75,7 +75,7 @@ namespace jalroVo.Tests
             HeadlessPlatform.RunAndWaitIdle(() => HeadlessPlatform.Application.MainPage.Navigation.PushModalAsync(new ContentPage { Content = pulsante }), Attesa);
 
             var renderer = Assert.IsType<_jalroVo.Droid.Custom.ButtonRenderer>(Xamarin.Forms.Platform.Android.Platform.GetRenderer(pulsante));
-            Assert.Equal(Android.Views.GravityFlags.Right, renderer.Control.Gravity);
+            Assert.Equal(Android.Views.GravityFlags.Right | Android.Views.GravityFlags.CenterVertical, renderer.Control.Gravity);
 
             HeadlessPlatform.RunAndWaitIdle(() => pulsante.HorizontalTextAlignment = TextAlignment.Start, Attesa);
             Assert.Equal(Android.Views.GravityFlags.Left | Android.Views.GravityFlags.CenterVertical, renderer.Control.Gravity);

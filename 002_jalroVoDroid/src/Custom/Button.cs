@@ -84,7 +84,7 @@ namespace _jalroVo.Droid.Custom
                     return GravityFlags.Center;
 
                 case TextAlignment.End:
-                    return GravityFlags.Right;
+                    return GravityFlags.Right | GravityFlags.CenterVertical;
 
                 case TextAlignment.Start:
                 default:
