@@ -1,5 +1,5 @@
 // STAND-IN for the jalroVo app's backend server (development and tests only): this is NOT the real
-// server. It answers every call of the app's WebApi class with the contract of shared/gaps/server.md,
+// server. It answers every call of the app's WebApi class with the answers that class reads,
 // keeps its data in memory (seeded from seed.json beside it) and forgets everything when it stops.
 // No password hashing, mail, push or persistent storage, on purpose.
 // Start: dotnet run --project stubs/Server -- --urls http://127.0.0.1:PORT

@@ -10,7 +10,7 @@ using static jalroVo.Tests.SurveyDataPageTests;
 
 namespace jalroVo.Tests
 {
-    // Jobs 10-12: the calculators opened from the Dati page, keyed on the phone, handing their results back;
+    // The calculators opened from the Dati page, keyed on the phone, handing their results back;
     // then the arithmetic they rest on, run by the calculator pages on given readings.
     [Collection("app")]
     public class CalculatorJobsTests : IDisposable

@@ -15,7 +15,7 @@ using Txt = _jalroVo.Properties.Testo;
 
 namespace jalroVo.Tests
 {
-    // Jobs 22-24: my monitoring map, the per-vineyard survey map, around me; the title and map rules under them.
+    // My monitoring map, the per-vineyard survey map, around me; the title and map rules under them.
     [Collection("app")]
     public class MonitoringJobsTests
     {
@@ -47,7 +47,7 @@ namespace jalroVo.Tests
         }
 
         [Fact]
-        public void Job23_MyMonitoringMapFiltersTitleAndStatistics()
+        public void MyMonitoringMapFiltersTitleAndStatistics()
         {
             Start();
             Run("tap BtnMonitoraggio");
@@ -84,7 +84,7 @@ namespace jalroVo.Tests
         }
 
         [Fact]
-        public void Job22_SurveyMapShowsStatisticsAndPicturesAndSavesThemToTheGallery()
+        public void SurveyMapShowsStatisticsAndPicturesAndSavesThemToTheGallery()
         {
             Start();
             Preferences.Set("nascondi_tutorial_monitoraggio", true);
@@ -116,7 +116,7 @@ namespace jalroVo.Tests
         }
 
         [Fact]
-        public void Job24_AroundMeDrillsDownToATownAndGatesUsersWithoutTheFlag()
+        public void AroundMeDrillsDownToATownAndGatesUsersWithoutTheFlag()
         {
             Start();
             Run("tap ToolbarBottom.BtnLeft", "tap MenuPrincipale.BtnIntornoAMe");

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace jalroVo.Tests
 {
-    // Job 25: AI photo recognition from Home's camera button, against the server stand-in.
+    // AI photo recognition from Home's camera button, against the server stand-in.
     [Collection("app")]
     public class PhotoJobsTests : IDisposable
     {

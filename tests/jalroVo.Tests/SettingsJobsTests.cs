@@ -10,7 +10,7 @@ using T = _jalroVo.Properties.Testo;
 
 namespace jalroVo.Tests
 {
-    // Jobs 26-32: settings menu, link lists, notifications, manual sync, profile, company link, sharing.
+    // Settings menu, link lists, notifications, manual sync, profile, company link, sharing.
     [Collection("app")]
     public class SettingsJobsTests
     {

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace jalroVo.Tests
 {
-    // Jobs 1-5: start-up, sign-in, registration, forgotten password, Home and logout.
+    // Start-up, sign-in, registration, forgotten password, Home and logout.
     [Collection("app")]
     public class StartupJobsTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace jalroVo.Tests
 {
-    // Job 9: the survey data page, reached as the app does: Home → NUOVO RILIEVO → place → category → type.
+    // The survey data page, reached as the app does: Home → NUOVO RILIEVO → place → category → type.
     [Collection("app")]
     public class SurveyDataPageTests : IDisposable
     {

@@ -18,7 +18,8 @@ using R = _jalroVo.Rilievo;
 
 namespace jalroVo.Tests
 {
-    // Jobs 6-9 and 13-15 on the phone, then the rules under them.
+    // Surveys on the phone (place, top bar, category and type, phenology template, photos, note and upload,
+    // upload queue), then the rules under them.
     [Collection("app")]
     public class SurveyJobsTests : IDisposable
     {
@@ -97,7 +98,7 @@ namespace jalroVo.Tests
         static List<R> Kept() => App.DBConnect().Table<R>().ToList();
 
         [Fact]
-        public void Job6_PlacePickers()
+        public void PlacePickers()
         {
             Register(null);
             Phone.Tap("BtnRilievo");
@@ -129,7 +130,7 @@ namespace jalroVo.Tests
         }
 
         [Fact]
-        public void Job7_TopBarPlace()
+        public void TopBarPlace()
         {
             OpenSurvey(2, 0);
             Phone.Tap("ToolbarTop");
@@ -154,7 +155,7 @@ namespace jalroVo.Tests
         }
 
         [Fact]
-        public void Job8_CategoryTypeTutorial()
+        public void CategoryTypeTutorial()
         {
             App.Luogo = new Luogo();
             AppHost.StartSignedIn();
@@ -175,7 +176,7 @@ namespace jalroVo.Tests
         }
 
         [Fact]
-        public void Job9_PhenologyTemplate()
+        public void PhenologyTemplate()
         {
             OpenSurvey(0, 0); // Fasi fenologiche: organ, BBCH, stage
             Do("pick DDlFaseDiSviluppo 4"); // Maturazione
@@ -195,7 +196,7 @@ namespace jalroVo.Tests
         }
 
         [Fact]
-        public void Job13_Photos()
+        public void Photos()
         {
             OpenSurvey(2, 0);
             Fill();
@@ -212,7 +213,7 @@ namespace jalroVo.Tests
         }
 
         [Fact]
-        public void Job14_NoteGpsSaveUpload()
+        public void NoteGpsSaveUpload()
         {
             int vigneto = Register("Cantina Rita");
             Do("gps 0.5 -30.5 7"); // open sea: no town within 200 km for "around me"
@@ -248,7 +249,7 @@ namespace jalroVo.Tests
         }
 
         [Fact]
-        public void Job15_UploadQueue()
+        public void UploadQueue()
         {
             int vigneto = Register("Cantina Rita");
             Do("gps 0.5 -30.5 5", "online off");

@@ -13,7 +13,7 @@ using Txt = _jalroVo.Properties.Testo;
 
 namespace jalroVo.Tests
 {
-    // Jobs 16-21: my vineyards (lists, Vigna, Vigneto, SubVigneto, geometry, map) and the rules under them.
+    // My vineyards (lists, Vigna, Vigneto, SubVigneto, geometry, map) and the rules under them.
     [Collection("app")]
     public class VineyardJobsTests
     {
@@ -53,7 +53,7 @@ namespace jalroVo.Tests
         }
 
         [Fact]
-        public void Job16_ListsLeadFromEnteToSubVigneto_WithoutEntiOnlyAggiungiAzienda()
+        public void ListsLeadFromEnteToSubVigneto_WithoutEntiOnlyAggiungiAzienda()
         {
             AppHost.StartSignedIn();
             Run("tap BtnVigneti", "tap BtnSelezionaDaLista");
@@ -80,7 +80,7 @@ namespace jalroVo.Tests
         }
 
         [Fact]
-        public void Job17_VignaIsCreatedAndRenamedThroughThePrompt_CancelChangesNothing()
+        public void VignaIsCreatedAndRenamedThroughThePrompt_CancelChangesNothing()
         {
             var email = Register("Cantina J17");
             Run("tap BtnVigneti", "tap BtnSelezionaDaLista"); // one Ente: straight to its Vigne
@@ -98,7 +98,7 @@ namespace jalroVo.Tests
         }
 
         [Fact]
-        public void Job18_VignetoIsCheckedCreatedShownAndEdited()
+        public void VignetoIsCheckedCreatedShownAndEdited()
         {
             OpenVignaNord();
             Run("@Vigneto Chiaretto", "tap BtnApriIndicazioniVigneto", "back");
@@ -149,7 +149,7 @@ namespace jalroVo.Tests
         }
 
         [Fact]
-        public void Job19_SubVignetoCopiesItsVignetoRejectsADuplicateAndIsEdited()
+        public void SubVignetoCopiesItsVignetoRejectsADuplicateAndIsEdited()
         {
             OpenVignaNord();
             Run("@Vigneto Chiaretto", "tap BtnSubVigneti", "@- NUOVO SUBVIGNETO -");
@@ -175,7 +175,7 @@ namespace jalroVo.Tests
         }
 
         [Fact]
-        public void Job20_PolygonIsDrawnWithSnapSavedOnlyFromThreePinsAndCleared()
+        public void PolygonIsDrawnWithSnapSavedOnlyFromThreePinsAndCleared()
         {
             OpenVignaNord();
             NewVigneto("Vigneto Zeta J20", "gps 45.5490 10.7190 5", "tap PosizioneGPS.BtnRilevaPosizione", "tap BtnSalva", "@Vigneto Zeta J20");
@@ -214,7 +214,7 @@ namespace jalroVo.Tests
         }
 
         [Fact]
-        public void Job21_MapShowsColouredPinsWithoutLocationAndSwitchesToSubVigneti()
+        public void MapShowsColouredPinsWithoutLocationAndSwitchesToSubVigneti()
         {
             AppHost.StartSignedIn();
             Phone.Grant(false);
