@@ -200,12 +200,12 @@ namespace _jalroVo.Pagina.Rilievo
                 decimal deviazione = 0;
                 decimal deviazioneStandard = 0;
                 decimal media = 0;
-                foreach (Collezione classe in Rilievo.Collezione)
+                foreach (Collezione conteggio in Rilievo.Collezione)
                 {
-                    ClasseFunghi classeFungo = ClassiFunghi.Find(x => x.Id == (int)classe.ValoreConteggiato);
+                    ClasseFunghi classeFungo = ClassiFunghi.Find(x => x.Id == (int)conteggio.ValoreConteggiato);
                     if (classeFungo == null)
                     {
-                        throw new Exception("Classe fungo non trovata: " + classe.ValoreConteggiato);
+                        throw new Exception("Classe fungo non trovata: " + conteggio.ValoreConteggiato);
                     }
                     somma += classeFungo.Value;
                 }
@@ -220,9 +220,9 @@ namespace _jalroVo.Pagina.Rilievo
                 // about 7.07.
                 if (Rilievo.Collezione.Count > 1)
                 {
-                    foreach (Collezione classe in Rilievo.Collezione)
+                    foreach (Collezione conteggio in Rilievo.Collezione)
                     {
-                        ClasseFunghi classeFungo = ClassiFunghi.Find(x => x.Id == (int)classe.ValoreConteggiato);
+                        ClasseFunghi classeFungo = ClassiFunghi.Find(x => x.Id == (int)conteggio.ValoreConteggiato);
                         // classeFungo is not null-checked here because the first loop already
                         // threw for any unknown class.
                         deviazione = deviazione + Utils.Pow((classeFungo.Value - media), 2);

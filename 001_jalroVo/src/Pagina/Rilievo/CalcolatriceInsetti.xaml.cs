@@ -179,7 +179,7 @@ namespace _jalroVo.Pagina.Rilievo
             // Spread is the share of readings that are not zero. For example, 3 nonzero out of 4
             // gives 75. Multiplying by 100 before dividing keeps the decimal precision, and an
             // empty collection gives 0 instead of dividing by zero.
-            Rilievo.PercDiffusione = Rilievo.Collezione.Count > 0 ? (decimal)Rilievo.Collezione.Where(x => x.ValoreConteggiato != 0).Count() * 100 / (decimal)Rilievo.Collezione.Count : 0;
+            Rilievo.PercDiffusione = Rilievo.Collezione.Count > 0 ? (decimal)Rilievo.Collezione.Where(x => x.ValoreConteggiato != 0).Count() * 100 / Rilievo.Collezione.Count : 0;
             // PercIntensita stores the plain mean of the counted values.
             Rilievo.PercIntensita = media;
 

@@ -215,10 +215,10 @@ namespace _jalroVo.Pagina.Rilievo
 
             // Diffusion percentage is the share of non-zero readings, not their size: readings 0,
             // 3, 0, 5 give 2 * 100 / 4 = 50. With no readings it is 0 instead of dividing by zero.
-            decimal percent = this.Rilievo.Collezione.Count > 0 ? (decimal)this.Rilievo.Collezione.Where(x => x.ValoreConteggiato != 0).Count() * 100.0m / this.Rilievo.Collezione.Count : 0;
+            decimal percDiffusione = this.Rilievo.Collezione.Count > 0 ? (decimal)this.Rilievo.Collezione.Where(x => x.ValoreConteggiato != 0).Count() * 100.0m / this.Rilievo.Collezione.Count : 0;
 
             String numOrganiControllatiText = this.Rilievo.NrOrganiControllati.ToString();
-            String percIntensitaText = percent.ToString("0.##");
+            String percDiffusioneText = percDiffusione.ToString("0.##");
             String mediaValoriText = media.ToString("0.##");
             String devStandardText=devst.ToString("0.##");
 
@@ -227,7 +227,7 @@ namespace _jalroVo.Pagina.Rilievo
             this.DeviazioneStandardText = devStandardText;
 
             this.PaginaDati.NumOrganiControllatiText = numOrganiControllatiText;
-            this.PaginaDati.PercDiffusioneText = percIntensitaText;
+            this.PaginaDati.PercDiffusioneText = percDiffusioneText;
             // The intensity field gets the mean, not the diffusion percentage, so both summary
             // fields change whenever a reading is added or removed.
             this.PaginaDati.PercIntensitaText= mediaValoriText;
@@ -246,7 +246,7 @@ namespace _jalroVo.Pagina.Rilievo
                 case TipoRilievo.Enum.STATO_IDRICO_PIANTA_MPA:
                     // Water potential is the mean scaled by 0.1, so a mean of 12 is shown as 1.2.
                     // Every other type passes on the plain mean.
-                    this.PaginaDati.PotenzialeIdricoPerViteText = ((media * (decimal)0.1).ToString("0.##"));
+                    this.PaginaDati.PotenzialeIdricoPerViteText = ((media * 0.1m).ToString("0.##"));
                     break;
                 case TipoRilievo.Enum.LUNGHEZZA_GERMOGLIO:
                     this.PaginaDati.LunghezzaGermogliMediaPerViteText = mediaValoriText;

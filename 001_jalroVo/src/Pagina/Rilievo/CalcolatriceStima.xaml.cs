@@ -226,12 +226,12 @@ namespace _jalroVo.Pagina.Rilievo
 
             if (Rilievo.CalcolatriceClassi())
             {
-                foreach (var classe in Rilievo.Collezione)
+                foreach (var conteggio in Rilievo.Collezione)
                 {
                     // The decimal is truncated to int for the Id lookup, so 2.9 looks up class 2.
                     // Entries with no matching class add nothing to the sum but still count in the
                     // divisor below.
-                    var valClasseSel = ClassiFunghi.Find(x => x.Id == (int)classe.ValoreConteggiato);
+                    var valClasseSel = ClassiFunghi.Find(x => x.Id == (int)conteggio.ValoreConteggiato);
                     // ClassiFunghi is loaded in the constructor only when CalcolatriceClassi() is
                     // true, and this branch runs under the same check.
                     if (valClasseSel != null)
@@ -257,9 +257,9 @@ namespace _jalroVo.Pagina.Rilievo
             {
                 if (Rilievo.CalcolatriceClassi())
                 {
-                    foreach (var classe in Rilievo.Collezione)
+                    foreach (var conteggio in Rilievo.Collezione)
                     {
-                        var valClasseSel = ClassiFunghi.Find(x => x.Id == (int)classe.ValoreConteggiato);
+                        var valClasseSel = ClassiFunghi.Find(x => x.Id == (int)conteggio.ValoreConteggiato);
                         if (valClasseSel != null)
                             sommaPow += Utils.Pow(valClasseSel.Value - Media, 2);
                     }

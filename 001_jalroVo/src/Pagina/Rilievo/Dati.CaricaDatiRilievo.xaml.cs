@@ -38,8 +38,8 @@ namespace _jalroVo.Pagina.Rilievo
             Lista.Riga<_jalroVo.Organo> numOrganoRilevato = ListaOrgano.FirstOrDefault(x => x.Model?.Id == Rilievo.IdOrgano);
             DDlOrganoRilevato.SelectedItem = numOrganoRilevato;
 
-            Lista.Riga<_jalroVo.EtaEpocaGenerazione> numJobOrdEno = ListaEtaEpocaGenerazione.FirstOrDefault(x => x.Model?.Id == Rilievo.IdEtaEpocaGenerazione);
-            DDlEtaEpocaGenerazione.SelectedItem = numJobOrdEno;
+            Lista.Riga<_jalroVo.EtaEpocaGenerazione> numEtaEpocaGenerazione = ListaEtaEpocaGenerazione.FirstOrDefault(x => x.Model?.Id == Rilievo.IdEtaEpocaGenerazione);
+            DDlEtaEpocaGenerazione.SelectedItem = numEtaEpocaGenerazione;
 
             Lista.Riga<_jalroVo.Sporulazione> numSporulazione = ListaSporulazione.FirstOrDefault(x => x.Model?.Id == Rilievo.IdSporulazione);
             DDlSporulazione.SelectedItem = numSporulazione;

@@ -257,9 +257,10 @@ namespace _jalroVo.Pagina.Rilievo
 
         private void RicalcolaSFE()
         {
-            // The other factors are summed with this one and, once the total is divided by 10000,
-            // each is multiplied in; the shown code gives no meaning to the multiplier 2.
-            const int magicMultiplicatorSFE = 2;
+            // Both walls of the canopy count, so the height times the row spacing is doubled; the
+            // top is added and, once the total is divided by 10000, the other factors are
+            // multiplied in.
+            const int latiParete = 2;
             const int mqPerHa = 10000;
 
             var altezzaChioma = TxtAltezzaChioma.Text.ToDecimal();
@@ -277,9 +278,9 @@ namespace _jalroVo.Pagina.Rilievo
             // gives 1.2*0.8*2 = 1.92, plus 0.5*0.8 = 0.4, sum 2.32, divided by 10000 = 0.000232,
             // times 0.9 = 0.0002088, times 1 = 0.0002088, shown as "0".
             var mqSuperfice = altezzaChioma * distanzaSullaFila;
-            var magic = mqSuperfice * magicMultiplicatorSFE;
+            var mqPareti = mqSuperfice * latiParete;
             var mqPianta = larghezzaChioma * distanzaSullaFila;
-            var somma = magic + mqPianta;
+            var somma = mqPareti + mqPianta;
             var perHa = somma / mqPerHa;
             var conSpaziVuoti = perHa * spaziVuoti;
             var result = conSpaziVuoti * formaAllevamento;
@@ -490,10 +491,10 @@ namespace _jalroVo.Pagina.Rilievo
                 Rilievo.VariazionePesoMedioGrappolo += 0.05m;
                 // The base weight is converted to grams before scaling, so the text field always
                 // holds grams.
-                var vitignoValue = Utils.ConvertBack(Luogo.Vigneto.PesoMedioGrappolo, UnitaDiMisuraBase.GRAMMI);
+                var pesoMedioGrappoloVigneto = Utils.ConvertBack(Luogo.Vigneto.PesoMedioGrappolo, UnitaDiMisuraBase.GRAMMI);
                 // Writing the text raises TextChanged, which stores the new weight on the survey
                 // and recomputes the estimated production.
-                TxtPesoMedioGrappoli.Text = (vitignoValue * (1m + Rilievo.VariazionePesoMedioGrappolo)).ToString();
+                TxtPesoMedioGrappoli.Text = (pesoMedioGrappoloVigneto * (1m + Rilievo.VariazionePesoMedioGrappolo)).ToString();
             }
         }
 
@@ -504,8 +505,8 @@ namespace _jalroVo.Pagina.Rilievo
                 // Mirror of the plus button: the 5% step is subtracted from the same cumulative
                 // variation.
                 Rilievo.VariazionePesoMedioGrappolo -= 0.05m;
-                var vitignoValue = Utils.ConvertBack(Luogo.Vigneto.PesoMedioGrappolo, UnitaDiMisuraBase.GRAMMI);
-                TxtPesoMedioGrappoli.Text = (vitignoValue * (1m + Rilievo.VariazionePesoMedioGrappolo)).ToString();
+                var pesoMedioGrappoloVigneto = Utils.ConvertBack(Luogo.Vigneto.PesoMedioGrappolo, UnitaDiMisuraBase.GRAMMI);
+                TxtPesoMedioGrappoli.Text = (pesoMedioGrappoloVigneto * (1m + Rilievo.VariazionePesoMedioGrappolo)).ToString();
             }
         }
 

@@ -182,13 +182,13 @@ namespace _jalroVo.Pagina.Rilievo
 
                                 // Day-first date unless the user's language is English, which uses
                                 // month-first. The year always has four digits.
-                                string DdR = this.Rilievo.InizioRilievo.ToString("dd/MM/yyyy");
-                                if(App.User.Lingua.ToUpper() == "EN") { DdR = this.Rilievo.InizioRilievo.ToString("MM/dd/yyyy"); }
+                                string dataRilievo = this.Rilievo.InizioRilievo.ToString("dd/MM/yyyy");
+                                if(App.User.Lingua.ToUpper() == "EN") { dataRilievo = this.Rilievo.InizioRilievo.ToString("MM/dd/yyyy"); }
                                 string smsText = Properties.Testo.sms_notifica_ad_azienda.FormatWith(
                                     this.Rilievo.Ente.RagioneSociale,
                                     this.Rilievo.Vigneto?.Nome,
                                     this.Rilievo.Vigna?.Nome,
-                                    DdR,
+                                    dataRilievo,
                                     this.Rilievo.TipoRilievo.Descrizione,
                                     this.Rilievo.AvversitaCarenza?.Descrizione,
                                     this.Rilievo.Organo?.Descrizione,
@@ -280,13 +280,13 @@ namespace _jalroVo.Pagina.Rilievo
 
             AddTitoloSummary();
 
-            string n = this.Rilievo.TipoRilievo.TemplateRilievo;
+            string template = this.Rilievo.TipoRilievo.TemplateRilievo;
 
             for (int i = 0; i <= 88; i++)
             {
-                if (i < n.Length)
+                if (i < template.Length)
                 {
-                    if (n[i] == '1' || n[i] == '2')
+                    if (template[i] == '1' || template[i] == '2')
                     {
                         TemplateSummary(i);
                     }

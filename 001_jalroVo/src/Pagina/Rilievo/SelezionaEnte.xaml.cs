@@ -40,15 +40,15 @@ namespace _jalroVo.Pagina.Rilievo
             {
                 return;
             }
-            Ente pop = (Lista.SelectedItem as _jalroVo.Lista.ItemEnte).Model;
+            Ente ente = (Lista.SelectedItem as _jalroVo.Lista.ItemEnte).Model;
             // Picking an entity clears the vineyard, plot, sub-plot and variety, so no place
             // chosen under a previous entity carries over.
-            App.Luogo.Ente = pop;
+            App.Luogo.Ente = ente;
             App.Luogo.Vigna = null;
             App.Luogo.Vigneto = null;
             App.Luogo.SubVigneto = null;
             App.Luogo.Vitigno = null;
-            var pag = new SelezionaVigna(pop, Rilievo);
+            var pag = new SelezionaVigna(ente, Rilievo);
             await Navigation.PushAsync(pag);
 
         }
@@ -71,11 +71,11 @@ namespace _jalroVo.Pagina.Rilievo
             }
             // The entity with Id 1 is moved to the top of the list after sorting and filtering, so
             // it always shows first when present and matching the search.
-            var alrario = list.Find(x => x.Id == 1);
-            if(alrario != null)
+            var aziendaTest = list.Find(x => x.Id == 1);
+            if(aziendaTest != null)
             {
-                list.Remove(alrario);
-                list.Insert(0, alrario);
+                list.Remove(aziendaTest);
+                list.Insert(0, aziendaTest);
             }
             ListaEnti.Reload(list);
         }

@@ -68,13 +68,13 @@ namespace _jalroVo.Pagina.Rilievo
             // location.
             App.Luogo.Vitigno = null;
 
-            Page Pagina_SelezionaCategoria = Rilievo == null ? (Page)new SelezionaCategoria() : new Dati(Rilievo, App.Luogo);
-            await Navigation.PushAsync(Pagina_SelezionaCategoria);
+            Page pagina = Rilievo == null ? (Page)new SelezionaCategoria() : new Dati(Rilievo, App.Luogo);
+            await Navigation.PushAsync(pagina);
         }
 
         void RicaricaLista(bool first )
         {
-            var Dati = App.DBConnect().Table<SubVigneto>()
+            var query = App.DBConnect().Table<SubVigneto>()
                                         .Where(x => x.IdVigneto == Vigneto.Id)
                                         .OrderBy(x => x.Nome)
                                         ;
@@ -84,14 +84,14 @@ namespace _jalroVo.Pagina.Rilievo
                 var search = TxtCerca.Text.ToLower();
                 // Matching is case-insensitive substring, applied after the vineyard filter and
                 // name ordering.
-                Dati = Dati.Where(x => x.Nome.ToLower().Contains(search));
+                query = query.Where(x => x.Nome.ToLower().Contains(search));
             }
 
-            List<SubVigneto> Lista = Dati.ToList();
+            List<SubVigneto> lista = query.ToList();
 
             // On first load only, with no filter and fewer than ten sub-plots, the search box is
             // collapsed; later reloads never hide or restore it.
-            if (first && TxtCerca.Text.IsEmpty() && Lista.Count < 10)
+            if (first && TxtCerca.Text.IsEmpty() && lista.Count < 10)
                 TxtCerca.HeightRequest = 0;
 
             var Tutto = new SubVigneto
@@ -101,9 +101,9 @@ namespace _jalroVo.Pagina.Rilievo
             };
             // The whole-vineyard entry is inserted after filtering, so it always stays first and
             // visible whatever the search text.
-            Lista.Insert(0, Tutto);
+            lista.Insert(0, Tutto);
 
-            ListaSubVigneti.Reload(Lista);
+            ListaSubVigneti.Reload(lista);
         }
 
         protected override void OnAppearing()

@@ -41,22 +41,22 @@ namespace _jalroVo.Pagina.Rilievo
                 InizioRilievo = DateTime.Now
             };
             // The survey is tied to the place held in App.Luogo at the moment of the tap.
-            var i = new Dati(rilievo, App.Luogo);
-            await Navigation.PushAsync(i);
+            var pagina = new Dati(rilievo, App.Luogo);
+            await Navigation.PushAsync(pagina);
         }
 
         private async Task BtnFoto_Click(object sender, EventArgs e)
         {
-            var i = new CatturaFoto(null);
-            await Navigation.PushAsync(i);
+            var pagina = new CatturaFoto(null);
+            await Navigation.PushAsync(pagina);
         }
 
         private void ReloadLista()
         {
             // Only types of the chosen category are read, in ascending Ordinamento, so the list
             // order follows the order set in the database.
-            List<TipoRilievo> lstRilievi = App.DBConnect().Table<TipoRilievo>().Where(x => x.IdCategoriaRilievo == CategoriaRilievo.Id).OrderBy(x => x.Ordinamento).ToList();
-            ListaTipiRilievo.Reload(lstRilievi);
+            List<TipoRilievo> tipiRilievo = App.DBConnect().Table<TipoRilievo>().Where(x => x.IdCategoriaRilievo == CategoriaRilievo.Id).OrderBy(x => x.Ordinamento).ToList();
+            ListaTipiRilievo.Reload(tipiRilievo);
         }
 
 
