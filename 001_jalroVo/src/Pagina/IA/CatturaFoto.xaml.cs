@@ -77,7 +77,7 @@ namespace _jalroVo.Pagina.IA
                     // The camera opens only once the tutorial popup disappears, so the two never
                     // overlap. The call is posted to the main thread because the camera is
                     // launched from UI code.
-                    p.Disappearing += (e, i) =>
+                    p.Disappearing += (sender, args) =>
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {

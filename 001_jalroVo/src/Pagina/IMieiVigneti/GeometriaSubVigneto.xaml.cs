@@ -90,8 +90,8 @@ namespace _jalroVo.Pagina.IMieiVigneti
                     .Select(x => new VignetoMap
                     {
                         Id = x.Id,
-                        Latitudine = (double)x.Latitudine.Value,
-                        Longitudine = (double)x.Longitudine.Value,
+                        Latitudine = x.Latitudine.Value,
+                        Longitudine = x.Longitudine.Value,
                         Nome = x.Nome,
                         Poligono = x.Poligono
                     }).ToList();
@@ -103,8 +103,8 @@ namespace _jalroVo.Pagina.IMieiVigneti
                     {
                         Id = x.Id,
                         IdVigneto = x.IdVigneto,
-                        Latitudine = (double)x.Latitudine.Value,
-                        Longitudine = (double)x.Longitudine.Value,
+                        Latitudine = x.Latitudine.Value,
+                        Longitudine = x.Longitudine.Value,
                         Nome = x.Nome,
                         Poligono = x.Poligono
                     }).ToList();
@@ -185,7 +185,7 @@ namespace _jalroVo.Pagina.IMieiVigneti
             else
             {
                 if (this.SubVigneto.Vigneto.Latitudine != null && this.SubVigneto.Vigneto.Longitudine != null)
-                    Map.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(new Position((double)this.SubVigneto.Vigneto.Latitudine.Value, (double)this.SubVigneto.Vigneto.Longitudine.Value), 13);
+                    Map.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(new Position(this.SubVigneto.Vigneto.Latitudine.Value, this.SubVigneto.Vigneto.Longitudine.Value), 13);
                 else if (Location != null)
                     Map.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(new Position(Location.Latitude, Location.Longitude), 13);
                 else

@@ -202,7 +202,7 @@ namespace _jalroVo.Pagina.IMieiVigneti
             {
                 if (this.Vigneto.Latitudine != null && this.Vigneto.Longitudine != null)
                 {
-                    var pos = new Position((double)this.Vigneto.Latitudine.Value, (double)this.Vigneto.Longitudine.Value);
+                    var pos = new Position(this.Vigneto.Latitudine.Value, this.Vigneto.Longitudine.Value);
                     Map.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(pos, 13);
                 }
                 else if (Location != null)
@@ -266,7 +266,7 @@ namespace _jalroVo.Pagina.IMieiVigneti
 
             // A vineyard whose Id is still the default has no server record, so only the map is
             // cleared. The map is also cleared after a failed server call.
-            if (this.Vigneto.Id != (int)default)
+            if (this.Vigneto.Id != 0)
             {
                 try
                 {

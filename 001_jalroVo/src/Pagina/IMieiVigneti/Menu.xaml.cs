@@ -25,10 +25,10 @@ namespace _jalroVo.Pagina.IMieiVigneti
             BtnSelezionaDaMappa.Text = Testo.seleziona_da_mappa;
             BtnAbbinaAzienda.Text = Testo.aggiungi_azienda.ToUpper();
 
-            ToolbarMid.Click += new System.Func<object, System.EventArgs, System.Threading.Tasks.Task>(ToolbarMid_Click);
-            BtnSelezionaDaLista.Click += new System.Func<object, System.EventArgs, System.Threading.Tasks.Task>(BtnSelezionaDaLista_Click);
-            BtnSelezionaDaMappa.Click += new System.Func<object, System.EventArgs, System.Threading.Tasks.Task>(BtnSelezionaDaMappa_Click);
-            BtnAbbinaAzienda.Click += new System.Func<object, System.EventArgs, System.Threading.Tasks.Task>(BtnAbbinaAzienda_Click);
+            ToolbarMid.Click += ToolbarMid_Click;
+            BtnSelezionaDaLista.Click += BtnSelezionaDaLista_Click;
+            BtnSelezionaDaMappa.Click += BtnSelezionaDaMappa_Click;
+            BtnAbbinaAzienda.Click += BtnAbbinaAzienda_Click;
 
             using (SQLiteConnection cnn = App.DBConnect())
             {

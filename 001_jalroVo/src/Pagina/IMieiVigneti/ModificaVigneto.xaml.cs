@@ -415,22 +415,22 @@ namespace _jalroVo.Pagina.IMieiVigneti
                 CrossHud.Current.Show(Testo.salvataggio_in_corso);
                 // A null reply from the server is treated as a failure, and the local database is
                 // not touched.
-                Vigneto paginaVigneto = await WebApi.SalvaVigneto(Vigneto) ?? throw new Exception(Testo.errore_salvataggio_risincronizza_anagrafiche);
+                Vigneto vignetoSalvato = await WebApi.SalvaVigneto(Vigneto) ?? throw new Exception(Testo.errore_salvataggio_risincronizza_anagrafiche);
 
                 //aggiorno i dati nel DB locale
-                Vigneto.Id = paginaVigneto.Id;
+                Vigneto.Id = vignetoSalvato.Id;
                 using (SQLiteConnection connesso = App.DBConnect())
                 {
                     // A plot marked Estirpo is removed from the local copy rather than stored,
                     // which makes it disappear from the app. Otherwise the server's version
                     // replaces the local row.
-                    if (!paginaVigneto.Estirpo)
+                    if (!vignetoSalvato.Estirpo)
                     {
-                        connesso.InsertOrReplace(paginaVigneto);
+                        connesso.InsertOrReplace(vignetoSalvato);
                     }
                     else
                     {
-                        connesso.Delete(paginaVigneto);
+                        connesso.Delete(vignetoSalvato);
                     }
                 }
 
@@ -438,7 +438,7 @@ namespace _jalroVo.Pagina.IMieiVigneti
                 // The page closes only after a successful server save. On error the HUD shows the
                 // message and the form stays filled in. An uprooted plot is gone, so its details
                 // page closes too and the list (or the map) shows again.
-                if (paginaVigneto.Estirpo)
+                if (vignetoSalvato.Estirpo)
                     await Navigation.PopUntil(typeof(SelezionaVigneto), typeof(Mappa));
                 else
                     await Navigation.PopAsync();

@@ -41,7 +41,7 @@ namespace _jalroVo.Pagina.IMieiVigneti {
                 return;
             }
 
-            Vigna vigna = ((Lista.SelectedItem as _jalroVo.Lista.ItemVigna).Model as Vigna);
+            Vigna vigna = (Lista.SelectedItem as _jalroVo.Lista.ItemVigna).Model;
             // Id 0 is never a stored vineyard here: it marks the synthetic "new" row appended last
             // by RicaricaLista, so tapping it creates a vineyard instead of opening plots.
             if(vigna.Id == 0) {

@@ -65,10 +65,10 @@ namespace _jalroVo.Pagina.Impostazioni
             {
                 // Any error while getting or loading the links is shown to the user as a message,
                 // and the list is left as it was.
-                List<Link> S = Common.GetLinks();
-                ListaLinks.Reload(S);
+                List<Link> links = Common.GetLinks();
+                ListaLinks.Reload(links);
             }
-            catch (Exception Ex) {CrossHud.Current.ShowError(Ex.Message); }
+            catch (Exception ex) {CrossHud.Current.ShowError(ex.Message); }
         }
     }
 }

@@ -75,16 +75,16 @@ namespace _jalroVo.Pagina.Impostazioni
         private async Task BtnComeFunziona_Click(object arg1, EventArgs arg2)
         {
             // A new page instance is created on every tap, so each push shows fresh state.
-            var LinkPage = new ComeFunziona();
+            var pagina = new ComeFunziona();
 
-            await Navigation.PushAsync(LinkPage);
+            await Navigation.PushAsync(pagina);
         }
 
         private async Task BtnDocumentiTutorial_Click(object arg1, EventArgs arg2)
         {
-            var LinkPage = new DocumentiTutorial();
+            var pagina = new DocumentiTutorial();
 
-            await Navigation.PushAsync(LinkPage);
+            await Navigation.PushAsync(pagina);
         }
 
         private Task ToolbarMid_Click(object arg1, EventArgs arg2)
@@ -96,21 +96,21 @@ namespace _jalroVo.Pagina.Impostazioni
         bool FirstSize = true;
         async Task BtnSync_Click(object sender, EventArgs e)
         {
-            var LinkPage = new Sync();
-            await Navigation.PushAsync(LinkPage);
+            var pagina = new Sync();
+            await Navigation.PushAsync(pagina);
 
         }
 
         async Task BtnNotifiche_Click(object sender, EventArgs e)
         {
-            var LinkPage = new Notifiche();
-            await Navigation.PushAsync(LinkPage);
+            var pagina = new Notifiche();
+            await Navigation.PushAsync(pagina);
         }
 
         async Task BtnProfiloUtente_Click(object sender, EventArgs e)
         {
-            var LinkPage = new Utente.Menu();
-            await Navigation.PushAsync(LinkPage);
+            var pagina = new Utente.Menu();
+            await Navigation.PushAsync(pagina);
         }
 
     }

@@ -65,8 +65,8 @@ namespace _jalroVo.Pagina.Impostazioni
                 if (show_loading)
                     CrossHud.Current.Show(Properties.Testo.loading_);
 
-                List<Notifica> ListaNotifiche = await WebApi.GetNotifiche();
-                this.ListaNotifiche.Reload(ListaNotifiche);
+                List<Notifica> notifiche = await WebApi.GetNotifiche();
+                ListaNotifiche.Reload(notifiche);
 
                 //Nascondo l'HUD di caricamento
                 if (show_loading)

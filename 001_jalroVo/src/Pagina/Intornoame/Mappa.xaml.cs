@@ -227,7 +227,7 @@ namespace _jalroVo.Pagina.Intornoame
 
             // The title segments are joined with " > " in a fixed order: municipality, period,
             // survey type, organ, variety.
-            this.ToolbarMid.Text = String.Join(" > ",  (IEnumerable<string>)LinguettaTitoli);
+            this.ToolbarMid.Text = String.Join(" > ",  LinguettaTitoli);
 
             BtnNazione.Text = NazioneSelezionata?.Nome;
             BtnRegione.Text = LivelloAmministrativo1Selezionato?.Nome;
@@ -409,7 +409,7 @@ namespace _jalroVo.Pagina.Intornoame
 
                     // The request starts before the panel fades in, so the network call and the
                     // 250 ms animation overlap instead of running one after the other.
-                    Task<IntornoameLivelli> Async = WebApi.GetIntornoameLivelloAmministrativo3(FiltriMonitoraggio, NazioneSelezionata.Codice, LivelloAmministrativo1Selezionato.AdministrativeAreaLevel1, LivelloAmministrativo2Selezionato.AdministrativeAreaLevel2, LivelloAmministrativo3Selezionato.AdministrativeAreaLevel3);
+                    Task<IntornoameLivelli> richiestaStatistiche = WebApi.GetIntornoameLivelloAmministrativo3(FiltriMonitoraggio, NazioneSelezionata.Codice, LivelloAmministrativo1Selezionato.AdministrativeAreaLevel1, LivelloAmministrativo2Selezionato.AdministrativeAreaLevel2, LivelloAmministrativo3Selezionato.AdministrativeAreaLevel3);
 
                     // The panel must be visible before RicaricaTitoloToolbarFiltri runs, because
                     // that method adds the municipality name to the title only while
@@ -422,7 +422,7 @@ namespace _jalroVo.Pagina.Intornoame
                     IntornoameLivelli IntornoameLivello;
                     try
                     {
-                        IntornoameLivello = await Async;
+                        IntornoameLivello = await richiestaStatistiche;
                     }
                     catch (Exception ex)
                     {

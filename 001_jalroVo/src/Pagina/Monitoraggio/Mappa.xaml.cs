@@ -457,7 +457,7 @@ namespace _jalroVo.Pagina.Monitoraggio
 					await Navigation.PushPopupAsync(popup);
 					// When the tutorial is shown, locating and loading wait until it is closed, so
 					// the permission prompt does not appear on top of it.
-					popup.OnClosed += async (object e, EventArgs i) =>
+					popup.OnClosed += async (object sender, EventArgs args) =>
 					{
 						await this.RicercaPosizioneIniziale();
 						await this.RicaricaDati();

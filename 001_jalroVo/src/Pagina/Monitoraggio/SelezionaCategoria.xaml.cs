@@ -36,18 +36,18 @@ namespace _jalroVo.Pagina.Monitoraggio
             }
 
             // Each row is expected to be an ItemCategoriaRilievo wrapping its CategoriaRilievo.
-            CategoriaRilievo i = (Lista.SelectedItem as ItemCategoriaRilievo).Model;
+            CategoriaRilievo categoria = (Lista.SelectedItem as ItemCategoriaRilievo).Model;
 
             // Id -1 marks the synthetic "all" entry built in ReloadLista, so picking it reports no
             // category by raising the event with a null argument.
-            if (i.Id == -1)
+            if (categoria.Id == -1)
             {
                 CategoriaRilievoSelezionata?.Invoke(sender, null);
                 return;
             }
 
 
-            SelezionaTipoRilievo pagina = new SelezionaTipoRilievo(i);
+            SelezionaTipoRilievo pagina = new SelezionaTipoRilievo(categoria);
             await Navigation.PushAsync(pagina);
             // These handlers pass the chosen type or category from the child page up to this
             // page's own subscribers.
@@ -71,15 +71,15 @@ namespace _jalroVo.Pagina.Monitoraggio
             // database connection.
             using (var conn = App.DBConnect())
             {
-                List<CategoriaRilievo> Lista = conn.Table<CategoriaRilievo>().OrderBy(x => x.Ordinamento).ToList();
+                List<CategoriaRilievo> categorie = conn.Table<CategoriaRilievo>().OrderBy(x => x.Ordinamento).ToList();
 
-                CategoriaRilievo r = new CategoriaRilievo() {  Id= -1, Descrizione = Properties.Testo._tutti_}; 
+                CategoriaRilievo categoriaTutti = new CategoriaRilievo() {  Id= -1, Descrizione = Properties.Testo._tutti_}; 
 
                 // The "all" entry goes in after sorting, so it stays first whatever Ordinamento
                 // values the stored categories have.
-                Lista.Insert(0, r); 
+                categorie.Insert(0, categoriaTutti); 
 
-                ListaCategorieRilievo.Reload(Lista);
+                ListaCategorieRilievo.Reload(categorie);
 
             }
         }

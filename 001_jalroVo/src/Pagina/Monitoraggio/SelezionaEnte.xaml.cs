@@ -46,10 +46,10 @@ namespace _jalroVo.Pagina.Monitoraggio
             if (Lista.SelectedItem == null)
                 return;
 
-            ItemEnteGruppo i = Lista.SelectedItem as ItemEnteGruppo;
+            ItemEnteGruppo enteGruppo = Lista.SelectedItem as ItemEnteGruppo;
 
 
-            EnteGruppoSelezionato?.Invoke(this, i);
+            EnteGruppoSelezionato?.Invoke(this, enteGruppo);
         }
 
 
@@ -63,11 +63,11 @@ namespace _jalroVo.Pagina.Monitoraggio
                 Enti = conn.Table<Ente>().OrderBy(x => x.RagioneSociale).ToList();
                 // The entry with Id 1 is moved to the top so it appears first, ahead of the
                 // alphabetical order; if it is absent the order stays unchanged.
-                Ente tmp = Enti.Find(x => x.Id == 1);
-                if (tmp != null)
+                Ente enteInCima = Enti.Find(x => x.Id == 1);
+                if (enteInCima != null)
                 {
-                    Enti.Remove(tmp);
-                    Enti.Insert(0, tmp);
+                    Enti.Remove(enteInCima);
+                    Enti.Insert(0, enteInCima);
                 }
             }
             if (Gruppi == null)

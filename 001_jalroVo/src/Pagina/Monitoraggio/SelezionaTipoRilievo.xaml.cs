@@ -28,16 +28,16 @@ namespace _jalroVo.Pagina.Monitoraggio
 
 		async Task Lista_ItemTapped(object sender, ItemTappedEventArgs e)
 		{
-			var i = (e.Item as _jalroVo.Lista.ItemTipoRilievo).Model;
+			var tipoRilievo = (e.Item as _jalroVo.Lista.ItemTipoRilievo).Model;
 			// The "all" entry raises the category event, and every other entry raises the type
 			// event with its model.
-			if(i.Id == -1)
+			if(tipoRilievo.Id == -1)
 			{
 				CategoriaRilievoSelezionata?.Invoke(this, CategoriaRilievo);
 			}
 			else
 			{
-				TipoRilievoSelezionato?.Invoke(this, i);
+				TipoRilievoSelezionato?.Invoke(this, tipoRilievo);
 			}
 		}
 
@@ -47,7 +47,7 @@ namespace _jalroVo.Pagina.Monitoraggio
 			using (var conn = App.DBConnect())
 			{
 				// Only types of this category, in ascending Ordinamento order.
-				var l = conn.Table<TipoRilievo>().Where(x => x.IdCategoriaRilievo == CategoriaRilievo.Id).OrderBy(x => x.Ordinamento).ToList();
+				var tipiRilievo = conn.Table<TipoRilievo>().Where(x => x.IdCategoriaRilievo == CategoriaRilievo.Id).OrderBy(x => x.Ordinamento).ToList();
 
 
 
@@ -59,9 +59,9 @@ namespace _jalroVo.Pagina.Monitoraggio
 
 				// Inserted after sorting so the "all" entry stays first regardless of the
 				// Ordinamento values.
-				l.Insert(0, TipoTutti);
+				tipiRilievo.Insert(0, TipoTutti);
 
-				ListaTipiRilievo.Reload(l);
+				ListaTipiRilievo.Reload(tipiRilievo);
 			}
 		}
 

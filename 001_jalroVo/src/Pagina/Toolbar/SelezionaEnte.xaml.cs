@@ -42,9 +42,9 @@ namespace _jalroVo.Pagina.Toolbar
         {
             // A tap can arrive with no selected item, in which case nothing is opened.
             if (Lista.SelectedItem == null) return;
-            Ente i = (Lista.SelectedItem as Lista.ItemEnte).Model;
+            Ente ente = (Lista.SelectedItem as Lista.ItemEnte).Model;
 
-            SelezionaVigna pagina = new SelezionaVigna(i);
+            SelezionaVigna pagina = new SelezionaVigna(ente);
             await Navigation.PushModalAsync(pagina);
             // The handler is attached only after the modal push completes, so each tap adds it to
             // a fresh page instance.
@@ -63,8 +63,8 @@ namespace _jalroVo.Pagina.Toolbar
 
         private void ReloadLista()
         {
-            List<Ente> db = App.DBConnect().Table<Ente>().ToList();
-            ListaEnti.Reload(db);
+            List<Ente> enti = App.DBConnect().Table<Ente>().ToList();
+            ListaEnti.Reload(enti);
         }
     }
 }

@@ -73,9 +73,9 @@ namespace _jalroVo.Pagina.Toolbar
         private void ReloadLista()
         {
             // Only sub-plots of this vineyard are read, after the whole-vineyard entry (Id 0).
-            List<SubVigneto> Subvignetoto = App.DBConnect().Table<SubVigneto>().Where(x => x.IdVigneto == Vigneto.Id).ToList();
-            Subvignetoto.Insert(0, new SubVigneto { Id = 0, Nome = Properties.Testo.tutto_il_vigneto });
-            ListaSubVigneti.Reload(Subvignetoto);
+            List<SubVigneto> subVigneti = App.DBConnect().Table<SubVigneto>().Where(x => x.IdVigneto == Vigneto.Id).ToList();
+            subVigneti.Insert(0, new SubVigneto { Id = 0, Nome = Properties.Testo.tutto_il_vigneto });
+            ListaSubVigneti.Reload(subVigneti);
         }
     }
 }

@@ -44,17 +44,17 @@ namespace _jalroVo.Pagina.Utente {
                 }
 
 
-                RichiestaAbbinamentoAdAzienda o = new RichiestaAbbinamentoAdAzienda();
-                o.Email = TxtEmail.Text;
-                o.RagioneSociale = TxtRagioneSociale.Text;
-                o.AggiuntaVigneti = ChkAggiuntaVigneti.IsChecked;
+                RichiestaAbbinamentoAdAzienda richiesta = new RichiestaAbbinamentoAdAzienda();
+                richiesta.Email = TxtEmail.Text;
+                richiesta.RagioneSociale = TxtRagioneSociale.Text;
+                richiesta.AggiuntaVigneti = ChkAggiuntaVigneti.IsChecked;
 
                 // Dismissed only on success; on failure the catch's ShowError takes its place.
                 CrossHud.Current.Show();
                 
                 // A false result becomes an exception, so server failures use the same error path
                 // as validation failures. ShowError then replaces the progress indicator.
-                if (!await WebApi.PostAbbinamentoAdAzienda(o) ) {
+                if (!await WebApi.PostAbbinamentoAdAzienda(richiesta) ) {
                     throw new Exception(Testo.Errore_ErroreComunicazioneServer);
                 }
 

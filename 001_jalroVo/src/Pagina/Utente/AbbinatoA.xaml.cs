@@ -56,9 +56,9 @@ namespace _jalroVo.Pagina.Utente
 		{
 			// Loads every Ente row with no filter, so the list shows the whole table each reload.
 			SQLite.TableQuery<Ente> listaEnti = App.DBConnect().Table<Ente>();
-			List<Ente> scarica = listaEnti.ToList();
+			List<Ente> enti = listaEnti.ToList();
 
-			ListaEnti.Reload(scarica);
+			ListaEnti.Reload(enti);
 		}
 	}
 }
