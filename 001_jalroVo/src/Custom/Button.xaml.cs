@@ -3,7 +3,7 @@ using Xamarin.Forms.Xaml;
 
 namespace _jalroVo.Custom
 {
-    public class Button : global::Xamarin.Forms.Button
+    public class Button : Xamarin.Forms.Button
     {
         bool isLoading;
         ActivityIndicator loadingIndicator;

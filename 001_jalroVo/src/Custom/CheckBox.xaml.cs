@@ -31,12 +31,12 @@ namespace _jalroVo.Custom
 
         private static void OnIsWhiteChanged(BindableObject bindable, object oldValue, object newValue)
         {
-           var correct = (CheckBox)bindable;
+           var checkBox = (CheckBox)bindable;
 
             if ((bool)newValue == true)
             {
-                correct.Label.TextColor = Color.White;
-                correct.Check.Color = Color.White;
+                checkBox.Label.TextColor = Color.White;
+                checkBox.Check.Color = Color.White;
             }
                
         }
@@ -49,9 +49,7 @@ namespace _jalroVo.Custom
         {
             CheckBox receiver = bindable as CheckBox;
 
-            bool check_changed = (bool)newValue;
-
-            receiver.CheckedChanged?.Invoke(receiver, new CheckedChangedEventArgs(check_changed));
+            receiver.CheckedChanged?.Invoke(receiver, new CheckedChangedEventArgs((bool)newValue));
         }
 
 

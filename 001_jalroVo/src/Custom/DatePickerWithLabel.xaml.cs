@@ -1,27 +1,29 @@
+using System;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 namespace _jalroVo.Custom {
 	
 	
-	[global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-	public partial class DatePickerWithLabel : global::Xamarin.Forms.Grid, IViewWithLabel {
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class DatePickerWithLabel : Grid, IViewWithLabel {
 
-		public static readonly global::Xamarin.Forms.BindableProperty TitleProperty =
-			global::Xamarin.Forms.BindableProperty.Create("Title", typeof(string), typeof(DropDownWithLabel), "", global::Xamarin.Forms.BindingMode.TwoWay, null, null, null, null, null);
+		public static readonly BindableProperty TitleProperty =
+			BindableProperty.Create("Title", typeof(string), typeof(DropDownWithLabel), "", BindingMode.TwoWay);
 
-		public static readonly global::Xamarin.Forms.BindableProperty RequiredProperty =
-			global::Xamarin.Forms.BindableProperty.Create("Required", typeof(bool), typeof(NumericWithLabel), (object)true, global::Xamarin.Forms.BindingMode.TwoWay, null, null, null, null, null);
+		public static readonly BindableProperty RequiredProperty =
+			BindableProperty.Create("Required", typeof(bool), typeof(NumericWithLabel), true, BindingMode.TwoWay);
 
-		private System.Nullable<System.DateTime> _Data;
+		private DateTime? _Data;
 
-		private global::_jalroVo.Lista.IRighe _ItemsSource;
+		private _jalroVo.Lista.IRighe _ItemsSource;
 		
-		public event global::System.Func<object, System.DateTime, System.Threading.Tasks.Task> DateChanged;
+		public event Func<object, DateTime, System.Threading.Tasks.Task> DateChanged;
 
 		public DatePickerWithLabel ()
 		{
 			this.InitializeComponent ();
 			Label.BindingContext = this;
-			Label.SetBinding(global::Xamarin.Forms.Label.TextProperty, "Title");
+			Label.SetBinding(Xamarin.Forms.Label.TextProperty, "Title");
 			// ViewTap is declared last in row 1, so it lies over the box and receives its taps;
 			// the picker itself stays hidden.
 			ViewTap.OnTapOpenPicker(DatePicker);
@@ -29,7 +31,7 @@ namespace _jalroVo.Custom {
 			DatePicker.DateSelected += DatePicker_DateSelected;
 		}
 
-		private async void DatePicker_DateSelected(object sender, global::Xamarin.Forms.DateChangedEventArgs e)
+		private async void DatePicker_DateSelected(object sender, DateChangedEventArgs e)
 		{
 			// Data is stored before listeners run, so a listener that reads Data sees the new
 			// date.
@@ -50,7 +52,7 @@ namespace _jalroVo.Custom {
 			set { SetValue (RequiredProperty, value); }
 		}
 
-		public System.Nullable<System.DateTime> Data {
+		public DateTime? Data {
 			get { return _Data; }
 			set { 
 				_Data = value; 
@@ -78,7 +80,7 @@ namespace _jalroVo.Custom {
 			if (!IsVisible) return;
 			if (Required) {
 				if (!Data.HasValue)
-					throw new global::System.Exception(_jalroVo.Properties.Testo.inserire_un_valore.FormatWith(Title));
+					throw new Exception(_jalroVo.Properties.Testo.inserire_un_valore.FormatWith(Title));
 			}
 		}
 	}

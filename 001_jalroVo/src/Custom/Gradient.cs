@@ -26,10 +26,7 @@ namespace _jalroVo.Custom
 
         static void ColorTypeChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            Gradient cs = (Gradient)bindable;
-            ColorTypeEnum ctype = (ColorTypeEnum)newValue;
-
-            cs.InvalidateSurface();
+            ((Gradient)bindable).InvalidateSurface();
         }
 
         public ColorTypeEnum ColorType { get => (ColorTypeEnum)GetValue(ColorTypeProperty); set { this.SetValue(ColorTypeProperty, value); InvalidateSurface();  } }

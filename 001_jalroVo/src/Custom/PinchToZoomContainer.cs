@@ -8,7 +8,7 @@ namespace _jalroVo.Custom
     /// </summary>
     public class PinchToZoomContainer : ContentView
     {
-        double ScalaIniziale = 1;
+        double ScalaCorrente = 1;
 
         public PinchToZoomContainer()
         {
@@ -23,14 +23,14 @@ namespace _jalroVo.Custom
                 return;
             if (e.Status == GestureStatus.Started)
             {
-                ScalaIniziale = Content.Scale;
+                ScalaCorrente = Content.Scale;
                 Content.AnchorX = e.ScaleOrigin.X;
                 Content.AnchorY = e.ScaleOrigin.Y;
             }
             else if (e.Status == GestureStatus.Running)
             {
-                ScalaIniziale = Math.Max(1, Math.Min(4, ScalaIniziale * e.Scale));
-                Content.Scale = ScalaIniziale;
+                ScalaCorrente = Math.Max(1, Math.Min(4, ScalaCorrente * e.Scale));
+                Content.Scale = ScalaCorrente;
             }
         }
     }

@@ -13,9 +13,9 @@ namespace _jalroVo.Custom
         public PulsanteAvanti()
         {
             InitializeComponent();
-            this.OnTap(BtnFoto_OnTap);
+            this.OnTap(PulsanteAvanti_OnTap);
         }
-        private async Task BtnFoto_OnTap()
+        private async Task PulsanteAvanti_OnTap()
         {
             // Copied to a local so an unsubscribe after the null check cannot leave a null
             // delegate to call.

@@ -93,14 +93,14 @@ namespace _jalroVo.Custom
             RicaricaDati(App.Luogo.Ente, App.Luogo.Vigna, App.Luogo.Vigneto, App.Luogo.SubVigneto);
         }
 
-        public void RicaricaDati(Ente ente, Vigna vigna, Vigneto vigneto = null, SubVigneto subvitigno = null)
+        public void RicaricaDati(Ente ente, Vigna vigna, Vigneto vigneto = null, SubVigneto subvigneto = null)
         {
             LblRiga1.Text = ente?.RagioneSociale ?? "-";
             LblRiga2.Text = vigna?.Nome ?? "-";
             // With a sub-plot the third line reads "plot (sub-plot)", e.g. "A12 (Nord)"; a missing
             // plot shows "-".
-            if (subvitigno != null)
-                LblRiga3.Text = "{0} ({1})".FormatWith(vigneto?.Nome ?? "-", subvitigno.Nome);
+            if (subvigneto != null)
+                LblRiga3.Text = "{0} ({1})".FormatWith(vigneto?.Nome ?? "-", subvigneto.Nome);
             else
                 LblRiga3.Text = vigneto?.Nome ?? "-";
         }

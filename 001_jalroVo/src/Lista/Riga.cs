@@ -18,8 +18,8 @@ namespace _jalroVo.Lista
         /// When selected the row is white on light grey, and when unselected it is yellow on dark
         /// grey.
         /// </summary>
-        public Color TextColor => IsSelected ? (Color)Colore.Bianco : (Color)Colore.Giallo;
-        public Color BackgroundColor => IsSelected ? (Color)Colore.GrigioChiaro : (Color)Colore.GrigioScuro;
+        public Color TextColor => IsSelected ? Colore.Bianco : Colore.Giallo;
+        public Color BackgroundColor => IsSelected ? Colore.GrigioChiaro : Colore.GrigioScuro;
 
         public bool _IsSelected;
         public bool IsSelected

@@ -55,13 +55,13 @@ namespace _jalroVo.Popup
 			}
 
 			var txt = e.NewTextValue;
-			var riche = new List<IRiga>();
+			var righeFiltrate = new List<IRiga>();
 			foreach (IRiga riga in RigheLista)
 			{
 				if (riga.ToString().ContainsIgnoreCase(txt))
-					riche.Add(riga);
+					righeFiltrate.Add(riga);
 			}
-			Lista.ItemsSource = riche;
+			Lista.ItemsSource = righeFiltrate;
 		}
 
 		public event Func<object, RigaSelezionataEventArgs, System.Threading.Tasks.Task> ItemSelected;
