@@ -189,9 +189,7 @@ namespace _jalroVo
         /// </summary>
         public static void OnTapOpenPicker(this View view, Custom.Picker picker)
         {
-            // The cast calls the VisualElement Unfocus, as opposed to any Unfocus member
-            // Custom.Picker may declare.
-            view.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => { ((VisualElement)picker).Unfocus(); picker.Focus(); }) });
+            view.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => { picker.Unfocus(); picker.Focus(); }) });
         }
 
         /// <summary>
@@ -200,7 +198,7 @@ namespace _jalroVo
         /// </summary>
         public static void OnTapOpenPicker(this View view, Custom.DatePicker picker)
         {
-            view.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => { ((VisualElement)picker).Unfocus(); picker.Focus(); }) });
+            view.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => { picker.Unfocus(); picker.Focus(); }) });
         }
 
         /// <summary>
@@ -214,7 +212,7 @@ namespace _jalroVo
             // mutually exclusive whichever one the user taps.
             foreach (var checkbox in checkbox_list)
             {
-                checkbox.CheckedChanged += (e, i) =>
+                checkbox.CheckedChanged += (sender, args) =>
                 {
                     // Only a box becoming checked clears the others; unchecking leaves them all
                     // unchecked, so the group may end up with no box selected.

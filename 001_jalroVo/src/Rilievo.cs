@@ -192,7 +192,7 @@ namespace _jalroVo
             if (Collezione.Count == 0)
                 return 0;
             else
-                return (decimal)Collezione.Count(x => x.ValoreConteggiato == 0) * 100.0m / Collezione.Count;
+                return Collezione.Count(x => x.ValoreConteggiato == 0) * 100.0m / Collezione.Count;
         }
 
         /// <summary>
@@ -203,7 +203,7 @@ namespace _jalroVo
             if (Collezione.Count == 0)
                 return 0;
             else
-                return (decimal)Collezione.Count(x => x.ValoreConteggiato == 1) * 100.0m / Collezione.Count;
+                return Collezione.Count(x => x.ValoreConteggiato == 1) * 100.0m / Collezione.Count;
         }
 
         /// <summary>
@@ -214,7 +214,7 @@ namespace _jalroVo
             if (Collezione.Count == 0)
                 return 0;
             else
-                return (decimal)Collezione.Count(x => x.ValoreConteggiato == 2) * 100.0m / Collezione.Count;
+                return Collezione.Count(x => x.ValoreConteggiato == 2) * 100.0m / Collezione.Count;
         }
 
         /// <summary>
@@ -317,15 +317,15 @@ namespace _jalroVo
         /// </summary>
         public decimal? GrappoliStimati()
         {
-            decimal? f = NrGemmePerVite;
+            decimal? gemme = NrGemmePerVite;
             decimal? fc = FertilitaCaratteristica;
-            if (f == null || fc == null)
+            if (gemme == null || fc == null)
             {
                 return null;
             }
             else
             {
-                return f * fc;
+                return gemme * fc;
             }
         }
 

@@ -91,13 +91,13 @@ namespace _jalroVo
         /// </summary>
         public void GenerateUniqueId(SQLiteConnection db)
         {
-            SubVigneto newSubVigneto = db.Table<SubVigneto>()
+            SubVigneto subVignetoIdMinimo = db.Table<SubVigneto>()
                 .Where(x => x.Id < 0)
                 .OrderBy(x => x.Id)
                 .FirstOrDefault();
 
-            if (newSubVigneto != null)
-                this.Id = newSubVigneto.Id - 1;
+            if (subVignetoIdMinimo != null)
+                this.Id = subVignetoIdMinimo.Id - 1;
             else
                 this.Id = -1;
         }

@@ -33,10 +33,10 @@ namespace _jalroVo
         {
             // The negative Ids are sorted in ascending order, so the first one is the lowest. For
             // example, with -1 and -3 already present, the new Id is -4.
-            var maxId = db.Table<Vigna>().Where(x => x.Id < 0).OrderBy(x => x.Id).FirstOrDefault();
+            var vignaIdMinimo = db.Table<Vigna>().Where(x => x.Id < 0).OrderBy(x => x.Id).FirstOrDefault();
             // When no negative Id exists yet, the sequence starts at -1. Positive Ids are never
             // touched.
-            this.Id = maxId != null ? maxId.Id - 1 : -1;
+            this.Id = vignaIdMinimo != null ? vignaIdMinimo.Id - 1 : -1;
         }
     }
 

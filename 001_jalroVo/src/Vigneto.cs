@@ -93,8 +93,8 @@ namespace _jalroVo
         {
             // Works like Vigna.GenerateUniqueId: it takes the lowest negative Id minus one, or -1
             // when there is none.
-            var maxId = db.Table<Vigneto>().Where(x => x.Id < 0).OrderBy(x => x.Id).FirstOrDefault();
-            this.Id = maxId != null ? maxId.Id - 1 : -1;
+            var vignetoIdMinimo = db.Table<Vigneto>().Where(x => x.Id < 0).OrderBy(x => x.Id).FirstOrDefault();
+            this.Id = vignetoIdMinimo != null ? vignetoIdMinimo.Id - 1 : -1;
         }
 
         /// <summary>

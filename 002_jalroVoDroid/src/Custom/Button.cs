@@ -40,7 +40,7 @@ namespace _jalroVo.Droid.Custom
             if (e.NewElement == null)
                 return;
 
-            // Workaround to Button FORMS2-373
+            // Lowers the minimum width so short buttons are not widened
             Control.SetMinWidth(1);
             // Both the TextView minimum width and the View minimum width are lowered, because the
             // native measure honours each of them.
