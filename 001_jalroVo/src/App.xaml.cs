@@ -43,7 +43,7 @@ namespace _jalroVo
         public static SQLiteConnection DBConnect()
         {
             var path = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-            return new SQLiteConnection(Path.Combine(path, "_4grape.db"));
+            return new SQLiteConnection(Path.Combine(path, Const.DB_FILE));
         }
 
         public App()

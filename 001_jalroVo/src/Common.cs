@@ -252,7 +252,7 @@ namespace _jalroVo
 
 			// A null response means failure and the local copy is kept. The survey is deleted only
 			// after a successful upload.
-			if (await WebApi.UploadRilievo(rilievo, false, 60) == null)
+			if (await WebApi.UploadRilievo(rilievo, false, WebApi.TIMEOUT_UPLOAD) == null)
 				return false;
 
 			DeleteRilievo(rilievo);
@@ -263,7 +263,7 @@ namespace _jalroVo
 		/// With documents, only the survey data is sent and it is kept locally, flagged as partly
 		/// uploaded. Without documents this does a full upload and deletes the survey.
 		/// </summary>
-		public static async Task<bool> UploadRilievoParziale(Rilievo rilievo, int timeout=60)
+		public static async Task<bool> UploadRilievoParziale(Rilievo rilievo, int timeout=WebApi.TIMEOUT_UPLOAD)
 		{
 			if(rilievo.Documenti == null || rilievo.Documenti.Count==0)
 				return await UploadRilievo(rilievo);
@@ -360,17 +360,17 @@ namespace _jalroVo
 		/// </summary>
 		public static string DocumentiPath
 		{
-			get { return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), App.User.Id.ToString(), "Documenti"); }
+			get { return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), App.User.Id.ToString(), Const.DOCUMENTI_DIRECTORY); }
 		}
 
 		public static string DocumentiNfcPath
 		{
-			get { return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), App.User.Id.ToString(), "DocumentiNfc"); }
+			get { return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), App.User.Id.ToString(), Const.DOCUMENTI_NFC_DIRECTORY); }
 		}
 
 		public static string RilievoInCorsoFilePath
 		{
-			get { return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), App.User.Id.ToString(), "RilievoCorrente.json"); }
+			get { return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), App.User.Id.ToString(), Const.RILIEVO_CORRENTE_FILE); }
 		}
 
 
@@ -456,13 +456,13 @@ namespace _jalroVo
 			{
 				// Failures are swallowed. The existence check that follows only writes a debug
 				// line.
-				File.Delete (Path.Combine (path, "_4grape.db"));
+				File.Delete (Path.Combine (path, Const.DB_FILE));
 			}
 			catch(Exception)
 			{
 			}
 
-			if (File.Exists(Path.Combine(path, "_4grape.db")))
+			if (File.Exists(Path.Combine(path, Const.DB_FILE)))
 				System.Diagnostics.Debug.WriteLine("Proooobleemiiii");
 
 		}

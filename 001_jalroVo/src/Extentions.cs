@@ -503,9 +503,9 @@ namespace _jalroVo
 
             // Reads only the "type" field first to pick the concrete GeoJSON class for
             // deserialisation.
-            if (type.type == "MultiPolygon")
+            if (type.type == JsonGeometryType.MultiPolygon)
                 poly.AddRange(JsonConvert.DeserializeObject<GeoJSON.Net.Geometry.MultiPolygon>(json).Coordinates);
-            else if (type.type == "Polygon")
+            else if (type.type == JsonGeometryType.Polygon)
                 poly.Add(JsonConvert.DeserializeObject<GeoJSON.Net.Geometry.Polygon>(json));
             else
                 throw new Exception("Type {0} non valido".FormatWith(type.type));

@@ -219,9 +219,9 @@ namespace _jalroVo
         {
             // Only category ids 3, 7 and 8 count as ampelopathy; any other IdCategoriaRilievo
             // returns false.
-            return this.IdCategoriaRilievo == 3
-                || this.IdCategoriaRilievo == 7
-                || this.IdCategoriaRilievo == 8;
+            return this.IdCategoriaRilievo == (int)CategoriaRilievo.Enum.AMPELOPATIE_PRINCIPALI
+                || this.IdCategoriaRilievo == (int)CategoriaRilievo.Enum.AMPELOPATIE_SECONDARIE
+                || this.IdCategoriaRilievo == (int)CategoriaRilievo.Enum.AMPELOPATIE_RARE;
         }
     }
 }

@@ -556,7 +556,7 @@ namespace _jalroVo
         /// ULTIMO_ERRORE before sending, so after a null result the field holds only this call's
         /// error, or null if the failure was not an HTTP error.
         /// </summary>
-        static async Task<JObject> PostJsonObject(string api, JObject jObject, bool authorization_required = true, int timeout = 60)
+        static async Task<JObject> PostJsonObject(string api, JObject jObject, bool authorization_required = true, int timeout = WebApi.TIMEOUT_UPLOAD)
         {
             try
             {
@@ -606,7 +606,7 @@ namespace _jalroVo
         {
             try
             {
-                using (var httpClient = new HttpClient { BaseAddress = new Uri(API_ADDRESS), Timeout = TimeSpan.FromSeconds(60) })
+                using (var httpClient = new HttpClient { BaseAddress = new Uri(API_ADDRESS), Timeout = TimeSpan.FromSeconds(TIMEOUT_UPLOAD) })
                 {
                     if (authorization_required)
                     {
@@ -731,7 +731,7 @@ namespace _jalroVo
         {
             try
             {
-                using (var httpClient = new HttpClient { BaseAddress = new Uri(API_ADDRESS), Timeout = TimeSpan.FromSeconds(20) })
+                using (var httpClient = new HttpClient { BaseAddress = new Uri(API_ADDRESS), Timeout = TimeSpan.FromSeconds(TIMEOUT) })
                 {
                     httpClient.DefaultRequestHeaders.Add("Authorization", App.User.TokenType + " " + App.User.AccessToken);
                     using (var response = await httpClient.GetAsync(api))
@@ -871,7 +871,7 @@ namespace _jalroVo
         {
             try
             {
-                using (var httpClient = new HttpClient { BaseAddress = new Uri(API_ADDRESS), Timeout = TimeSpan.FromSeconds(60) })
+                using (var httpClient = new HttpClient { BaseAddress = new Uri(API_ADDRESS), Timeout = TimeSpan.FromSeconds(TIMEOUT_UPLOAD) })
                 {
                     if (authorization_required)
                     {

@@ -80,7 +80,7 @@ namespace _jalroVo.Custom
             if (distanza_spostamento > DISTANZA_MINIMA_SPOSTAMENTO || distanza_zoom > 1)
             {
                 //Se mi sposto di più di 3 poi ricarico i pins, oppre se faccio uno zoom in o out maggiore di 1 (per evitare troppe ricariche)
-                if (distanza_spostamento > DISTANZA_MINIMA_SPOSTAMENTO || e.Position.Zoom < 13 || !VignetiViciniCaricati)
+                if (distanza_spostamento > DISTANZA_MINIMA_SPOSTAMENTO || e.Position.Zoom < Const.ZOOM_VIGNETI_VICINI || !VignetiViciniCaricati)
                 {
                     // Only one reload runs at a time; the flag is cleared in the finally block on
                     // the main thread after the map is updated, so a camera move during a reload
@@ -124,7 +124,7 @@ namespace _jalroVo.Custom
 
             // Thinning applies only when there are more than MAX_VIGNETI_IN_MAPPA vineyards and
             // the camera is zoomed out below 13; otherwise the nearest ones are taken as they are.
-            if (VignetiMappa.Count > MAX_VIGNETI_IN_MAPPA && CameraPosition.Zoom < 13)
+            if (VignetiMappa.Count > MAX_VIGNETI_IN_MAPPA && CameraPosition.Zoom < Const.ZOOM_VIGNETI_VICINI)
             {
                 //Filtro i vigneti, in questo caso faccio decidere a loro quali mostrare in caso siano troppi
                 elementi = VignetiMappa.OrderBy(x => x.Pin == null).ThenBy(x => Utils.DistanceToFast(x.Latitudine, x.Longitudine, CameraPosition.Target.Latitude, CameraPosition.Target.Longitude)).ToList();

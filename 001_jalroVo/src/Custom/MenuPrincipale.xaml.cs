@@ -72,7 +72,7 @@ namespace _jalroVo.Custom
                     // opens only once the Android message popup is dismissed. The task returned by
                     // OpenAsync is not awaited.
                     popup.Disappearing += (e, i) => {
-                        Xamarin.Essentials.Launcher.OpenAsync("https://sway.office.com/p5ATt8Dcvd15wDo2?ref=Link&loc=play");
+                        Xamarin.Essentials.Launcher.OpenAsync(Const.URL_PAGAMENTI);
                     };
                 }
 

@@ -25,7 +25,7 @@ namespace _jalroVo.Popup
             BtnConferma.Text = Testo.inizia;
             // Pre-checks the box from the saved choice, so closing without touching it keeps the
             // previous setting.
-            Check.IsChecked = Preferences.Get("nascondi_tutorial_foto_IA", false);
+            Check.IsChecked = Preferences.Get(Pref.NASCONDI_TUTORIAL_FOTO_IA, false);
             BtnChiudi.OnTap(BtnChiudi_Tap);
             BtnConferma.Click += BtnConferma_Click;
         }
@@ -50,7 +50,7 @@ namespace _jalroVo.Popup
             base.OnDisappearing();
             // Saved on every close, whichever button closed the popup, so unticking the box and
             // closing shows the tutorial again.
-            Preferences.Set("nascondi_tutorial_foto_IA", Check.IsChecked);
+            Preferences.Set(Pref.NASCONDI_TUTORIAL_FOTO_IA, Check.IsChecked);
             OnClosed?.Invoke(this, EventArgs.Empty);
         }
     }

@@ -24,7 +24,7 @@ namespace _jalroVo.Popup
             BtnConferma.Text = Properties.Testo.inizia;
             // Same key as the save in OnDisappearing; the checkbox reopens with the last stored
             // choice, unchecked by default.
-            Check.IsChecked = Xamarin.Essentials.Preferences.Get("nascondi_tutorial_intornoame", false);
+            Check.IsChecked = Xamarin.Essentials.Preferences.Get(Pref.NASCONDI_TUTORIAL_INTORNOAME, false);
             BtnChiudi.OnTap(BtnChiudi_Tap);
             BtnConferma.Click += BtnConferma_Click;
         }
@@ -49,7 +49,7 @@ namespace _jalroVo.Popup
             base.OnDisappearing();
             // Saved on every close, not only from the start button, so closing with the X also
             // stores the checkbox choice.
-            Xamarin.Essentials.Preferences.Set("nascondi_tutorial_intornoame", Check.IsChecked);
+            Xamarin.Essentials.Preferences.Set(Pref.NASCONDI_TUTORIAL_INTORNOAME, Check.IsChecked);
             OnClosed?.Invoke(this, EventArgs.Empty);
         }
     }

@@ -31,7 +31,7 @@ namespace _jalroVo.Popup
             BtnConferma.Text = Properties.Testo.inizia;
             // Reuses the same preference key written on close, so the checkbox reflects the
             // previous choice.
-            Check.IsChecked = Preferences.Get("nascondi_tutorial_monitoraggio", false);
+            Check.IsChecked = Preferences.Get(Pref.NASCONDI_TUTORIAL_MONITORAGGIO, false);
 
             BtnChiudi.OnTap(BtnChiudi_Tap);
 
@@ -61,7 +61,7 @@ namespace _jalroVo.Popup
 
             // Saved on every close, so unticking the box again clears a previous "don't show
             // again".
-            Preferences.Set("nascondi_tutorial_monitoraggio", Check.IsChecked);
+            Preferences.Set(Pref.NASCONDI_TUTORIAL_MONITORAGGIO, Check.IsChecked);
 
             if (OnClosed != null)
             {

@@ -20,7 +20,7 @@ namespace _jalroVo.Popup
             Check.Text = Testo.non_mostrare_piu;
             BtnConferma.Text = Testo.inizia;
             // With nothing stored yet, as on first run, the box starts unchecked.
-            Check.IsChecked = Preferences.Get("nascondi_tutorial_rileva", false);
+            Check.IsChecked = Preferences.Get(Pref.NASCONDI_TUTORIAL_RILEVA, false);
 
             // Close and start both just pop the popup. Background taps are disabled in the XAML,
             // so these two are the only ways out.
@@ -48,7 +48,7 @@ namespace _jalroVo.Popup
             base.OnDisappearing();
             // Saved on every dismissal, whichever button closed the popup. The key must match the
             // one read in the constructor, or the stored choice is never picked up.
-            Preferences.Set("nascondi_tutorial_rileva", Check.IsChecked);
+            Preferences.Set(Pref.NASCONDI_TUTORIAL_RILEVA, Check.IsChecked);
         }
     }
 }

@@ -68,9 +68,9 @@ namespace _jalroVo.Pagina.IA
             base.OnAppearing();
             if (FirstAppearing)
             {
-                // The tutorial is shown unless the "nascondi_tutorial_foto_IA" preference is true;
+                // The tutorial is shown unless the Pref.NASCONDI_TUTORIAL_FOTO_IA preference is true;
                 // a missing key counts as false, so new installs see it.
-                if (!Preferences.Get("nascondi_tutorial_foto_IA", false))
+                if (!Preferences.Get(Pref.NASCONDI_TUTORIAL_FOTO_IA, false))
                 {
                     TutorialFotoIA p = new TutorialFotoIA();
                     Navigation.PushPopupAsync(p);

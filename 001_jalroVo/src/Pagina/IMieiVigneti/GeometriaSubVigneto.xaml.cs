@@ -180,14 +180,14 @@ namespace _jalroVo.Pagina.IMieiVigneti
                 Bounds visible_region = Xamarin.Forms.GoogleMaps.Bounds.FromPositions(Map.Pins.Select(x => x.Position));
                 // The bounds cover every pin with 120 of padding, so pins at the edges stay
                 // visible.
-                Map.InitialCameraUpdate = CameraUpdateFactory.NewBounds(visible_region, 120);
+                Map.InitialCameraUpdate = CameraUpdateFactory.NewBounds(visible_region, Const.MAP_PADDING_BOUNDS);
             }
             else
             {
                 if (this.SubVigneto.Vigneto.Latitudine != null && this.SubVigneto.Vigneto.Longitudine != null)
-                    Map.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(new Position(this.SubVigneto.Vigneto.Latitudine.Value, this.SubVigneto.Vigneto.Longitudine.Value), 13);
+                    Map.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(new Position(this.SubVigneto.Vigneto.Latitudine.Value, this.SubVigneto.Vigneto.Longitudine.Value), Const.ZOOM_VIGNETI_VICINI);
                 else if (Location != null)
-                    Map.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(new Position(Location.Latitude, Location.Longitude), 13);
+                    Map.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(new Position(Location.Latitude, Location.Longitude), Const.ZOOM_VIGNETI_VICINI);
                 else
                     SpostaCameraSuPosizioneAttuale = true;
             }
@@ -384,7 +384,7 @@ namespace _jalroVo.Pagina.IMieiVigneti
                     // The camera follows the fresh GPS fix only when no other starting view was
                     // found. Otherwise the fix is only stored.
                     if (SpostaCameraSuPosizioneAttuale)
-                        await Map.MoveCamera(CameraUpdateFactory.NewPositionZoom(new Position(Location.Latitude, Location.Longitude), 13));
+                        await Map.MoveCamera(CameraUpdateFactory.NewPositionZoom(new Position(Location.Latitude, Location.Longitude), Const.ZOOM_VIGNETI_VICINI));
                 }
             }
             catch (Exception) { }

@@ -196,19 +196,19 @@ namespace _jalroVo.Pagina.IMieiVigneti
             if (Map.Pins.Count > 0)
             {
                 var bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPositions(Map.Pins.Select(x => x.Position));
-                Map.InitialCameraUpdate = CameraUpdateFactory.NewBounds(bounds, 120);
+                Map.InitialCameraUpdate = CameraUpdateFactory.NewBounds(bounds, Const.MAP_PADDING_BOUNDS);
             }
             else
             {
                 if (this.Vigneto.Latitudine != null && this.Vigneto.Longitudine != null)
                 {
                     var pos = new Position(this.Vigneto.Latitudine.Value, this.Vigneto.Longitudine.Value);
-                    Map.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(pos, 13);
+                    Map.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(pos, Const.ZOOM_VIGNETI_VICINI);
                 }
                 else if (Location != null)
                 {
                     var pos = new Position(Location.Latitude, Location.Longitude);
-                    Map.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(pos, 13);
+                    Map.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(pos, Const.ZOOM_VIGNETI_VICINI);
                 }
                 else
                 {
@@ -455,7 +455,7 @@ namespace _jalroVo.Pagina.IMieiVigneti
                     if (SpostaCameraSuPosizioneAttuale)
                     {
                         var pos = new Position(Location.Latitude, Location.Longitude);
-                        await Map.MoveCamera(CameraUpdateFactory.NewPositionZoom(pos, 13));
+                        await Map.MoveCamera(CameraUpdateFactory.NewPositionZoom(pos, Const.ZOOM_VIGNETI_VICINI));
                     }
                 }
             }

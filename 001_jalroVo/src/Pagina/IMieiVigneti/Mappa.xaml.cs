@@ -32,7 +32,7 @@ namespace _jalroVo.Pagina.IMieiVigneti
             // RicercaPosizioneIniziale.
             if (Location != null)
                 Map.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(
-                    new Position(Location.Latitude, Location.Longitude), 13);
+                    new Position(Location.Latitude, Location.Longitude), Const.ZOOM_VIGNETI_VICINI);
             Map.VignetoClicked += Map_VignetoClicked;
             Map.SubVignetoClicked += Map_SubVignetoClicked;
             ToolbarMid.Click += ToolbarMid_Clicked;
@@ -65,10 +65,10 @@ namespace _jalroVo.Pagina.IMieiVigneti
                     // empty catch.
                     Location = await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.Medium, TimeSpan.FromSeconds(5)));
                     Map.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(
-                        new Position(Location.Latitude, Location.Longitude), 13);
+                        new Position(Location.Latitude, Location.Longitude), Const.ZOOM_VIGNETI_VICINI);
                     await Map.MoveCamera(
                         CameraUpdateFactory.NewPositionZoom(
-                        new Position(Location.Latitude, Location.Longitude), 13));
+                        new Position(Location.Latitude, Location.Longitude), Const.ZOOM_VIGNETI_VICINI));
                 }
             }
             catch (Exception) { }

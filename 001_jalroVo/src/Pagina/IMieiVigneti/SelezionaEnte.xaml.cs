@@ -78,7 +78,7 @@ namespace _jalroVo.Pagina.IMieiVigneti
 			Ente enteInCima = null;
 			// The entity with Id 1 is moved to the front after sorting, so it leads even when
 			// filtered; if absent, order stays by name.
-			enteInCima = model.Find(x => x.Id == 1);
+			enteInCima = model.Find(x => x.Id == (int)Ente.Enum.AZIENDA_TEST);
 			if(enteInCima != null)
 			{
 				model.Remove(enteInCima);

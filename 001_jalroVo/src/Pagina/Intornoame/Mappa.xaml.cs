@@ -543,7 +543,7 @@ namespace _jalroVo.Pagina.Intornoame
             // Prima volta che si apre la mappa
             if (FirstAppearing)
             {
-                bool NascondiTutorial = Xamarin.Essentials.Preferences.Get("nascondi_tutorial_intornoame", false);
+                bool NascondiTutorial = Xamarin.Essentials.Preferences.Get(Pref.NASCONDI_TUTORIAL_INTORNOAME, false);
                 // When the tutorial is shown, the first load waits until it is closed. Otherwise
                 // loading starts at once without being awaited.
                 if (!NascondiTutorial)
@@ -615,7 +615,7 @@ namespace _jalroVo.Pagina.Intornoame
                     {
                         Bounds Bounds = Bounds.FromPositions(Map.Pins.Select(x => x.Position));
                         // The 120 is the padding around the fitted bounds.
-                        await Map.AnimateCamera(CameraUpdateFactory.NewBounds(Bounds, 120), null);
+                        await Map.AnimateCamera(CameraUpdateFactory.NewBounds(Bounds, Const.MAP_PADDING_BOUNDS), null);
                         // The bounds animation must settle before CameraPosition reports the new
                         // zoom. The pause gives it 500 ms, then zoom is capped at 5 so
                         // close-together pins do not zoom in too far.

@@ -451,7 +451,7 @@ namespace _jalroVo.Pagina.Monitoraggio
 			// pages such as MappaVigneto keeps the current map and filters.
 			if (FirstAppearing)
 			{
-				if (!Preferences.Get("nascondi_tutorial_monitoraggio", false))
+				if (!Preferences.Get(Pref.NASCONDI_TUTORIAL_MONITORAGGIO, false))
 				{
 					TutorialMonitoraggio popup = new TutorialMonitoraggio();
 					await Navigation.PushPopupAsync(popup);
@@ -510,7 +510,7 @@ namespace _jalroVo.Pagina.Monitoraggio
 					Bounds zoom = Xamarin.Forms.GoogleMaps.Bounds.FromPositions(Map.Pins.Select(x => x.Position));
 					// 120 is the padding around the pins' bounds when the camera is fitted to
 					// them.
-					await Map.AnimateCamera(CameraUpdateFactory.NewBounds(zoom, 120));
+					await Map.AnimateCamera(CameraUpdateFactory.NewBounds(zoom, Const.MAP_PADDING_BOUNDS));
 					PrimoCaricamentoPin = false;
 				}
 			}

@@ -276,8 +276,8 @@ namespace _jalroVo.Pagina.Monitoraggio
                     // The bounds are stored as the initial camera too, so a map that is not yet
                     // laid out still opens framed on the pins, with 120 units of padding around
                     // them.
-                    Map.InitialCameraUpdate = CameraUpdateFactory.NewBounds(bounds, 120);
-                    await Map.MoveCamera(CameraUpdateFactory.NewBounds(bounds, 120));
+                    Map.InitialCameraUpdate = CameraUpdateFactory.NewBounds(bounds, Const.MAP_PADDING_BOUNDS);
+                    await Map.MoveCamera(CameraUpdateFactory.NewBounds(bounds, Const.MAP_PADDING_BOUNDS));
                 }
                 CrossHud.Current.Dismiss();
             }

@@ -267,8 +267,8 @@ namespace _jalroVo.Pagina.Monitoraggio
                     Bounds bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPositions(Map.Pins.Select(x => x.Position));
                     // InitialCameraUpdate is set too so that a map rendered later still opens on
                     // the pins rather than the vineyard centre.
-                    Map.InitialCameraUpdate = CameraUpdateFactory.NewBounds(bounds, 120);
-                    await Map.MoveCamera(CameraUpdateFactory.NewBounds(bounds, 120));
+                    Map.InitialCameraUpdate = CameraUpdateFactory.NewBounds(bounds, Const.MAP_PADDING_BOUNDS);
+                    await Map.MoveCamera(CameraUpdateFactory.NewBounds(bounds, Const.MAP_PADDING_BOUNDS));
                 }
 
                 CrossHud.Current.Dismiss();

@@ -63,7 +63,7 @@ namespace _jalroVo.Pagina.Monitoraggio
                 Enti = conn.Table<Ente>().OrderBy(x => x.RagioneSociale).ToList();
                 // The entry with Id 1 is moved to the top so it appears first, ahead of the
                 // alphabetical order; if it is absent the order stays unchanged.
-                Ente enteInCima = Enti.Find(x => x.Id == 1);
+                Ente enteInCima = Enti.Find(x => x.Id == (int)Ente.Enum.AZIENDA_TEST);
                 if (enteInCima != null)
                 {
                     Enti.Remove(enteInCima);

@@ -235,10 +235,10 @@ namespace _jalroVo.Pagina.Rilievo {
 			if (FirstAppearing) {
 				// Per i rilievi Carpocapsa, è necessario calcolare il csl dopo che i dati sono stati caricati
 				if (
-					TipoRilievo.Id == 106 ||
-					TipoRilievo.Id == 107 ||
-					TipoRilievo.Id == 108 ||
-					TipoRilievo.Id == 109
+					TipoRilievo.Id == (int)TipoRilievo.Enum.GEMME_VITE ||
+					TipoRilievo.Id == (int)TipoRilievo.Enum.GERMOGLI_VITE ||
+					TipoRilievo.Id == (int)TipoRilievo.Enum.GRAPPOLI_VITE ||
+					TipoRilievo.Id == (int)TipoRilievo.Enum.FALLANZE
 				) {
 					// The calculation reads the controlled-organs field, so it is only triggered
 					// when that field is shown.
@@ -251,12 +251,12 @@ namespace _jalroVo.Pagina.Rilievo {
 				// Each tutorial has its own preference key; ticking the box in the popup stores
 				// the choice at once. Survey types without a case show no tutorial.
 				switch (TipoRilievo.Id) {
-					case 117:
-						if (Preferences.Get("nascondi_tutorial_superficie_fogliare_esposta", false) == false) {
+					case (int)TipoRilievo.Enum.SUPERFICIE_FOGLIARIA_ESPOSTA:
+						if (Preferences.Get(Pref.NASCONDI_TUTORIAL_SUPERFICIE_FOGLIARE_ESPOSTA, false) == false) {
 
 							var p_sfe = new Popup.Message(null, Testo.tutorial_superficie_fogliare_esposta, Testo.non_mostrare_piu);
 							p_sfe.OnCheckedChange += (o, e) => {
-								Preferences.Set("nascondi_tutorial_superficie_fogliare_esposta", e.Value);
+								Preferences.Set(Pref.NASCONDI_TUTORIAL_SUPERFICIE_FOGLIARE_ESPOSTA, e.Value);
 							};
 
 							// Not awaited, so OnAppearing finishes while the popup is still
@@ -265,35 +265,35 @@ namespace _jalroVo.Pagina.Rilievo {
 						}
 						break;
 
-					case 116:
-						if (Preferences.Get("nascondi_tutorial_grappoli_esposti_al_sole", false) == false) {
+					case (int)TipoRilievo.Enum.GRAPPOLI_ESPOSTI_AL_SOLE:
+						if (Preferences.Get(Pref.NASCONDI_TUTORIAL_GRAPPOLI_ESPOSTI_AL_SOLE, false) == false) {
 
 							var p_ges = new Popup.Message(null, Testo.tutorial_grappoli_esposti_al_sole, Testo.non_mostrare_piu);
 							p_ges.OnCheckedChange += (o, e) => {
-								Preferences.Set("nascondi_tutorial_grappoli_esposti_al_sole", e.Value);
+								Preferences.Set(Pref.NASCONDI_TUTORIAL_GRAPPOLI_ESPOSTI_AL_SOLE, e.Value);
 							};
 
 							Navigation.PushPopupAsync(p_ges);
 						}
 						break;
 
-					case 110:
-						if (Preferences.Get("nascondi_tutorial_maturazione_uve", false) == false) {
+					case (int)TipoRilievo.Enum.MATURAZIONE_UVE:
+						if (Preferences.Get(Pref.NASCONDI_TUTORIAL_MATURAZIONE_UVE, false) == false) {
 
 							var p_mu = new Popup.Message(null, Testo.tutorial_maturazione_uve, Testo.non_mostrare_piu);
 							p_mu.OnCheckedChange += (o, e) => {
-								Preferences.Set("nascondi_tutorial_maturazione_uve", e.Value);
+								Preferences.Set(Pref.NASCONDI_TUTORIAL_MATURAZIONE_UVE, e.Value);
 							};
 
 							Navigation.PushPopupAsync(p_mu);
 						}
 						break;
-					case 119:
-						if (Preferences.Get("nascondi_tutorial_fasi_fenologiche", false) == false) {
+					case (int)TipoRilievo.Enum.FASI_FENOLOGICHE_BBCH:
+						if (Preferences.Get(Pref.NASCONDI_TUTORIAL_FASI_FENOLOGICHE, false) == false) {
 
 							var p_ff = new Popup.Message(null, Testo.tutorial_fasi_fenologiche, Testo.non_mostrare_piu);
 							p_ff.OnCheckedChange += (o, e) => {
-								Preferences.Set("nascondi_tutorial_fasi_fenologiche", e.Value);
+								Preferences.Set(Pref.NASCONDI_TUTORIAL_FASI_FENOLOGICHE, e.Value);
 							};
 
 							Navigation.PushPopupAsync(p_ff);

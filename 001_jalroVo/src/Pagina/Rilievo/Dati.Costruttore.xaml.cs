@@ -320,25 +320,25 @@ namespace _jalroVo.Pagina.Rilievo
             // The calculator is chosen by survey type first; only when none of these ids match do
             // the visible fields and the survey's own class setting decide. The order matters: an
             // earlier branch wins even if a later condition also holds.
-            if (TipoRilievo.Id == 109)
+            if (TipoRilievo.Id == (int)TipoRilievo.Enum.FALLANZE)
             {
                 //malattie fallanze
                 var page = new CalcolatriceFallanze(this, Rilievo);
                 await Navigation.PushModalAsync(page);
             }
-            else if (TipoRilievo.Id == 112)
+            else if (TipoRilievo.Id == (int)TipoRilievo.Enum.MORFOLOGIA_GRAPPOLO)
             {
                 //caratteristiche produttive
                 var page = new CalcolatriceMorfologiaGrappolo(this, Rilievo);
                 await Navigation.PushModalAsync(page);
             }
-            else if (TipoRilievo.Id == 11)
+            else if (TipoRilievo.Id == (int)TipoRilievo.Enum.OIDIO)
             {
                 //stima legno
                 var page = new CalcolatriceStima(this, Rilievo);
                 await Navigation.PushModalAsync(page);
             }
-            else if (TipoRilievo.Id == 9)
+            else if (TipoRilievo.Id == (int)TipoRilievo.Enum.MAL_DELL_ESCA)
             {
                 //mal dell'esca
                 var page = new CalcolatriceMalDellEsca(this, Rilievo);
@@ -365,7 +365,7 @@ namespace _jalroVo.Pagina.Rilievo
         {
             // For survey type 140 the management selection never changes which grassed or tilled
             // fields are visible.
-            if (TipoRilievo.Id == 140)
+            if (TipoRilievo.Id == (int)TipoRilievo.Enum.GESTIONE_DEL_SUOLO)
                 return;
 
             // An empty selection hides both groups of fields.
@@ -380,12 +380,12 @@ namespace _jalroVo.Pagina.Rilievo
             // Id 1 shows the tilled-soil fields and id 2 the grassed-soil fields; any other type
             // hides both. The same handler serves both the between-rows and under-rows lists, so
             // the last one changed decides visibility for both.
-            if(tipo.Id == 1)
+            if(tipo.Id == (int)TipoGestioneSuolo.Enum.LAVORATO)
             {
                 VisibilitaCampiInerbito(false);
                 VisibilitaCampiLavorato(true);
             }                
-            else if(tipo.Id == 2)
+            else if(tipo.Id == (int)TipoGestioneSuolo.Enum.INERBITO)
             {
                 VisibilitaCampiInerbito(true);
                 VisibilitaCampiLavorato(false);
@@ -429,7 +429,7 @@ namespace _jalroVo.Pagina.Rilievo
 
         private async Task BtnValutazioneSintetica_Click(object arg1, EventArgs arg2)
         {
-            if (TipoRilievo.Id == 9)
+            if (TipoRilievo.Id == (int)TipoRilievo.Enum.MAL_DELL_ESCA)
             {
                 //mal dell'esca
                 var page = new CalcolatriceMalDellEsca(this, Rilievo);
@@ -445,7 +445,7 @@ namespace _jalroVo.Pagina.Rilievo
         private async Task BtnValutazioneAnalitica_Click(object arg1, EventArgs arg2)
         {
             // Survey type 9 always opens its own calculator, whatever fields are visible.
-            if(TipoRilievo.Id == 9)
+            if(TipoRilievo.Id == (int)TipoRilievo.Enum.MAL_DELL_ESCA)
             {             
                 //mal dell'esca
                 var page = new CalcolatriceMalDellEsca(this, Rilievo);

@@ -129,14 +129,14 @@ namespace _jalroVo.Pagina.Rilievo
                 // Survey type 20 relabels the adversity group for beneficial organisms and type 16
                 // for deficiencies; every other type keeps the adversity wording. Only the text
                 // changes, so the same controls and fields hold the value in each case.
-                if (TipoRilievo.Id == 20)
+                if (TipoRilievo.Id == (int)TipoRilievo.Enum.ORGANISMI_UTILI)
                 {
                     ChkAvversitaCarenzaAssente.Text = Properties.Testo.organismi_utili_assenti;
                     DDlAvversitaCarenza.Title = Properties.Testo.specifica_organismo;
                     TxtNoteAvversitaCarenza.Title = Properties.Testo.note_avversita;
                     ChkAltraAvversita.Text = Properties.Testo.altra_avversita;
                 }
-                else if (TipoRilievo.Id == 16)
+                else if (TipoRilievo.Id == (int)TipoRilievo.Enum.STATO_NUTRIZIONALE_E_CARENZE)
                 {
                     ChkAvversitaCarenzaAssente.Text = Properties.Testo.carenza_assente;
                     DDlAvversitaCarenza.Title = Properties.Testo.carenza;
@@ -152,14 +152,14 @@ namespace _jalroVo.Pagina.Rilievo
                 }
                 // Type 19 uses this picker for the monitoring reason, but the data source stays
                 // the age/epoch/generation list loaded above.
-                if (TipoRilievo.Id == 19)
+                if (TipoRilievo.Id == (int)TipoRilievo.Enum.MONITORAGGIO_CON_TRAPPOLE)
                     DDlEtaEpocaGenerazione.Title = Properties.Testo.motivo_monitoraggio;
                 else
                     DDlEtaEpocaGenerazione.Title = Properties.Testo.eta_epoca_generazione;
 
                 // Ids 106 to 109 count whole plants rather than organs, so only the title changes;
                 // the field and its visibility slot stay the same.
-                if (TipoRilievo.Id == 106 || TipoRilievo.Id == 107 || TipoRilievo.Id == 108 || TipoRilievo.Id == 109)
+                if (TipoRilievo.Id == (int)TipoRilievo.Enum.GEMME_VITE || TipoRilievo.Id == (int)TipoRilievo.Enum.GERMOGLI_VITE || TipoRilievo.Id == (int)TipoRilievo.Enum.GRAPPOLI_VITE || TipoRilievo.Id == (int)TipoRilievo.Enum.FALLANZE)
                     TxtNrOrganiControllati.Title = Properties.Testo.n_piante_controllate;
                 else
                     TxtNrOrganiControllati.Title = Properties.Testo.n_organi_controllati;

@@ -307,11 +307,11 @@ namespace _jalroVo.Pagina.Rilievo
                 case 0: //0=AssenzaAvversita
                     // Type ids 20 and 16 change only the label of the row, not the value shown.
                     // Every other type uses the generic wording.
-                    if (this.Rilievo.TipoRilievo.Id == 20)//controllo utili
+                    if (this.Rilievo.TipoRilievo.Id == (int)TipoRilievo.Enum.ORGANISMI_UTILI)//controllo utili
                     {
                         AddRigaSummary(Properties.Testo.organismi_utili_assenti + ": " + (Rilievo.PresenzaAvversitaCarenza ? Properties.Testo.SI : Properties.Testo.NO));
                     }
-                    else if (this.Rilievo.TipoRilievo.Id == 16)//carenze
+                    else if (this.Rilievo.TipoRilievo.Id == (int)TipoRilievo.Enum.STATO_NUTRIZIONALE_E_CARENZE)//carenze
                     {
                         AddRigaSummary(Properties.Testo.carenza_assente + ": " + (Rilievo.PresenzaAvversitaCarenza ? Properties.Testo.SI : Properties.Testo.NO));
                     }
@@ -329,11 +329,11 @@ namespace _jalroVo.Pagina.Rilievo
                     AddRigaSummary(Properties.Testo.organo_rilevato + ": " + this.Rilievo.Organo?.Descrizione);
                     break;
                 case 5://5=AvversitaCarenza
-                    if (this.Rilievo.TipoRilievo.Id == 20)//controllo utili
+                    if (this.Rilievo.TipoRilievo.Id == (int)TipoRilievo.Enum.ORGANISMI_UTILI)//controllo utili
                     {
                         AddRigaSummary(Properties.Testo.specifica_organismo + ": " + this.Rilievo.AvversitaCarenza?.Descrizione);
                     }
-                    else if (this.Rilievo.TipoRilievo.Id == 16)//carenze
+                    else if (this.Rilievo.TipoRilievo.Id == (int)TipoRilievo.Enum.STATO_NUTRIZIONALE_E_CARENZE)//carenze
                     {
                         AddRigaSummary(Properties.Testo.carenza + ": " + this.Rilievo.AvversitaCarenza?.Descrizione);
                     }
@@ -344,7 +344,7 @@ namespace _jalroVo.Pagina.Rilievo
                     break;
                 case 6://6=EtaEpocaGenerazione
                     // Type id 19 uses a different label for the same field.
-                    if (this.Rilievo.TipoRilievo.Id == 19)//confusione
+                    if (this.Rilievo.TipoRilievo.Id == (int)TipoRilievo.Enum.MONITORAGGIO_CON_TRAPPOLE)//confusione
                     {
                         AddRigaSummary(Properties.Testo.motivo_monitoraggio + ": " + this.Rilievo.EtaEpocaGenerazione?.Descrizione);
                     }
@@ -447,11 +447,11 @@ namespace _jalroVo.Pagina.Rilievo
                     break;
 
                 case 33://33=AltraAvversita/AltraCarenza
-                    if (this.Rilievo.TipoRilievo.Id == 20)//controllo utili
+                    if (this.Rilievo.TipoRilievo.Id == (int)TipoRilievo.Enum.ORGANISMI_UTILI)//controllo utili
                     {
                         AddRigaSummary(Properties.Testo.altra_avversita + ": " + (this.Rilievo.AltraCarenza == true ? Properties.Testo.SI : Properties.Testo.NO));
                     }
-                    else if (this.Rilievo.TipoRilievo.Id == 16)//carenze
+                    else if (this.Rilievo.TipoRilievo.Id == (int)TipoRilievo.Enum.STATO_NUTRIZIONALE_E_CARENZE)//carenze
                     {
                         AddRigaSummary(Properties.Testo.altra_carenza + ": " + (this.Rilievo.AltraCarenza == true ? Properties.Testo.SI : Properties.Testo.NO));
                     }
@@ -461,11 +461,11 @@ namespace _jalroVo.Pagina.Rilievo
                     }
                     break;
                 case 34://34=Note
-                    if (this.Rilievo.TipoRilievo.Id == 20)//controllo utili
+                    if (this.Rilievo.TipoRilievo.Id == (int)TipoRilievo.Enum.ORGANISMI_UTILI)//controllo utili
                     {
                         AddRigaSummary(Properties.Testo.note_avversita + ": " + this.Rilievo.NoteCarenza);
                     }
-                    else if (this.Rilievo.TipoRilievo.Id == 16)//carenze
+                    else if (this.Rilievo.TipoRilievo.Id == (int)TipoRilievo.Enum.STATO_NUTRIZIONALE_E_CARENZE)//carenze
                     {
                         AddRigaSummary(Properties.Testo.note_carenza + ": " + this.Rilievo.NoteCarenza);
                     }
@@ -713,13 +713,13 @@ namespace _jalroVo.Pagina.Rilievo
             {
                 // The tutorial is shown until the user ticks "don't show again". The choice is
                 // stored in preferences and outlives the app session.
-                var nascondi_tutorial_premere_rileva_posizione = Preferences.Get("nascondi_tutorial_premere_rileva_posizione", false);
+                var nascondi_tutorial_premere_rileva_posizione = Preferences.Get(Pref.NASCONDI_TUTORIAL_PREMERE_RILEVA_POSIZIONE, false);
                 if(!nascondi_tutorial_premere_rileva_posizione )
                 {
                     var popup_message = new Popup.Message(null, Properties.Testo.tutorial_premere_rileva_posizione, Properties.Testo.non_mostrare_piu);
                     popup_message.OnCheckedChange += (object o, CheckedChangedEventArgs e) =>
                     {
-                        Preferences.Set("nascondi_tutorial_premere_rileva_posizione", e.Value);
+                        Preferences.Set(Pref.NASCONDI_TUTORIAL_PREMERE_RILEVA_POSIZIONE, e.Value);
                     };
 
                     // The popup is not awaited, so OnAppearing returns right away.

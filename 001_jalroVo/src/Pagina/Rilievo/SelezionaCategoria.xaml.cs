@@ -94,8 +94,8 @@ namespace _jalroVo.Pagina.Rilievo
             {
                 // If the key has never been saved, the default false applies and the tutorial is
                 // shown.
-                var DataT = Preferences.Get("nascondi_tutorial_rileva", false);
-                if (DataT == false)
+                var nascondiTutorial = Preferences.Get(Pref.NASCONDI_TUTORIAL_RILEVA, false);
+                if (nascondiTutorial == false)
                 {
                     var Sottopagina = new TutorialRileva();
                     Navigation.PushPopupAsync(Sottopagina, true);

@@ -71,7 +71,7 @@ namespace _jalroVo.Pagina.Rilievo
             }
             // The entity with Id 1 is moved to the top of the list after sorting and filtering, so
             // it always shows first when present and matching the search.
-            var aziendaTest = list.Find(x => x.Id == 1);
+            var aziendaTest = list.Find(x => x.Id == (int)Ente.Enum.AZIENDA_TEST);
             if(aziendaTest != null)
             {
                 list.Remove(aziendaTest);
