@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Xunit;
@@ -70,6 +71,20 @@ namespace jalroVo.Tests
             JalroVoDevice.Phone.Type("TxtEmail", email);
             JalroVoDevice.Phone.Type("TxtPassword", password);
             JalroVoDevice.Phone.Tap("BtnLogin");
+        }
+
+        /// <summary>
+        /// The files this process holds open on the app's database: one for each SQLite connection not yet closed. The
+        /// garbage collector closes in the end a connection that nothing holds; a count to start from collects first.
+        /// </summary>
+        public static int OpenDatabaseFiles(bool collectFirst = false)
+        {
+            if (collectFirst)
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+            return new DirectoryInfo("/proc/self/fd").GetFiles().Count(fd => fd.LinkTarget?.EndsWith("/" + _jalroVo.Const.DB_FILE) == true);
         }
 
         public void Dispose()

@@ -67,7 +67,10 @@ namespace jalroVo.Tests
             Assert.DoesNotContain("ViewStatisticheVigneto", Phone.Show());
 
             Run("tap BtnFiltroOrgano", "@Foglia", "tap BtnFiltroVitigno", "@Corvina",
-                "tap BtnFiltroTipiRilievo", "@AMPELOPATIE PRINCIPALI", "@- TUTTI -", "tap BtnFiltroEnteGruppo", "@Azienda Test");
+                "tap BtnFiltroTipiRilievo", "@AMPELOPATIE PRINCIPALI", "@- TUTTI -");
+            var open = AppHost.OpenDatabaseFiles(collectFirst: true);
+            Run("tap BtnFiltroEnteGruppo", "type TxtCerca azi", "@Azienda Test");
+            Assert.Equal(open, AppHost.OpenDatabaseFiles()); // ⚠ searching keeps no connection open
             Assert.Equal("Ultimi 15 gg > Azienda Test > Ampelopatie principali > Foglia > Corvina", Title());
             Assert.DoesNotContain("Vigneto Poggio", Pins());
             Run("check BtnMostraSubvigneti", "%Filari Est");

@@ -108,6 +108,7 @@ namespace jalroVo.Tests
             App.Luogo = new Luogo();
             AppHost.StartSignedIn();
             App.DBConnect().Insert(new Ente { Id = 99, RagioneSociale = "Abbazia Prova" });
+            var open = AppHost.OpenDatabaseFiles(collectFirst: true);
             try
             {
                 Phone.Tap("BtnRilievo");
@@ -119,6 +120,7 @@ namespace jalroVo.Tests
                 Do("type TxtCerca ", "row Lista 0", "row Lista 0", "row Lista 0", "type TxtCerca zzz"); // Chiaretto has sub-vineyards
                 Assert.Equal(new[] { Testo.tutto_il_vigneto }, Rows()); // ⚠
                 Do("type TxtCerca ", "row Lista 1");
+                Assert.Equal(open, AppHost.OpenDatabaseFiles()); // ⚠ no list keeps a connection open after a reload
             }
             finally
             {

@@ -56,7 +56,8 @@ namespace jalroVo.Tests
         public void ListsLeadFromEnteToSubVigneto_WithoutEntiOnlyAggiungiAzienda()
         {
             AppHost.StartSignedIn();
-            Run("tap BtnVigneti", "tap BtnSelezionaDaLista");
+            var open = AppHost.OpenDatabaseFiles(collectFirst: true);
+            Run("tap BtnVigneti", "tap BtnSelezionaDaLista", "type TxtCerca azi", "type TxtCerca ");
             Assert.Equal("Azienda Test", Rows()[0]);
             Run("@Azienda Test");
             Assert.Equal("- NUOVA VIGNA -", Rows().Last());
@@ -70,6 +71,7 @@ namespace jalroVo.Tests
             Run("@Filari Est");
             Assert.IsType<DatiSubVigneto>(HeadlessPlatform.TopPage);
             Assert.Equal(1, App.Luogo.SubVigneto.Id);
+            Assert.Equal(open, AppHost.OpenDatabaseFiles()); // ⚠ no list keeps a connection open after a reload
 
             Register(null);
             Run("tap BtnVigneti");

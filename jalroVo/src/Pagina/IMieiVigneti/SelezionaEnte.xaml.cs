@@ -57,7 +57,8 @@ namespace _jalroVo.Pagina.IMieiVigneti
 		{
 			// Rebuilt on every keystroke and on each appearance, so the list reflects the current
 			// database and filter rather than a cached copy.
-			var query = App.DBConnect().Table<Ente>().OrderBy(x => x.RagioneSociale);
+			using var conn = App.DBConnect();
+			var query = conn.Table<Ente>().OrderBy(x => x.RagioneSociale);
 
 			//cerca
 			if (TxtCerca.Text.IsNotEmpty())

@@ -76,7 +76,7 @@ namespace _jalroVo.Pagina.IMieiVigneti
         }
         void RicaricaLista(bool first)
         {
-            var conn = App.DBConnect();
+            using var conn = App.DBConnect();
             var query = conn.Table<SubVigneto>().Where(x => x.IdVigneto == Vigneto.Id).OrderBy(x => x.Nome);
             if (TxtCerca.Text.IsNotEmpty())
             {

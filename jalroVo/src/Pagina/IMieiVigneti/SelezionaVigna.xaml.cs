@@ -93,7 +93,8 @@ namespace _jalroVo.Pagina.IMieiVigneti {
 
         private void RicaricaLista(bool first) {
             // Opened on every keystroke; the connection is never disposed here.
-            var query = App.DBConnect().Table<Vigna>().Where(x => x.IdEnte == Ente.Id).OrderBy(x => x.Nome);
+            using var conn = App.DBConnect();
+            var query = conn.Table<Vigna>().Where(x => x.IdEnte == Ente.Id).OrderBy(x => x.Nome);
             if(TxtCerca.Text.IsNotEmpty()) {
                 string search = TxtCerca.Text.ToLower();
                 query = query.Where(x => x.Nome.ToLower().Contains(search));

@@ -71,7 +71,8 @@ namespace _jalroVo.Pagina.IMieiVigneti
 
         private void RicaricaLista(bool first)
         {
-            TableQuery<Vigneto> query = App.DBConnect()
+            using var conn = App.DBConnect();
+            TableQuery<Vigneto> query = conn
                .Table<Vigneto>()
                .Where(x => x.IdVigna == Vigna.Id)
                .OrderBy(x => x.Nome);

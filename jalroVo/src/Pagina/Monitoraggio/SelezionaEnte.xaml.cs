@@ -55,7 +55,7 @@ namespace _jalroVo.Pagina.Monitoraggio
 
         void ReloadLista()
         {
-            SQLite.SQLiteConnection conn = App.DBConnect();
+            using SQLite.SQLiteConnection conn = App.DBConnect();
             // Both lists are read from the database only on the first call and cached; later
             // calls, one per keystroke, only filter the cached lists.
             if (Enti == null)

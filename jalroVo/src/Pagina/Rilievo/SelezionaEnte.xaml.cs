@@ -55,7 +55,8 @@ namespace _jalroVo.Pagina.Rilievo
 
         void RicaricaLista(bool first)
         {
-            var cerca = App.DBConnect().Table<Ente>().OrderBy(x => x.RagioneSociale);
+            using var conn = App.DBConnect();
+            var cerca = conn.Table<Ente>().OrderBy(x => x.RagioneSociale);
             if (TxtCerca.Text.IsNotEmpty())
             {
                 string search = TxtCerca.Text.ToLower();
@@ -94,7 +95,8 @@ namespace _jalroVo.Pagina.Rilievo
 
         async void VerificaPresenzaEnti()
         {
-            if(App.DBConnect().Table<Ente>().Count() == 0)
+            using var conn = App.DBConnect();
+            if(conn.Table<Ente>().Count() == 0)
             {
                 await DisplayAlert(Properties.Testo.attenzione, Properties.Testo.messaggio_necessario_abbinamento_azienda, Properties.Testo.OK);
                 var pag = new Utente.AbbinaAdAzienda();

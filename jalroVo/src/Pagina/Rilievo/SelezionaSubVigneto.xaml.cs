@@ -74,7 +74,8 @@ namespace _jalroVo.Pagina.Rilievo
 
         void RicaricaLista(bool first )
         {
-            var query = App.DBConnect().Table<SubVigneto>()
+            using var conn = App.DBConnect();
+            var query = conn.Table<SubVigneto>()
                                         .Where(x => x.IdVigneto == Vigneto.Id)
                                         .OrderBy(x => x.Nome)
                                         ;

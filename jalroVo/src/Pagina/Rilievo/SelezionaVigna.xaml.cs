@@ -67,7 +67,8 @@ namespace _jalroVo.Pagina.Rilievo
         {
             // Only vineyards of the current estate, sorted by name; the search below narrows this
             // further.
-            var query = App.DBConnect().Table<Vigna>().Where(x => x.IdEnte == Ente.Id).OrderBy(x => x.Nome);
+            using var conn = App.DBConnect();
+            var query = conn.Table<Vigna>().Where(x => x.IdEnte == Ente.Id).OrderBy(x => x.Nome);
 
             if (TxtCerca.Text.IsNotEmpty())
             {

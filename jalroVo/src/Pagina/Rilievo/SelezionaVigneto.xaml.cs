@@ -72,7 +72,8 @@ namespace _jalroVo.Pagina.Rilievo
         {
             // Vineyards of the given estate only, sorted by name; the search filter below is added
             // to this same query, so the result stays sorted.
-            var query = App.DBConnect().Table<Vigneto>().Where(x => x.IdVigna == Vigna.Id).OrderBy(x => x.Nome);
+            using var conn = App.DBConnect();
+            var query = conn.Table<Vigneto>().Where(x => x.IdVigna == Vigna.Id).OrderBy(x => x.Nome);
 
             // Filtro cerca
             if (TxtCerca.Text.IsNotEmpty())
